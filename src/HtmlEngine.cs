@@ -404,6 +404,59 @@ namespace CalvoTia.HT
       internal const int ELE_FONT = 1;
       internal const int ELE_FONT_IN_A = 2;
       internal const int ELE_COUNT = 3;
+      internal const int HFONT_H1 = FONT_H1;
+      internal const int HFONT_H2 = FONT_H2;
+      internal const int HFONT_H3 = FONT_H3;
+      internal const int HFONT_H4 = FONT_H4;
+      internal const int HFONT_H5 = FONT_H5;
+      internal const int HFONT_H6 = FONT_H6;
+      internal const int HFONT_H7 = FONT_H7;
+      internal const int HFONT_ADDRESS = FONT_ADDRESS;
+      internal const int HFONT_BLOCKQUOTE = FONT_QUOTE;
+      internal const int HFONT_MENU = FONT_MENU;
+      internal const int HFONT_DIR = FONT_DIR;
+      internal const int HFONT_PRE = FONT_PRE;
+      internal const int HFONT_CODE = FONT_EXAMPLE;
+      internal const int HFONT_VAR = FONT_VAR;
+      internal const int HFONT_KBD = FONT_KBD;
+      internal const int HFONT_SAMP = FONT_SAMP;
+      internal const int HFONT_HV = FONT_HV;
+      internal const int HFONT_TT = FONT_TT;
+      internal enum HTML_THE_FONTS { HFONT_NORMAL = FONT_TEXT }
+      internal const char CH_BREAK = (char)15;
+      internal const char CH_WORD = (char)21;
+      internal const char CH_ENDCELL = (char)0x13;
+      internal const char CH_ENDROW = (char)0x12;
+      internal const char CH_SECT = (char)0x1C;
+      internal const int CHECKED = 1;
+      internal const int DEF_TEXT_SIZE = 20;
+      internal const int DEF_TEXT_ROWS = 2;
+      internal const int DEF_SELECT_SIZE = 10;
+      internal const int DEF_SINGLE_SIZE = 1;
+      internal const int NO_BORDERS = 0;
+      internal const int DEF_BORDER = DEF_BORDER_WIDTH;
+      internal const int INDENTBASE = 300;
+      internal const int INDENT_BLOCKQUOTE = 2;
+      internal const int INDENT_TABLE_BLOCKQUOTE = 2;
+      internal const int ISTYPE = PARA_LIST_UL;
+      internal const int ISPARENT = PARA_LIST_DL;
+      internal const int OUT_BUF_SIZE = HTML_BUF_LEN;
+      internal const int FJ_DEFAULT_VAL = (int)TE.TextControl.FJ.LEFT;
+      internal const int HFLAG_NO_URL_TO_UNICODE = 0;
+      internal const int HT_TYPE_METAHEADER = TAG_META;
+      internal const int HT_CONTROL_DATA = HMETA_HTTP_EQUIV;
+      internal const int HT_CONTROL_INFO = HMETA_NAME;
+      internal enum HTML_LIST_TYPES { HTML_LIST_NONE = PARA_LIST_NONE, HTML_LIST_ORDERED = PARA_LIST_OL, HTML_LIST_BULLET = PARA_LIST_UL, HTML_LIST_MENU = PARA_LIST_MENU, HTML_LIST_DIR = PARA_LIST_DIR, HTML_LIST_DEFN = PARA_LIST_DL }
+      internal enum FieldEnums { HFLD_NONE = 0, HFLD_TEXT = FTYPE_TEXT, HFLD_RADIO = FTYPE_RADIO, HFLD_SUBMIT = FTYPE_SUBMIT, HFLD_RESET = FTYPE_RESET, HFLD_TEXTAREA = FTYPE_TEXTAREA, HFLD_CHECKBOX = FTYPE_CHECKBOX, HFLD_HIDDEN = FTYPE_HIDDEN, HFLD_PASSWORD = FTYPE_PASSWORD, HFLD_IMAGE = FTYPE_IMAGE, HFLD_SELECT = FTYPE_SELECT, HFLD_ANCHORS = 14 }
+      internal enum STYLE_PROP { POINTSIZE = SPROP_TWIPS_SIZE, COLOR = SPROP_COLOR, BKGCOLOR = SPROP_BK_COLOR, WIDTH = SPROP_WIDTH }
+      internal enum HTS_IN_MODE { CAPTION = HFLAG_IN_CAPTION, SCRIPT = HFLAG_IN_SCRIPT, STYLE = HFLAG_IN_STYLE }
+      internal enum HTS_HP { BLOCKQUOTE = PARA_BLOCKQUOTE, ADDRESS = PARA_ADDRESS, RULER = PARA_HR, PRE = PARA_PRE, FIELD = PARA_FORM }
+      internal enum HTS_SET_PARA_FLAGS { BULLET = 8 }
+      internal enum HtsUsfFlags { ExceedTables = USF_TABLE_LEVEL_N, ContainsScript = USF_SCRIPT }
+      internal enum HTML_INPUT_METHOD { GET = METHOD_GET, POST = METHOD_POST }
+      internal enum ImportHtmlDataEnums { HTML_IMAGES = HTML_PICT, HTML_INPUT_CONTROLS = HTML_FIELD }
+      internal enum ACTIVE_SCRIPT_LANG { NONE = 0, JSCRIPT = JSCRIPT }
+      internal enum CONV_TYPE { CONV_NUMBER = 3, CONV_UPPERROMAN = 4, CONV_LOWERROMAN = 5, CONV_UPPERCASE = 6, CONV_LOWERCASE = 7 }
       internal static bool GlbInitDone = false;
       internal static nint hHtsInst = 0;
       internal static string TempString;

@@ -865,11 +865,11 @@ namespace CalvoTia.HT
                 HtmlEngine.ResetUintFlag(ref mdGroup[level].ParaFlags1, 16);
             }
 
-            // The width of a cell spanning several rows is saved under the column after it,
-            // because CurCol has already been advanced.
-            if (pTable.RowSpan > 1 && pTable.CurCol >= 0 && pTable.CurCol < pTable.TblRowSpanWidth.Length)
+            // The width of a cell spanning several rows is saved under its own column, where
+            // TblRowSpan holds the span; CurCol has already been advanced past it.
+            if (pTable.RowSpan > 1 && pTable.CurCol - pTable.ColSpan >= 0 && pTable.CurCol - pTable.ColSpan < pTable.TblRowSpanWidth.Length)
             {
-                pTable.TblRowSpanWidth[pTable.CurCol] = pTable.CellWidth;
+                pTable.TblRowSpanWidth[pTable.CurCol - pTable.ColSpan] = pTable.CellWidth;
             }
             pTable.InCell = true;         /* allow !NewRow following  (test next)*/
             html.IgnoreText = false;          /* possible turned off at end of cell */

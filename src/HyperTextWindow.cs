@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using CalvoTia.TE;
-using hc;
+using static CalvoTia.HT.HtmlEngine;
 
 namespace CalvoTia.HT
 {
