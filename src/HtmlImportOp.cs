@@ -1,5 +1,4 @@
 global using HtmlWindow = CalvoTia.HT.HyperTextWindow;
-global using ScriptOperations = CalvoTia.HT.CScr;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
@@ -89,11 +88,12 @@ namespace CalvoTia.HT
 		internal bool ImportHtmlField(ClsHtmlGroup group, bool InHtmlRead, bool repaint) { return Input.ImportHtmlField(group, InHtmlRead, repaint); }
 		internal int InsertHtmlPict(string pFile, int align) { return Input.InsertHtmlPict(pFile, align); }
 
-		internal bool LoadScriptEngine() { return Scripting.LoadScriptEngine(); }
-		internal bool InitScript() { return Scripting.InitScript(); }
-		internal bool BuildWinObject() { return Scripting.BuildWinObject(); }
-		internal bool LoadScript() { return Scripting.LoadScript(); }
-		internal bool AddFormToScript(int form) { return Scripting.AddFormToScript(form); }
+		internal void LoadScriptEngine() { Scripting.LoadScriptEngine(); }
+		internal void InitScript() { Scripting.InitScript(); }
+		internal void BuildWinObject() { Scripting.BuildWinObject(); }
+		internal void BuildScript(string text, bool NewLine) { Scripting.BuildScript(text, NewLine); }
+		internal void LoadScript() { Scripting.LoadScript(); }
+		internal void AddFormToScript(int FormNo) { Scripting.AddFormToScript(FormNo); }
 
 		internal int GetDeviceCaps(IntPtr hDC, int index) { return Win32.GetDeviceCaps(hDC, index); }
 		internal IntPtr SelectObject(IntPtr hDC, IntPtr hObj) { return Win32.SelectObject(hDC, hObj); }
