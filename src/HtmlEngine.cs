@@ -442,7 +442,7 @@ namespace CalvoTia.HT
       internal const int ISPARENT = PARA_LIST_DL;
       internal const int OUT_BUF_SIZE = HTML_BUF_LEN;
       internal const int FJ_DEFAULT_VAL = (int)TE.TextControl.FJ.LEFT;
-      internal const int HFLAG_NO_URL_TO_UNICODE = 0;
+      internal const uint HFLAG_NO_URL_TO_UNICODE = 0x80000000;
       internal const int HT_TYPE_METAHEADER = TAG_META;
       internal const int HT_CONTROL_DATA = HMETA_HTTP_EQUIV;
       internal const int HT_CONTROL_INFO = HMETA_NAME;
@@ -455,7 +455,7 @@ namespace CalvoTia.HT
       internal enum HtsUsfFlags { ExceedTables = USF_TABLE_LEVEL_N, ContainsScript = USF_SCRIPT }
       internal enum HTML_INPUT_METHOD { GET = METHOD_GET, POST = METHOD_POST }
       internal enum ImportHtmlDataEnums { HTML_IMAGES = HTML_PICT, HTML_INPUT_CONTROLS = HTML_FIELD }
-      internal enum ACTIVE_SCRIPT_LANG { NONE = 0, JSCRIPT = JSCRIPT }
+      internal enum ACTIVE_SCRIPT_LANG { NONE = 0, JSCRIPT = HtmlEngine.JSCRIPT }
       internal enum CONV_TYPE { CONV_NUMBER = 3, CONV_UPPERROMAN = 4, CONV_LOWERROMAN = 5, CONV_UPPERCASE = 6, CONV_LOWERCASE = 7 }
       internal static bool GlbInitDone = false;
       internal static nint hHtsInst = 0;
@@ -1006,6 +1006,7 @@ namespace CalvoTia.HT
       /// Clears the given bits in the caller's variable and returns the new value.
       /// </summary>
       internal static int ResetUintFlag( ref int flags, int flag ){ return flags &= (int)~flag; }
+      internal static int ResetUintFlag( ref int flags, uint flag ){ return flags &= (int)~flag; }
       internal static int ResetLongFlag( ref int flags, int flag ){ return flags &= (int)~flag; }
       /// <summary>
       /// Takes flags by value, so only the returned value carries the cleared bits and the caller's

@@ -21,6 +21,8 @@ namespace CalvoTia.HT
 		internal HtmlWindow HostDocument { get { return Owner; } }
 		internal Tern TextEditor { get { return tern; } }
 
+		internal bool True(long x) { return x != 0; }
+
 		internal struct RECT
 		{
 			internal int left;

@@ -252,7 +252,7 @@ namespace CalvoTia.HT
 					Owner.UsfList |= (int)HtmlEngine.HtsUsfFlags.ContainsScript;
 					if (html.GroupBegin)
 					{
-						html.flags |= (uint)HtmlEngine.HTS_IN_MODE.SCRIPT;
+						html.flags |= (int)HtmlEngine.HTS_IN_MODE.SCRIPT;
 						// While in script mode the text is routed to BuildScript, not into the
 						// document. Only JavaScript or JScript is kept; any other language, or
 						// none given, sets ScriptLang to NONE.
@@ -286,7 +286,7 @@ namespace CalvoTia.HT
 				{
 					if(html.GroupBegin)
 					{
-						html.flags |= (uint)HtmlEngine.HTS_IN_MODE.STYLE;
+						html.flags |= (int)HtmlEngine.HTS_IN_MODE.STYLE;
 						html.IgnoreText = true;
 					}
 					else
@@ -351,7 +351,7 @@ namespace CalvoTia.HT
 
 								group[q].ParaFlags = HtmlEngine.ResetUintFlag(ref group[q].ParaFlags, 
 								  (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
-								group[q].ParaFlags |= (uint)HtmlEngine.FJ_DEFAULT_VAL;
+								group[q].ParaFlags |= (int)HtmlEngine.FJ_DEFAULT_VAL;
 							}
 							q = html.GroupLevel;
 							// Bit 8192 is set by li, dt and dd. Once a paragraph mark has been
@@ -382,23 +382,23 @@ namespace CalvoTia.HT
 							{
 								if (OurCmp(HtmlEngine.TempString, "right"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.RIGHT;
+									group[q].ParaFlags |= (int)TextControl.FJ.RIGHT;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "center"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.CENTER;
+									group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "middle"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.CENTER;
+									group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "justify"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.JUSTIFY;
+									group[q].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 								}
 								else
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.LEFT;
+									group[q].ParaFlags |= (int)TextControl.FJ.LEFT;
 								}
 							}
 
@@ -418,19 +418,19 @@ namespace CalvoTia.HT
 								{
 									if (OurCmp(HtmlEngine.TempString, "right"))
 									{
-										group[q].ParaFlags |= (uint)TextControl.FJ.RIGHT;
+										group[q].ParaFlags |= (int)TextControl.FJ.RIGHT;
 									}
 									else if (OurCmp(HtmlEngine.TempString, "center"))
 									{
-										group[q].ParaFlags |= (uint)TextControl.FJ.CENTER;
+										group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
 									}
 									else if (OurCmp(HtmlEngine.TempString, "justify"))
 									{
-										group[q].ParaFlags |= (uint)TextControl.FJ.JUSTIFY;
+										group[q].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 									}
 									else
 									{
-										group[q].ParaFlags |= (uint)TextControl.FJ.LEFT;
+										group[q].ParaFlags |= (int)TextControl.FJ.LEFT;
 									}
 								}
 
@@ -490,7 +490,7 @@ namespace CalvoTia.HT
 								group[q].ParaFlags = HtmlEngine.ResetUintFlag(ref group[q].ParaFlags, 
 								  (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
 
-								group[q].ParaFlags |= (uint)HtmlEngine.FJ_DEFAULT_VAL;
+								group[q].ParaFlags |= (int)HtmlEngine.FJ_DEFAULT_VAL;
 							}
 
 							// InParaGroup is cleared on every closing p or div, whether or not a
@@ -1110,10 +1110,10 @@ namespace CalvoTia.HT
 						{
 							// A caption is centered and bold. ALIGN="bottom" sets SaveCaption so
 							// the caption can be kept back rather than placed above the rows.
-							group[q].ParaFlags |= (uint)TextControl.FJ.CENTER;
-							group[q].style |= (uint)TextControl.FS.BOLD;
+							group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
+							group[q].style |= (int)TextControl.FS.BOLD;
 
-							html.flags |= (uint)HtmlEngine.HTS_IN_MODE.CAPTION;
+							html.flags |= (int)HtmlEngine.HTS_IN_MODE.CAPTION;
 
 							b = ExtractHtmlAttrib(html.CtrlArgs, "ALIGN", out HtmlEngine.TempString);
 							if(b)
@@ -1147,11 +1147,11 @@ namespace CalvoTia.HT
 							if(!b) return 1;
 							// The centering goes through SetParaFlags because the next paragraph
 							// starts after the line is terminated.
-							html.SetParaFlags |= (uint)TextControl.FJ.CENTER;
+							html.SetParaFlags |= (int)TextControl.FJ.CENTER;
 						}
 						else
 						{
-							html.ResetParaFlags |= (uint)TextControl.FJ.CENTER;
+							html.ResetParaFlags |= (int)TextControl.FJ.CENTER;
 							if (html.GroupLevel > 0) html.GroupLevel--;
 							q = html.GroupLevel;
 							// If the closing center falls at a paragraph boundary, the flag is
@@ -1341,23 +1341,23 @@ namespace CalvoTia.HT
 									(uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
 								if (OurCmp(HtmlEngine.TempString, "right"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.RIGHT;
+									group[q].ParaFlags |= (int)TextControl.FJ.RIGHT;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "center"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.CENTER;
+									group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "middle"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.CENTER;
+									group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "justify"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.JUSTIFY;
+									group[q].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 								}
 								else
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.LEFT;
+									group[q].ParaFlags |= (int)TextControl.FJ.LEFT;
 								}
 							}
 						}
@@ -1419,7 +1419,7 @@ namespace CalvoTia.HT
 							if(b)
 							{
 								group[q].TextColor = Owner.LinkColor;
-								group[q].style |= 16384 | (uint)Owner.LinkStyle;
+								group[q].style |= 16384 | Owner.LinkStyle;
 								group[q].InLinkAnchor = true;
 
 							}
@@ -1604,7 +1604,7 @@ namespace CalvoTia.HT
 								form.name = HtmlEngine.TempString;
 							}
 
-							group[q].AuxFlags |= (uint)HtmlEngine.HTS_HP.FIELD;
+							group[q].AuxFlags |= (int)HtmlEngine.HTS_HP.FIELD;
 						}
 						else
 						{
@@ -2086,19 +2086,19 @@ namespace CalvoTia.HT
 								{
 									if (OurCmp(HtmlEngine.TempString, "right"))
 									{
-										group[q].ParaFlags |= (uint)TextControl.FJ.RIGHT;
+										group[q].ParaFlags |= (int)TextControl.FJ.RIGHT;
 									}
 									else if (OurCmp(HtmlEngine.TempString, "center"))
 									{
-										group[q].ParaFlags |= (uint)TextControl.FJ.CENTER;
+										group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
 									}
 									else if (OurCmp(HtmlEngine.TempString, "justify"))
 									{
-										group[q].ParaFlags |= (uint)TextControl.FJ.JUSTIFY;
+										group[q].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 									}
 									else
 									{
-										group[q].ParaFlags |= (uint)TextControl.FJ.LEFT;
+										group[q].ParaFlags |= (int)TextControl.FJ.LEFT;
 									}
 								}
 
@@ -2313,19 +2313,19 @@ namespace CalvoTia.HT
 							{
 								if (OurCmp(HtmlEngine.TempString, "right"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.RIGHT;
+									group[q].ParaFlags |= (int)TextControl.FJ.RIGHT;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "center"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.CENTER;
+									group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "justify"))
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.JUSTIFY;
+									group[q].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 								}
 								else
 								{
-									group[q].ParaFlags |= (uint)TextControl.FJ.LEFT;
+									group[q].ParaFlags |= (int)TextControl.FJ.LEFT;
 								}
 							}
 
@@ -2442,7 +2442,7 @@ namespace CalvoTia.HT
 							for (i = listGroup; i <= q; i++)
 							{
 								group[i].FirstIndent = -300;
-								group[i].style |= (uint)TextControl.FS.BOLD;
+								group[i].style |= (int)TextControl.FS.BOLD;
 								group[i].AuxFlags = group[q].AuxFlags;
 							}
 						}
