@@ -427,7 +427,7 @@ namespace CalvoTia.HT
       internal const char CH_WORD = (char)21;
       internal const char CH_ENDCELL = (char)0x13;
       internal const char CH_ENDROW = (char)0x12;
-      internal const char CH_SECT = (char)0x1C;
+      internal const char CH_SECT = (char)12;
       internal const int CHECKED = 1;
       internal const int DEF_TEXT_SIZE = 20;
       internal const int DEF_TEXT_ROWS = 2;
