@@ -1948,7 +1948,7 @@ namespace CalvoTia.HT
 						if ( ListType == 5 )
 						{
 							ParaFlags = HtmlEngine.ResetUintFlag( ref ParaFlags, 8 ) ;
-							BulletId = 0 ;
+							BulletId = ListOrId = 0 ;
 						}
 						else
 							FirstIndent = -300 ;
@@ -2295,9 +2295,6 @@ namespace CalvoTia.HT
 			if ( !GetParaRange( -1, out FirstLine, out LastLine ) )
 				return false;
 
-			// Clear the block attribute
-			tern.DeselectTerText( false ) ;
-			
 			bool ReadOnly ;
 			ReadOnly = tern.TerGetReadOnly() ;
 
@@ -2332,6 +2329,8 @@ namespace CalvoTia.HT
 				tern.TerSetParaId( i, i, para_new );
 			}
 			
+			// Clear the block attribute
+			tern.DeselectTerText( false ) ;
 			if ( repaint )
 				tern.TerRepaint( false ) ;
 

@@ -18,6 +18,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace CalvoTia.TE
@@ -1421,14 +1422,17 @@ namespace CalvoTia.TE
 		//*************************** rich text files ****************************
 
 		// Reads an .rtf file: WinForms' RichTextBox parses it and its runs are copied into the model.
+		// The breaks, indents and bullets come from the file's own words (RtfParaWords).
 		public bool ReadTerFile(string file)
 		{
 			if (file == null || !File.Exists(file)) return false;
+			List<char> breaks = new List<char>();
+			List<int[]> props = new List<int[]>();
 			using (RichTextBox rtb = new RichTextBox())
 			{
 				try
 				{
-					rtb.LoadFile(file, RichTextBoxStreamType.RichText);
+					rtb.Rtf = RtfParaWords(File.ReadAllText(file, Encoding.GetEncoding(28591)), breaks, props);
 				}
 				catch (Exception)
 				{
@@ -1436,13 +1440,15 @@ namespace CalvoTia.TE
 				}
 				ClearDocument();
 				string text = rtb.Text;
-				int para = 0, font = 0;
+				int para = 0, font = 0, n = 0, k = 0;		// n breaks and k paragraphs passed
+				char c = ParaChar;
 				for (int i = 0; i < text.Length; i++)
 				{
 					rtb.Select(i, 1);
-					if (i == 0 || text[i - 1] == '\n') para = RtfPara(rtb);
+					if (c == ParaChar) para = RtfPara(rtb, props[Math.Min(k, props.Count - 1)]);
 					font = RtfFont(rtb);
-					char c = text[i] == '\n' ? ParaChar : text[i] == '\t' ? ' ' : text[i];
+					c = text[i] == '\n' ? (n < breaks.Count ? breaks[n++] : ParaChar) : text[i] == '\t' ? ' ' : text[i];
+					if (c == ParaChar) k++;
 					TerAppendTextEx(c.ToString(), font, para, 0, -1, false);
 				}
 			}
@@ -1451,6 +1457,34 @@ namespace CalvoTia.TE
 			state.CurLine = state.CurCol = 0;
 			Invalidate();
 			return true;
+		}
+
+		// Mono's RichTextBox gives \par, \line and \page alike as '\n', keeps no paragraph indents or
+		// bullets, and a \li makes it drop the fonts of the text before it. So the breaks (in order) and
+		// each paragraph's left, first and right indent and bullet (\pnlvlblt) are read from the
+		// words here, and the RichTextBox gets the text without \li.
+		internal static string RtfParaWords(string rtf, List<char> breaks, List<int[]> props)
+		{
+			int[] p = new int[4];
+			foreach (Match m in Regex.Matches(rtf, @"\\([a-z]+|.)(-?\d+)?"))
+			{
+				string word = m.Groups[1].Value;
+				int n = m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : 0;
+				if (word == "pard") p = new int[4];
+				else if (word == "li") p[0] = n;
+				else if (word == "fi") p[1] = n;
+				else if (word == "ri") p[2] = n;
+				else if (word == "pnlvlblt") p[3] = 1;
+				else if (word == "line") breaks.Add(LineChar);
+				else if (word == "page") breaks.Add(PageChar);
+				else if (word == "par")
+				{
+					breaks.Add(ParaChar);
+					props.Add((int[])p.Clone());
+				}
+			}
+			props.Add(p);
+			return Regex.Replace(rtf, @"\\li-?\d+ ?", "");
 		}
 
 		internal int RtfFont(RichTextBox rtb)
@@ -1463,19 +1497,19 @@ namespace CalvoTia.TE
 			return TerCreateFont3(-1, true, f.Name, (int)Math.Round(f.SizeInPoints), style, fg, Color.White, 0, 0, 0, 0, 0, 1);
 		}
 
-		internal int RtfPara(RichTextBox rtb)
+		// p: left, first and right indent (twips) and bullet, as RtfParaWords read them
+		internal int RtfPara(RichTextBox rtb, int[] p)
 		{
 			int flags = rtb.SelectionAlignment == HorizontalAlignment.Center ? (int)TextControl.FJ.CENTER
 				: rtb.SelectionAlignment == HorizontalAlignment.Right ? (int)TextControl.FJ.RIGHT : 0;
 			int bullet = 0;
-			if (rtb.SelectionBullet)
+			if (True(p[3]))
 			{
 				bullets.Add(new TerBullet { IsBullet = true });
 				bullet = bullets.Count - 1;
 				flags |= 8;
 			}
-			int first = rtb.SelectionIndent * 15, left = (rtb.SelectionIndent + rtb.SelectionHangingIndent) * 15;
-			return TerCreateParaIdEx(-1, true, left, rtb.SelectionRightIndent * 15, first - left, 0, 0, 0, 0, 0, 0, 0, 0, flags, bullet, Color.White);
+			return TerCreateParaIdEx(-1, true, p[0], p[2], p[1], 0, 0, 0, 0, 0, 0, 0, 0, flags, bullet, Color.White);
 		}
 	}
 }
