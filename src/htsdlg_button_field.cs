@@ -13,7 +13,8 @@ namespace CalvoTia.HT
 
 		internal htsdlg_button_field(HtmlWindow Htn) : base(Htn, "Button Field")
 		{
-			type = AddChoice("type", "Type:", new string[] { "Check box", "Radio button", "Submit", "Reset" }, new int[] { 5, 1, 2, 3 }, e.DlgInt1);
+			type = AddChoice("type", "Type:", new string[] { "Check box", "Radio button", "Submit", "Reset" },
+				new int[] { HtmlEngine.FTYPE_CHECKBOX, HtmlEngine.FTYPE_RADIO, HtmlEngine.FTYPE_SUBMIT, HtmlEngine.FTYPE_RESET }, e.DlgInt1);
 			name = AddText("name", "Name:", e.DlgString1);
 			value = AddText("value", "Value:", e.DlgString2);
 			check = AddCheck("check", "Checked", e.DlgInt2 != 0);

@@ -13,7 +13,8 @@ namespace CalvoTia.HT
 
 		internal htsdlg_text_field(HtmlWindow Htn) : base(Htn, "Text Field")
 		{
-			type = AddChoice("type", "Type:", new string[] { "Text", "Password", "Text area" }, new int[] { 0, 7, 4 }, e.DlgInt1);
+			type = AddChoice("type", "Type:", new string[] { "Text", "Password", "Text area" },
+				new int[] { HtmlEngine.FTYPE_TEXT, HtmlEngine.FTYPE_PASSWORD, HtmlEngine.FTYPE_TEXTAREA }, e.DlgInt1);
 			name = AddText("name", "Name:", e.DlgString1);
 			cols = AddNumber("cols", "Columns:", e.DlgInt2, 1, 999);
 			max = AddNumber("max", "Maximum length:", e.DlgInt3, 0, 32767);
