@@ -1,5 +1,4 @@
-// Declarations of COut and CMnu with the signatures their callers use, until their own files land.
-global using MenuOperations = CalvoTia.HT.CMnu;
+// Declarations of COut with the signatures its callers use, until its own file lands.
 using System.Windows.Forms;
 
 namespace CalvoTia.HT
@@ -11,13 +10,5 @@ namespace CalvoTia.HT
 		public bool HtsWrite(int output, string OutFile, out string HtmlText, bool WriteSelection) { HtmlText = null; return false; }
 		public bool HtsClose(int output, string OutFile, out string phBuf) { phBuf = null; return false; }
 		public bool HtsSaveFromTer(bool ToFile, string OutFile, out string buf, string key) { buf = null; return false; }
-	}
-	internal class CMnu : HtmlImportOp
-	{
-		internal CMnu(HtmlWindow Htn) : base(Htn) { }
-		public MainMenu BuildMenu() { return null; }
-		public bool HtsCommand(int CmdId) { return false; }
-		public bool HtsMenuEnable(int MenuId) { return false; }
-		public bool HtsMenuSelect(int MenuId) { return false; }
 	}
 }
