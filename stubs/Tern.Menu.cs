@@ -170,7 +170,10 @@ namespace CalvoTia.TE
 			if (ReadOnly || rows < 1 || cols < 1) return false;
 			int line = state.CurLine, col = state.CurCol, parent = lines[line].cell, cell = 0;
 			if (col > 0 || (line > 0 && EndsWith(line - 1, LineChar)))
+			{
 				InsertAt(ref line, ref col, ParaChar.ToString(), TerGetEffectiveFont());
+				line = state.CurLine + 1;		// the paragraph mark ends the cursor's line
+			}
 			for (int r = 0, at = line; r < rows; r++)
 			{
 				for (int c = 0; c < cols; c++)
