@@ -64,6 +64,10 @@ namespace CalvoTia.HT
 		const int OWN_SLOT = -1;
 		const int PARA_SLOT = -2;
 
+		// Alignment flags of HTM_LEFT, HTM_RIGHT, HTM_CENTER and HTM_JUSTIFY
+		static readonly int[] AlignFlag = {(int)TextControl.FJ.LEFT, (int)TextControl.FJ.RIGHT,
+			(int)TextControl.FJ.CENTER, (int)TextControl.FJ.JUSTIFY};
+
 		// Style bits of HTM_BOLD to HTM_STRIKE, in id order; HTM_CHAR_NORMAL clears them all.
 		static readonly int[] CharStyle = {(int)TextControl.FS.BOLD, (int)TextControl.FS.ITALIC,
 			(int)TextControl.FS.UNDERLINE, (int)TextControl.FS.SUPER, (int)TextControl.FS.SUB,
@@ -128,6 +132,8 @@ namespace CalvoTia.HT
 			}
 			if (CharTypeIndex(CmdId) >= 0)
 				return SetCharFont(CharTypeSlot[CharTypeIndex(CmdId)], 0, false);
+			if (CmdId >= HTM_LEFT && CmdId <= HTM_JUSTIFY)
+				return tern.TerSetParaAlign(AlignFlag[CmdId - HTM_LEFT], true);
 
 			string buf;
 			Color color;
@@ -135,12 +141,9 @@ namespace CalvoTia.HT
 			{
 				case HTM_NEW:				return e.HtsNewFile();
 				case HTM_OPEN:				return e.HtsOpenFile();
-				case HTM_SAVE:
-					if (!String.IsNullOrEmpty(e.FileName))
-						return e.HtsSave(HTML_FILE, e.FileName, out buf);
-					return e.HtsSave(HTML_FILE_DLG, e.FileName, out buf);
+				case HTM_SAVE:				return e.HtsSave(SaveTo(), e.FileName, out buf);
 				case HTM_SAVE_AS:			return e.HtsSave(HTML_FILE_DLG, e.FileName, out buf);
-				case HTM_CLOSE:				return e.HtsClose(HTML_FILE_DLG, e.FileName, out buf);
+				case HTM_CLOSE:				return e.HtsClose(SaveTo(), e.FileName, out buf);
 				case HTM_PRINT:				return tern.TerPrint(true);
 				case HTM_PRINT_PREVIEW:		return tern.TerPrintPreview();
 				case HTM_PRINT_OPTIONS:		return tern.TerPageSetup();
@@ -158,10 +161,6 @@ namespace CalvoTia.HT
 				case HTM_BLOCKQUOTE:		return e.HtsSetMiscParaType(PARA_BLOCKQUOTE, true);
 				case HTM_ADDRESS:			return e.HtsSetMiscParaType(PARA_ADDRESS, true);
 				case HTM_PRE:				return e.HtsSetMiscParaType(PARA_PRE, true);
-				case HTM_LEFT:				return tern.TerSetParaAlign((int)TextControl.FJ.LEFT, true);
-				case HTM_RIGHT:				return tern.TerSetParaAlign((int)TextControl.FJ.RIGHT, true);
-				case HTM_CENTER:			return tern.TerSetParaAlign((int)TextControl.FJ.CENTER, true);
-				case HTM_JUSTIFY:			return tern.TerSetParaAlign((int)TextControl.FJ.JUSTIFY, true);
 				case HTM_LIST_OL:			return e.HtsSetList(PARA_LIST_OL, ListLevel(), 0, true);
 				case HTM_LIST_UL:			return e.HtsSetList(PARA_LIST_UL, ListLevel(), 0, true);
 				case HTM_NEW_LIST_ITEM:		return e.HtsSetList(0, 0, 0, true);		// toggles the item's bullet
@@ -265,6 +264,8 @@ namespace CalvoTia.HT
 				return True(CurFontStyle() & CharStyle[MenuId - HTM_BOLD]);
 			if (CharTypeIndex(MenuId) >= 0)
 				return CurFontSlot() == CharTypeSlot[CharTypeIndex(MenuId)];
+			if (MenuId >= HTM_LEFT && MenuId <= HTM_JUSTIFY)	// a paragraph without one is left-aligned
+				return CurParaAlign() == AlignFlag[MenuId - HTM_LEFT] || (MenuId == HTM_LEFT && CurParaAlign() == 0);
 
 			switch (MenuId)
 			{
@@ -276,10 +277,6 @@ namespace CalvoTia.HT
 				case HTM_BLOCKQUOTE:		return MiscType == PARA_BLOCKQUOTE;
 				case HTM_ADDRESS:			return MiscType == PARA_ADDRESS;
 				case HTM_PRE:				return MiscType == PARA_PRE;
-				case HTM_LEFT:				return CurParaAlign() == (int)TextControl.FJ.LEFT || CurParaAlign() == 0;
-				case HTM_RIGHT:				return CurParaAlign() == (int)TextControl.FJ.RIGHT;
-				case HTM_CENTER:			return CurParaAlign() == (int)TextControl.FJ.CENTER;
-				case HTM_JUSTIFY:			return CurParaAlign() == (int)TextControl.FJ.JUSTIFY;
 				case HTM_LIST_OL:			return ListType == PARA_LIST_OL;
 				case HTM_LIST_UL:			return ListType == PARA_LIST_UL;
 				case HTM_LIST_DT:			return ListType == PARA_LIST_DL && True(ParaAuxId & PARA_DT);
@@ -298,6 +295,12 @@ namespace CalvoTia.HT
 		bool EditsText(int id)
 		{
 			return id >= HTM_FIRST_EDIT_COMMAND || id == HTM_REFORMAT || id == HTM_FONTS || id == HTM_LINK;
+		}
+
+		// A named document is saved to its file, a new one through the save dialog
+		int SaveTo()
+		{
+			return String.IsNullOrEmpty(e.FileName) ? HTML_FILE_DLG : HTML_FILE;
 		}
 
 		int CharTypeIndex(int id)
@@ -346,7 +349,7 @@ namespace CalvoTia.HT
 			int ParaFlags;
 			tern.TerGetParaInfo(CurLine(), out SkipInt, out SkipInt, out SkipInt, out SkipInt, out SkipInt, out SkipInt,
 				out SkipInt, out SkipInt, out SkipInt, out SkipInt, out SkipInt, out ParaFlags);
-			return ParaFlags & (int)(TextControl.FJ.LEFT | TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY);
+			return ParaFlags & (AlignFlag[0] | AlignFlag[1] | AlignFlag[2] | AlignFlag[3]);
 		}
 
 		bool CurParaSpace()
@@ -427,7 +430,6 @@ namespace CalvoTia.HT
 					ids[col] = CharFont(ids[col], (slot == PARA_SLOT) ? ParaSlot(line) : slot, style, set);
 				tern.TerSetLine(line, text, ids);
 			}
-			tern.TerSetModify(true);
 			tern.TerRepaint(false);
 			return true;
 		}
@@ -437,24 +439,28 @@ namespace CalvoTia.HT
 		int CharFont(int font, int slot, int style, bool set)
 		{
 			int attrib, FontClass, FieldId, NewFont;
-			string FieldCode;
+			string FieldCode, FontFace;
 			Color TextColor, TextBkColor;
 
 			tern.TerGetPictInfo(font, out attrib, out SkipRectangle, out SkipInt, out FontClass);
 			if (True(attrib & 192) || FontClass >= 60)
 				return font;
 			tern.TerGetTextColor(font, out TextColor, out TextBkColor);
+			tern.GetFontInfo(font, out FontFace, out SkipInt, out SkipInt);
 			FieldId = tern.TerGetFontFieldId(font);
 			tern.TerGetFontFieldCode(font, out FieldCode);
 
-			// The old slot's own style comes off; RetrieveFont adds the new slot's.
+			// The old slot's own style comes off; RetrieveFont adds the new slot's. A style
+			// command keeps a typeface of the character's own, a type command takes its slot's.
 			ResetUintFlag(ref attrib, e.HtsFont[FontClass % 20].style);
 			if (set)
 				attrib |= style;
 			else
 				ResetUintFlag(ref attrib, style);
+			if (slot != OWN_SLOT || String.Compare(FontFace, e.HtsFont[FontClass % 20].typeface, true) == 0)
+				FontFace = null;
 			NewFont = RetrieveFont((slot == OWN_SLOT) ? FontClass % 20 : slot, attrib, TextColor, TextBkColor,
-				FontClass >= 20, tern.TerGetFontAux1Id(font), 0, null, e.DocWinCharSet);
+				FontClass >= 20, tern.TerGetFontAux1Id(font), 0, FontFace, e.DocWinCharSet);
 			if (FieldId > 0)
 				NewFont = tern.TerGetFieldFont(NewFont, FieldId, FieldCode);
 			return NewFont;
