@@ -323,7 +323,7 @@ namespace CalvoTia.TE
 			int first = line;
 			FixLine(line);
 			// find the line and column of the position after the text
-			while (line < lines.Count - 1 && col > lines[line].text.Length - (line == first ? 0 : 0) && col >= lines[line].text.Length)
+			while (line < lines.Count - 1 && col >= lines[line].text.Length && Ended(lines[line]))
 			{
 				col -= lines[line].text.Length;
 				line++;
