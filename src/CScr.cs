@@ -7,10 +7,13 @@ using System.Globalization;
 using System.IO;
 using System.Net.NetworkInformation;
 using System.Reflection;
+using CalvoTia.TE;
 using Jint;
 using Jint.Native;
 using Jint.Native.Object;
 using Jint.Runtime;
+using Jint.Runtime.Descriptors;
+using Jint.Runtime.Interop;
 
 namespace CalvoTia.HT
 {
@@ -55,25 +58,32 @@ namespace CalvoTia.HT
 				return;
 			Win = new JsObject(eng);
 			ObjectInstance nav = new JsObject(eng);
-			foreach (string p in HtmlEngine.NavigatorProps)
-				if (p.Length > 0)
-					nav.Set(p, NavigatorValue(p));
+			Define(nav, HtmlEngine.NavigatorProps, NavigatorValue);
 			Win.Set("navigator", nav);
+			Define(Win, HtmlEngine.WindowProps, WindowValue);
 			BuildWinObject();
 			Run(() => eng.Invoke(eng.Evaluate("(function (w) { " + e.WinPath + " = w; })"), Win));
 		}
 
 		/// <summary>
-		/// Starts the window object anew for a read: a new document with no forms, no frames.
+		/// Starts the window object anew for a read: a new document with no forms, no frames. A
+		/// window made with THF_PS_DONT_INIT_SCRIPT set (as the default flags have it) gets its
+		/// engine here once the host has cleared the flag, or once it has a ScriptObject (a frame).
 		/// </summary>
 		internal void BuildWinObject()
 		{
 			if (Win == null)
+			{
+				if (e.ScriptObject == 0 && (e.HtsFlags & TextControl.THF_PS_DONT_INIT_SCRIPT) == 0)
+					LoadScriptEngine();
+				if (e.ScriptObject != 0)
+					InitScript();		// which builds the window object
 				return;
+			}
 			Doc = new JsObject(eng);
+			Define(Doc, HtmlEngine.DocProps, DocValue);
 			Frames = new JsArray(eng);
 			Forms = new JsArray(eng);
-			SetWinValues(false);
 		}
 
 		/// <summary>
@@ -86,8 +96,8 @@ namespace CalvoTia.HT
 		}
 
 		/// <summary>
-		/// Runs the script collected since &lt;script&gt; and empties pScript. Its window's values are
-		/// brought up to date first and made the globals the script sees (window, document, ...).
+		/// Runs the script collected since &lt;script&gt; and empties pScript. Its window's properties
+		/// and navigator are the globals the script sees (window, document, ...).
 		/// </summary>
 		internal void LoadScript()
 		{
@@ -96,7 +106,8 @@ namespace CalvoTia.HT
 			e.ScriptLen = 0;
 			if (Win == null || script == null)
 				return;
-			SetWinValues(true);
+			Define(eng.Global, HtmlEngine.WindowProps, WindowValue);
+			eng.Global.Set("navigator", Win.Get("navigator"));
 			Run(() => eng.Execute(script));
 		}
 
@@ -140,24 +151,13 @@ namespace CalvoTia.HT
 			}
 		}
 
-		// Sets the properties of WindowProps and DocProps from the window; with global, the window's
-		// properties and navigator become the engine's globals too.
-		void SetWinValues(bool global)
+		// Defines each name of props on o as a read-only property whose value, taken from the window
+		// when it is read, value gives.
+		void Define(ObjectInstance o, string[] props, Func<string, JsValue> value)
 		{
-			foreach (string p in HtmlEngine.DocProps)
+			foreach (string p in props)
 				if (p.Length > 0)
-					Doc.Set(p, DocValue(p));
-			foreach (string p in HtmlEngine.WindowProps)
-			{
-				if (p.Length == 0)
-					continue;
-				JsValue v = WindowValue(p);
-				Win.Set(p, v);
-				if (global)
-					eng.Global.Set(p, v);
-			}
-			if (global)
-				eng.Global.Set("navigator", Win.Get("navigator"));
+					o.DefineOwnProperty(p, new GetSetPropertyDescriptor(new ClrFunction(eng, p, (t, a) => value(p)), JsValue.Undefined, true, true));
 		}
 
 		JsValue WindowValue(string p)
