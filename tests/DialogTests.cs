@@ -14,7 +14,7 @@ public class DialogTests
 	{
 		for (int i = 0; i < fill.Length; i += 2)
 		{
-			Control ctl = box.Controls.Find((string)fill[i], true).Single();
+			Control ctl = TestUtil.Find<Control>(box, (string)fill[i]);
 			object value = fill[i + 1];
 			if (ctl is CheckBox)
 				((CheckBox)ctl).Checked = (bool)value;
@@ -50,7 +50,7 @@ public class DialogTests
 		bool rc = false, relative;
 		TestUtil.Answering(() => rc = htw.HtsSetFontSize(0, false, true), box =>
 		{
-			Assert.Equal(3, ((NumericUpDown)box.Controls.Find("size", true)[0]).Value);
+			Assert.Equal(3, TestUtil.Find<NumericUpDown>(box, "size").Value);
 			Ok(box, "size", 5);
 		});
 		Assert.True(rc);
@@ -95,7 +95,7 @@ public class DialogTests
 
 		TestUtil.Answering(() => rc = htw.HtsUpdateLink(null, null, true), box =>
 		{
-			Assert.Equal("b.htm", box.Controls.Find("href", true)[0].Text);
+			Assert.Equal("b.htm", TestUtil.Find<TextBox>(box, "href").Text);
 			Ok(box, "target", "main");
 		});
 		Assert.True(rc);
