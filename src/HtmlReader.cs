@@ -949,6 +949,7 @@ namespace CalvoTia.HT
 
 			check = (CheckBox)fld.ctl;
 			check.Text = fld.pData;
+			check.Checked = True(fld.iData);
 		  }
 		  else if (2 == fld.type)
 		  {
