@@ -1494,7 +1494,9 @@ namespace CalvoTia.TE
 			if (rtb.SelectionCharOffset > 0) style |= 16;
 			else if (rtb.SelectionCharOffset < 0) style |= 32;
 			Color fg = rtb.SelectionColor.IsEmpty ? Color.Black : rtb.SelectionColor;
-			return TerCreateFont3(-1, true, f.Name, (int)Math.Round(f.SizeInPoints), style, fg, Color.White, 0, 0, 0, 0, 0, 1);
+			// the typeface the file names, not the one the system puts in its place
+			string face = string.IsNullOrEmpty(f.OriginalFontName) ? f.Name : f.OriginalFontName;
+			return TerCreateFont3(-1, true, face, (int)Math.Round(f.SizeInPoints), style, fg, Color.White, 0, 0, 0, 0, 0, 1);
 		}
 
 		// p: left, first and right indent (twips) and bullet, as RtfParaWords read them

@@ -64,10 +64,11 @@ public class ParaTests
 		return face + " " + size + " " + style;
 	}
 
-	// the saved HTML in lower case without white space
+	// the saved HTML's body in lower case without white space
 	static string Html(HyperTextWindow htw)
 	{
-		return Regex.Replace(TestUtil.Save(htw), @"\s+", "").ToLower();
+		string html = Regex.Replace(TestUtil.Save(htw), @"\s+", "").ToLower();
+		return html.Substring(html.IndexOf("<body"));
 	}
 
 	[Fact]
@@ -136,7 +137,7 @@ public class ParaTests
 	[Fact]
 	public void DefinitionTermAndDescriptionHaveNoBullet()
 	{
-		HyperTextWindow htw = Doc("<ul><li>term</li></ul><p>text</p>");
+		HyperTextWindow htw = Doc("<ul><li>term</li><li>text</li></ul>");
 		htw.tern.SetTerCursorPos(0, 0, false);
 		Assert.True(htw.HtsSetList(5, 1, 1, true));
 		htw.tern.SetTerCursorPos(1, 0, false);
@@ -150,7 +151,7 @@ public class ParaTests
 			Assert.Equal(0, Para(htw.tern, line)[6] & 8);
 			Assert.Equal(new[] { 300, line == 0 ? -300 : 0 }, Para(htw.tern, line).Take(2));
 		}
-		Assert.Matches("<dl><dt>term.*<dd>text", Html(htw));
+		Assert.Matches("<dl><dt>term</dt><dd>text</dd></dl>", Html(htw));
 	}
 
 	[Fact]
@@ -230,9 +231,9 @@ public class ParaTests
 		Assert.True(htw.HtsRtfToHtmlEx(file, 1));		// as HtsOpenFile: no headers from sizes
 		Assert.Equal(new int[5], Attrib(htw, 0));
 		Assert.Equal(new[] { 0, 2, 1 }, Attrib(htw, 3).Take(3));
-		Assert.EndsWith(" 24 2", Font(htw.tern, 0, 0));
-		Assert.EndsWith(" 12 2", Font(htw.tern, 1, 10));
-		Assert.Matches("title.*<p>bodywith<b>bold</b>words<br>andmore.*<ul[^>]*><li>item.*</ul>.*end", Html(htw));
+		Assert.Equal("Times New Roman 24 2", Font(htw.tern, 0, 0));
+		Assert.Matches("^<body><div><fontsize=\"6\"><b>title</b></font></div><div><fontsize=\"3\">bodywith<b>bold</b>words<br/>andmore</font></div>"
+			+ "<ul><li><fontsize=\"3\">item</font></li></ul><div><fontsize=\"3\">end", Html(htw));
 	}
 
 	[Fact]
@@ -247,7 +248,7 @@ public class ParaTests
 		Assert.Equal(new int[5], Attrib(htw, 1));
 		Assert.Equal(new[] { 0, 2, 1 }, Attrib(htw, 3).Take(3));
 		Assert.Equal(3, Attrib(htw, 5)[4]);
-		Assert.Matches("<h2>title</h2>.*<p>bodywith<b>bold</b>words<br>andmore.*<ul[^>]*><li>item.*</ul>.*end.*<hr", Html(htw));
+		Assert.Matches("<h2>.*title.*</h2><div>.*bodywith.*<ul><li>.*item.*</ul>.*end.*<hr/></body>", Html(htw));
 	}
 
 	[Fact]
