@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
 using System.Windows.Forms;
@@ -82,7 +83,7 @@ namespace CalvoTia.TE
 		internal class TerCell
 		{
 			internal TerRow row;
-			internal int width, PctWidth, RowSpan = 1, ColSpan = 1, flags, padding;
+			internal int width, PctWidth, ActWidth, RowSpan = 1, ColSpan = 1, flags, padding;	// width: twips, or a percentage when negative; ActWidth: twips after TerAdjustHtmlTable
 			internal int[] border = new int[4];		// left, right, top, bottom
 			internal Color[] BorderColor = { Color.Black, Color.Black, Color.Black, Color.Black };
 			internal Color BkColor = Color.White;
@@ -139,7 +140,7 @@ namespace CalvoTia.TE
 
 		internal TextControl.StrTerField state;		// cursor, selection and settings
 		internal int InputFont = -1, InputLine = -1, InputCol = -1;	// TerSetEffectiveFont
-		internal int NextFontAux1Id, NextParaAux1Id, ReplaceId;
+		internal int NextFontAux1Id, NextParaAux1Id, ReplaceId = -1;
 		internal int flags1, flags3, flags5, DefTabWidth = 720, TopLine, BkPictId, BkPictType, command;
 		internal bool ReadOnly, RichText = true;
 		internal Color DefTextColor = Color.Black, PageBkColor = Color.White;
@@ -175,7 +176,8 @@ namespace CalvoTia.TE
 			cells.Add(null); lists.Add(null); listOrs.Add(null); bullets.Add(null);
 			state.CurLine = state.CurCol = state.HilightType = 0;
 			InputFont = -1;
-			NextFontAux1Id = NextParaAux1Id = ReplaceId = 0;
+			NextFontAux1Id = NextParaAux1Id = 0;
+			ReplaceId = -1;
 			BkPictId = TopLine = 0;
 			BackgroundImage = null;
 		}
@@ -312,22 +314,17 @@ namespace CalvoTia.TE
 
 		internal static bool True(int x) { return x != 0; }
 
-		// Inserts text with one font at a position; returns the position after it.
+		// Inserts text with one font at a position and moves the position past it.
 		internal void InsertAt(ref int line, ref int col, string text, int font)
 		{
 			text = text.Replace("\r\n", "\u0015").Replace('\r', ParaChar).Replace('\n', ParaChar);
-			TerLine l = lines[line];
-			l.text.Insert(col, text);
-			for (int k = 0; k < text.Length; k++) l.font.Insert(col + k, font);
-			col += text.Length;
-			int first = line;
+			int abs = col + text.Length;
+			for (int i = 0; i < line; i++) abs += lines[i].text.Length;
+			lines[line].text.Insert(col, text);
+			lines[line].font.InsertRange(col, Enumerable.Repeat(font, text.Length));
 			FixLine(line);
-			// find the line and column of the position after the text
-			while (line < lines.Count - 1 && col > lines[line].text.Length - (line == first ? 0 : 0) && col >= lines[line].text.Length)
-			{
-				col -= lines[line].text.Length;
-				line++;
-			}
+			for (line = 0; line < lines.Count - 1 && abs >= lines[line].text.Length; line++) abs -= lines[line].text.Length;
+			col = Math.Min(abs, lines[line].text.Length);
 			state.modified = true;
 		}
 
@@ -660,9 +657,11 @@ namespace CalvoTia.TE
 		public int TerCreateFont3(int id, bool reuse, string TypeFace, int PointSize, int style, Color TextColor, Color TextBkColor,
 			int FieldId, int AuxId, int flags, int offset, int expand, int CharSet)
 		{
+			// an empty colour is the default one
 			TerFont f = new TerFont
 			{
-				TypeFace = TypeFace ?? fonts[0].TypeFace, PointSize = PointSize, style = style, TextColor = TextColor, TextBkColor = TextBkColor,
+				TypeFace = TypeFace ?? fonts[0].TypeFace, PointSize = PointSize, style = style,
+				TextColor = TextColor.IsEmpty ? Color.Black : TextColor, TextBkColor = TextBkColor.IsEmpty ? Color.White : TextBkColor,
 				FieldId = FieldId, AuxId = AuxId, Aux1Id = NextFontAux1Id, flags = flags, offset = offset, expand = expand, CharSet = CharSet
 			};
 			NextFontAux1Id = 0;
@@ -1079,12 +1078,14 @@ namespace CalvoTia.TE
 					int used = 0, free = 0;
 					foreach (int c in r.cells)
 					{
-						if (cells[c].PctWidth > 0) cells[c].width = total * cells[c].PctWidth / 100;
-						if (cells[c].width > 0) used += cells[c].width;
+						TerCell x = cells[c];
+						int pct = x.PctWidth > 0 ? x.PctWidth : (x.width < 0 ? -x.width : 0);
+						x.ActWidth = pct > 0 ? total * pct / 100 : x.width;
+						if (x.ActWidth > 0) used += x.ActWidth;
 						else free++;
 					}
 					foreach (int c in r.cells)
-						if (cells[c].width <= 0) cells[c].width = Math.Max(0, total - used) / free;
+						if (cells[c].ActWidth <= 0) cells[c].ActWidth = Math.Max(0, total - used) / free;
 				}
 			}
 			return true;
@@ -1131,7 +1132,7 @@ namespace CalvoTia.TE
 				if (BkPictId == ReplaceId) TerSetBkPictId(id, BkPictType, false);
 				state.modified = true;
 			}
-			ReplaceId = 0;
+			ReplaceId = -1;
 			if (insert) TerInsertObjectId(id, false);
 			return id;
 		}
@@ -1459,8 +1460,8 @@ namespace CalvoTia.TE
 			int style = (f.Underline ? 1 : 0) | (f.Bold ? 2 : 0) | (f.Italic ? 4 : 0) | (f.Strikeout ? 8 : 0);
 			if (rtb.SelectionCharOffset > 0) style |= 16;
 			else if (rtb.SelectionCharOffset < 0) style |= 32;
-			Color fg = rtb.SelectionColor.IsEmpty ? Color.Black : rtb.SelectionColor;
-			return TerCreateFont3(-1, true, f.Name, (int)Math.Round(f.SizeInPoints), style, fg, Color.White, 0, 0, 0, 0, 0, 1);
+			Color fg = Color.FromArgb(255, rtb.SelectionColor);
+			return TerCreateFont3(-1, true, f.OriginalFontName ?? f.Name, (int)Math.Round(f.SizeInPoints), style, fg, Color.White, 0, 0, 0, 0, 0, 1);
 		}
 
 		internal int RtfPara(RichTextBox rtb)
