@@ -314,10 +314,15 @@ namespace CalvoTia.TE
 
 		internal static bool True(int x) { return x != 0; }
 
+		internal static string NormalBreaks(string text)
+		{
+			return text.Replace("\r\n", "\u0015").Replace('\r', ParaChar).Replace('\n', ParaChar);
+		}
+
 		// Inserts text with one font at a position and moves the position past it.
 		internal void InsertAt(ref int line, ref int col, string text, int font)
 		{
-			text = text.Replace("\r\n", "\u0015").Replace('\r', ParaChar).Replace('\n', ParaChar);
+			text = NormalBreaks(text);
 			int abs = col + text.Length;
 			for (int i = 0; i < line; i++) abs += lines[i].text.Length;
 			lines[line].text.Insert(col, text);
@@ -350,7 +355,7 @@ namespace CalvoTia.TE
 			set
 			{
 				ClearDocument();
-				if (value != null && value.Length > 0) TerAppendTextEx(value, 0, 0, 0, -1, false);
+				if (value != null && value.Length > 0) TerAppendTextEx(NormalBreaks(value), 0, 0, 0, -1, false);
 				state.modified = false;
 				Invalidate();
 			}
@@ -399,9 +404,7 @@ namespace CalvoTia.TE
 
 		public bool SetTerFields(TextControl.StrTerField f)
 		{
-			Rectangle r = state.TerWinRect;
 			state = f;
-			state.TerWinRect = r;
 			state.font = null;
 			ClampCursor();
 			return true;
@@ -1361,7 +1364,7 @@ namespace CalvoTia.TE
 			{
 				TerFont f = fonts[TerGetEffectiveFont()].Copy();
 				if (True(f.style & PictStyle)) f = fonts[0].Copy();
-				f.style |= LinkStyleBit | state.LinkStyle;
+				f.style |= LinkStyleBit | (state.LinkStyle & ~PictStyle);	// bit 128 of the link style is no font style
 				f.TextColor = state.LinkColor;
 				f.FieldId = HlinkField;
 				f.FieldCode = code ?? "";
