@@ -1229,16 +1229,10 @@ namespace CalvoTia.TE
 		public bool TerSavePict(int pict, string file, ImageFormat format)
 		{
 			if (!IsObject(pict) || fonts[pict].pict == null) return false;
+			if (!ImageCodecInfo.GetImageEncoders().Any(c => c.FormatID == format.Guid)) format = ImageFormat.Png;
 			try
 			{
-				try
-				{
-					fonts[pict].pict.Save(file, format);
-				}
-				catch (Exception)
-				{
-					fonts[pict].pict.Save(file, ImageFormat.Png);
-				}
+				fonts[pict].pict.Save(file, format);
 				return true;
 			}
 			catch (Exception)
