@@ -1318,12 +1318,29 @@ namespace CalvoTia.TE
 			return true;
 		}
 
+		// The link code at a position: a field's code, or for a picture with an image map the
+		// href and target of the map's rectangle under the mouse; null when there is none.
+		internal string LinkCode(int line, int col)
+		{
+			if (!ValidLine(line) || col < 0 || col >= lines[line].font.Count) return null;
+			int f = lines[line].font[col];
+			if (IsLink(f)) return fonts[f].FieldCode;
+			TerMapRect r = IsObject(f) ? MapRect(fonts[f].MapId, -1) : null;
+			if (r == null) return null;
+			return "href=\"" + r.href + "\"" + (r.target.Length > 0 ? " target=\"" + r.target + "\"" : "");
+		}
+
 		public bool TerGetHypertextEx(out string text, out string code, bool select)
 		{
-			text = code = "";
+			text = "";
 			int bl, bc, el, ec;
-			if (!LinkRun(state.CurLine, state.CurCol, out bl, out bc, out el, out ec)) return false;
-			code = fonts[lines[state.CurLine].font[state.CurCol]].FieldCode;
+			code = LinkCode(state.CurLine, state.CurCol);
+			if (code == null)
+			{
+				code = "";
+				return false;
+			}
+			LinkRun(state.CurLine, state.CurCol, out bl, out bc, out el, out ec);
 			StringBuilder s = new StringBuilder();
 			for (int l = bl; l <= el; l++)
 				s.Append(lines[l].text.ToString(l == bl ? bc : 0, (l == el ? ec + 1 : lines[l].text.Length) - (l == bl ? bc : 0)));
@@ -1406,13 +1423,13 @@ namespace CalvoTia.TE
 			base.OnMouseDown(e);
 		}
 
-		// A click with the cursor on link text raises Hypertext with the link's code.
+		// A click with the cursor on link text or an image map raises Hypertext with the link's code.
 		protected override void OnClick(EventArgs e)
 		{
 			base.OnClick(e);
-			int f = FontAt(state.CurLine, state.CurCol);
-			if (Hypertext == null || state.CurCol >= lines[state.CurLine].font.Count || !IsLink(f)) return;
-			TextControl.StrHyperlink link = new TextControl.StrHyperlink { code = fonts[f].FieldCode };
+			string code = LinkCode(state.CurLine, state.CurCol);
+			if (Hypertext == null || code == null) return;
+			TextControl.StrHyperlink link = new TextControl.StrHyperlink { code = code };
 			Hypertext(this, ref link);
 		}
 
