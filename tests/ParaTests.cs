@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -54,6 +55,14 @@ public class ParaTests
 		return tern.TerGetBulletInfo2(0, line, out IsBullet, out NumType, out level, out skip, out skip, out skip);
 	}
 
+	// a call that reads the document's HTML back in, closing the trial notice if this read shows it
+	static bool Rereads(Func<bool> call)
+	{
+		bool rc = false;
+		TestUtil.Answering(() => rc = call(), TestUtil.TrialOnly);
+		return rc;
+	}
+
 	static string Font(Tern tern, int line, int col)
 	{
 		string text, face;
@@ -99,7 +108,8 @@ public class ParaTests
 			Assert.Equal(0, Para(htw.tern, line)[0]);
 		}
 		Assert.Equal(4, Attrib(htw, 4)[0]);
-		Assert.Matches("^(?!.*<(h3|ul|li|blockquote)).*a.*b.*c.*<h4>d", Html(htw));
+		Assert.Matches("^<body><p>a</p>.*b.*<p>c</p><h4>d</h4></body>", Html(htw));
+		Assert.DoesNotMatch("<(h3|ul|li|blockquote)", Html(htw));
 	}
 
 	[Fact]
@@ -117,7 +127,7 @@ public class ParaTests
 		Assert.Equal(new[] { 900, -300 }, new[] { Para(htw.tern, 1)[0], Para(htw.tern, 1)[1] });
 		Assert.Equal(new int[5], Attrib(htw, 2));
 		Assert.False(htw.HtsSetList(1, 8, 0, true));
-		Assert.Matches("<ol[^>]*>.*<li>a.*<li>b.*</ol>.*c", Html(htw));
+		Assert.Matches("<oltype=\"i\"><oltype=\"i\"><li>a</li><li>b</li></ol></ol><p>c</p>", Html(htw));
 	}
 
 	[Fact]
@@ -131,7 +141,7 @@ public class ParaTests
 		int NumType, level;
 		Assert.NotEqual(0, Bullet(htw.tern, 0, out NumType, out level));
 		Assert.Equal(new[] { 23, 2, 1200 }, new[] { NumType, level, Para(htw.tern, 0)[0] });
-		Assert.Matches("<ul[^>]*>.*<li>a", Html(htw));
+		Assert.Matches("<ul><ul><ul><li>a</li></ul></ul></ul>", Html(htw));
 	}
 
 	[Fact]
@@ -169,7 +179,7 @@ public class ParaTests
 		Assert.Equal("Times New Roman 10 4", Font(htw.tern, 1, 0));
 		Assert.Equal("Courier New 10 0", Font(htw.tern, 2, 0));
 		Assert.Equal(16, Para(htw.tern, 2)[3]);
-		Assert.Matches("<blockquote>q</blockquote>.*<address>a</address>.*<pre>p", Html(htw));
+		Assert.Matches("<blockquote>q</blockquote><address>.*a.*</address><pre>p</pre>", Html(htw));
 	}
 
 	[Fact]
@@ -195,6 +205,7 @@ public class ParaTests
 		TextControl.StrTerField f;
 		htw.tern.GetTerFields(out f);
 		Assert.Equal(0, f.HilightType);
+		Assert.Matches("<formmethod=\"get\"><p>a</p><p>b</p></form><p>c</p>", Html(htw));
 		for (int line = 0; line < 3; line++)
 		{
 			Assert.Equal(line < 2 ? 1 << 12 : 0, Attrib(htw, line)[3]);
@@ -228,7 +239,7 @@ public class ParaTests
 		string file;
 		HyperTextWindow htw = RtfDoc(out file);
 		Assert.Equal(new[] { 8, 720, -360 }, new[] { Para(htw.tern, 3)[6] & 8, Para(htw.tern, 3)[0], Para(htw.tern, 3)[1] });
-		Assert.True(htw.HtsRtfToHtmlEx(file, 1));		// as HtsOpenFile: no headers from sizes
+		Assert.True(Rereads(() => htw.HtsRtfToHtmlEx(file, 1)));		// as HtsOpenFile: no headers from sizes
 		Assert.Equal(new int[5], Attrib(htw, 0));
 		Assert.Equal(new[] { 0, 2, 1 }, Attrib(htw, 3).Take(3));
 		Assert.Equal("Times New Roman 24 2", Font(htw.tern, 0, 0));
@@ -243,7 +254,7 @@ public class ParaTests
 		HyperTextWindow htw = RtfDoc(out file);
 		int rule = htw.tern.TerCreateParaId(-1, true, 0, 0, 0, 0, 0, 0, 0, 0, 120, 0, -20, 528);	// a thin rule's paragraph
 		Assert.True(htw.tern.TerAppendTextEx("\u0015", 0, rule, 0, -1, false));
-		Assert.True(htw.HtsRtfToHtml(file));
+		Assert.True(Rereads(() => htw.HtsRtfToHtml(file)));
 		Assert.Equal(new[] { 2, 0, 0 }, Attrib(htw, 0).Take(3));	// 24 points over a 12 point body
 		Assert.Equal(new int[5], Attrib(htw, 1));
 		Assert.Equal(new[] { 0, 2, 1 }, Attrib(htw, 3).Take(3));
@@ -259,7 +270,7 @@ public class ParaTests
 		{
 			Assert.True(htw.HtsSetFont(0, "Arial", 12, 0, Color.Black, Color.White, false));
 			Assert.True(HyperTextWindow.HtsSetFontSizeTbl(9, 11, 13, 15, 20, 28, 40));
-			Assert.True(htw.HtsReformat());
+			Assert.True(Rereads(htw.HtsReformat));
 			Assert.Equal("Arial 12 0", Font(htw.tern, 0, 0));
 			Assert.Equal("Arial 20 0", Font(htw.tern, 0, 5));
 		}
