@@ -97,8 +97,8 @@ public class ParaTests
 	[Fact]
 	public void ParaNormalClearsHeaderListAndBlockquoteOfTheSelection()
 	{
-		HyperTextWindow htw = Doc("<h3>a</h3><ul><li>b</li></ul><blockquote>c</blockquote><h4>d</h4>");
-		Select(htw.tern, 0, 3);			// line 2 is the empty paragraph after the list
+		HyperTextWindow htw = Doc("<h3>a</h3><ul><li>b</li></ul><blockquote>c</blockquote><hr><h4>d</h4>");
+		Select(htw.tern, 0, 4);			// line 2 is the empty paragraph after the list, 4 the rule
 		Assert.True(htw.HtsParaNormal(true));
 		int NumType, level;
 		for (int line = 0; line < 4; line++)
@@ -107,8 +107,9 @@ public class ParaTests
 			Assert.Equal(0, Bullet(htw.tern, line, out NumType, out level));
 			Assert.Equal(0, Para(htw.tern, line)[0]);
 		}
-		Assert.Equal(4, Attrib(htw, 4)[0]);
-		Assert.Matches("^<body><p>a</p>.*b.*<p>c</p><h4>d</h4></body>", Html(htw));
+		Assert.Equal(3, Attrib(htw, 4)[4]);		// the rule stays one
+		Assert.Equal(4, Attrib(htw, 5)[0]);
+		Assert.Matches("^<body><p>a</p>.*b.*<p>c</p><hr/><h4>d</h4></body>", Html(htw));
 		Assert.DoesNotMatch("<(h3|ul|li|blockquote)", Html(htw));
 	}
 
