@@ -2459,10 +2459,10 @@ namespace CalvoTia.HT
 			
 			fld.type = type;
 			fld.name = name;
-			if ( True( value ) )
+			if ( True( value ) && value.Length > 0 )
 				fld.pData = value ;
 			else
-				fld.pData = "" ;
+				fld.pData = null ;		// no value: buttons show their default caption
 			fld.iData = IsChecked ? 1 : 0 ;
 			
 			// Display field
@@ -2638,6 +2638,8 @@ namespace CalvoTia.HT
 					return false;
 			}
 			
+			if ( FormId >= Owner.TotalForms )
+				return false;
 			Owner.InField[idx].FormId = FormId;
 			
 			return true ;
@@ -2683,6 +2685,8 @@ namespace CalvoTia.HT
 				id = Owner.TotalForms;
 				Owner.TotalForms++;
 			}
+			else if ( id < 0 || id >= Owner.TotalForms )
+				return -1;
 				
 			// Update values
 			Owner.form[id].method = method ;
