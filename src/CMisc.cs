@@ -771,10 +771,10 @@ namespace CalvoTia.HT
 			HtmlEngine.DownloadDir = path;
 
 			int len = path.Length;
-			// A separator is added unless the path is empty or already ends in '\' or ':', e.g.
+			// A separator is added unless the path is empty or already ends in a separator or ':', e.g.
 			// "c:\temp" becomes "c:\temp\".
-			if (len > 0 && path[len-1] != '\\' && path[len-1] != ':')
-				HtmlEngine.DownloadDir += "\\";
+			if (len > 0 && path[len-1] != '\\' && path[len-1] != ':' && path[len-1] != '/')
+				HtmlEngine.DownloadDir += Path.DirectorySeparatorChar;
 			return true;
 		}
 		
@@ -1073,7 +1073,7 @@ namespace CalvoTia.HT
 			// "c:y.htm" gives "c".
 			for (k = path.Length-1; k >= 0; --k)
 			{
-				if (path[k] == '\\' || path[k] == ':')
+				if (path[k] == '\\' || path[k] == ':' || path[k] == '/')
 					break;
 			}
 			if (k >= 0)

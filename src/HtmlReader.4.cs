@@ -937,14 +937,15 @@ namespace CalvoTia.HT
         {
             int tableLvl = 0;
 
-            // Outside a table slot 0 is used; nested levels above 19 share slot 19.
+            // Outside a table slot 0 is used; levels past the last slot (tables nested too deep
+            // to be built) share the last one, so their text stays in its cell.
             if (html.InTable)
             {
                 tableLvl = html.TableLevel;
                 /* Make sure there is such a thing as a Nested Table */
-                if (tableLvl >= 19)
+                if (tableLvl >= HtmlEngine.MAX_TABLE_LEVELS)
                 {
-                    tableLvl = 19;
+                    tableLvl = HtmlEngine.MAX_TABLE_LEVELS - 1;
                 }
             }
             return html.table[tableLvl];

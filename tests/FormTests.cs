@@ -32,6 +32,15 @@ public class FormTests
 		return (T)htw.tern.Controls[i];
 	}
 
+	/// <summary>A small picture file in the tests' temporary folder.</summary>
+	internal static string Png(string name)
+	{
+		string png = Path.Combine(Path.GetTempPath(), "hts-tests", name);
+		Directory.CreateDirectory(Path.GetDirectoryName(png));
+		using (Bitmap bmp = new Bitmap(20, 10)) bmp.Save(png, ImageFormat.Png);
+		return png;
+	}
+
 	static int Objects(HyperTextWindow htw)
 	{
 		return TestUtil.Text(htw).Count(c => c == (char)0x18);
@@ -180,9 +189,7 @@ public class FormTests
 	[Fact]
 	public void InputImageSendsItsFormWithTheClickPosition()
 	{
-		string png = Path.Combine(Path.GetTempPath(), "hts-tests", "in.png");
-		Directory.CreateDirectory(Path.GetDirectoryName(png));
-		using (Bitmap bmp = new Bitmap(20, 10)) bmp.Save(png, ImageFormat.Png);
+		string png = Png("in.png");
 		ClickTern tern = new ClickTern();
 		HyperTextWindow htw = FormWindow(tern);
 		htw.HtsInsertTextField("t", 0, 5, 0, 1, "", false);
