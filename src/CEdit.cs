@@ -1384,6 +1384,8 @@ namespace CalvoTia.HT
 				}
 
 				tern.TerPictLinkName( img, false, ref lpPict ) ;
+				if ( IsMap )
+					tern.TerSetPictInfo( img, 16384, 0, 1 ) ;
 				break ;
 			}
 
@@ -1493,7 +1495,7 @@ namespace CalvoTia.HT
 			// code string.
 			if ( CurMap > 0 )
 			{
-				tern.TerSetMapRectInfo( CurMap, -1, FullName, FullHref, FullTarget );
+				prompted = tern.TerSetMapRectInfo( CurMap, -1, FullName, FullHref, FullTarget );
 			}
 			else
 			{

@@ -295,13 +295,12 @@ namespace CalvoTia.HT
 
 			// Relative sizes shift the slot's point size by the table difference between the
 			// requested size and BaseFontSize. For example, a size code of 5 with BaseFontSize 3
-			// adds FontSize[5] - FontSize[3]. Codes above 7 are clamped to 7 and codes below 1 to
+			// adds FontSize[4] - FontSize[2]. Codes above 7 are clamped to 7 and codes below 1 to
 			// 1. Absolute sizes, and fonts outside slots 1 to 7, take the table value directly.
 			if (absolute_size || (font < 1) || (font > 7))
 				return HtmlEngine.FontSize[size-1];
 
-			// Here the table is indexed by size itself, but the absolute branch above uses size-1.
-			return PointSize + HtmlEngine.FontSize[size] - HtmlEngine.FontSize[e.BaseFontSize];
+			return PointSize + HtmlEngine.FontSize[size-1] - HtmlEngine.FontSize[e.BaseFontSize-1];
 		}
 	
 		//-----------------------------------------------------------------
@@ -502,6 +501,8 @@ namespace CalvoTia.HT
 			if (!tern.GetTerFields(out TerFields))
 				return false;
 
+			TerFields.LinkStyle = style | 16384;
+			TerFields.LinkColor = TextColor;
 			tern.SetTerFields(TerFields);
 
 			tern.DeselectTerText(true);

@@ -753,7 +753,7 @@ namespace CalvoTia.TE
 			return true;
 		}
 
-		// The next picture created takes the place of this font id in the text.
+		// The next picture file read replaces the picture of this id, under the same id.
 		public bool TerSetFontId(int id)
 		{
 			if (!ValidFont(id)) return false;
@@ -1114,21 +1114,20 @@ namespace CalvoTia.TE
 			}
 			catch (Exception)
 			{
+				ReplaceId = 0;
 				return 0;
 			}
-			int id = NewObject();
+			// a picture named by TerSetFontId is replaced under its own id
+			int id = IsObject(ReplaceId) ? ReplaceId : NewObject();
 			TerFont f = fonts[id];
 			f.pict = img;
 			f.size = img.Size;
 			f.LinkName = file;
 			f.PictAlign = align;
 			f.embed = embed;
-			if (ValidFont(ReplaceId) && ReplaceId != id)
+			if (id == ReplaceId)
 			{
-				foreach (TerLine l in lines)
-					for (int k = 0; k < l.font.Count; k++)
-						if (l.font[k] == ReplaceId) l.font[k] = id;
-				if (BkPictId == ReplaceId) TerSetBkPictId(id, BkPictType, false);
+				if (BkPictId == id) BackgroundImage = img;
 				state.modified = true;
 			}
 			ReplaceId = 0;
@@ -1360,7 +1359,7 @@ namespace CalvoTia.TE
 			{
 				TerFont f = fonts[TerGetEffectiveFont()].Copy();
 				if (True(f.style & PictStyle)) f = fonts[0].Copy();
-				f.style |= LinkStyleBit | state.LinkStyle;
+				f.style |= LinkStyleBit | (state.LinkStyle & ~PictStyle);	// 128 of the link style is no picture
 				f.TextColor = state.LinkColor;
 				f.FieldId = HlinkField;
 				f.FieldCode = code ?? "";
