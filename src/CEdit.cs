@@ -678,7 +678,7 @@ namespace CalvoTia.HT
 				// font, whatever the column range.
 				for ( i = FirstChar ; i < EndChar || DirectChange ; i++ )
 				{
-					if ( ids[i] != id || i == FirstChar || DirectChange )
+					if ( DirectChange || ids[i] != id || i == FirstChar )
 					{
 						if ( DirectChange )
 							OldFont = tern.TerGetEffectiveFont() ;

@@ -486,6 +486,7 @@ namespace CalvoTia.HT
 
 				tern.TerGetFontFieldCode(i, out field_code);				// save original font_code
 				field_id = tern.TerGetFontFieldId(i);
+				tern.TerSetNextFontAux1Id(tern.TerGetFontAux1Id(i));
 				// Every link-tagged font (tag 20 to 39) is recreated with the new style plus the
 				// link bit 16384 and the new colour. Its size, face and background are kept.
 				font_id = tern.TerCreateFont3(i, false, typeface, point_size,

@@ -91,7 +91,7 @@ public class CharTests
 	//*************************** fonts ****************************
 
 	[Fact]
-	public void FontSizeGoesOnTheSelectionOrTheNextTyping()
+	public void FontSizeGoesOnTheSelectionLinksIncluded()
 	{
 		HyperTextWindow htw = Open("<p>hello <a href=\"a.htm\">link</a> world</p>");
 		string world = Look(htw, 0, 12);
@@ -105,15 +105,18 @@ public class CharTests
 		Assert.Equal("a.htm||", LinkData(htw));
 		Assert.Equal(5, htw.HtsGetFontSize(out relative));
 		Assert.False(relative);
+	}
 
-		// relative, no selection: the font of what is typed next
-		htw.tern.SetTerCursorPos(0, 16, false);
+	[Fact]
+	public void FontSizeWithNoSelectionGoesOnTheNextTyping()
+	{
+		HyperTextWindow htw = TestUtil.NewWindow();
 		Assert.True(htw.HtsSetFontSize(-2, true, true));
+		bool relative;
 		Assert.Equal(1, htw.HtsGetFontSize(out relative));
 		Assert.True(relative);
-		htw.tern.TerInsertText("!", -1, -1, false);
-		Assert.Equal("Times New Roman 8 0", Look(htw, 0, 16));
-		Assert.Equal(world, Look(htw, 0, 15));
+		htw.tern.TerInsertText("ab", -1, -1, false);
+		Assert.Equal("Times New Roman 8 0", Look(htw, 0, 1));
 	}
 
 	[Fact]
@@ -201,16 +204,20 @@ public class CharTests
 	public void SetLinkInfoRestylesLinksOldAndNew()
 	{
 		HyperTextWindow htw = Open("<p>plain <a href=\"a.htm\">link</a> </p>");
+		Select(htw, 0, 6, 10);
+		htw.HtsSetFontSize(5, false, true);
 		Assert.True(htw.HtsSetLinkInfo(TextControl.STYLE_BOLD, Color.Red));
-		Assert.Equal("Times New Roman 10 16386", Look(htw, 0, 6));
+		Assert.Equal("Times New Roman 17 16386", Look(htw, 0, 6));
 		Assert.Equal(Color.Red.ToArgb(), Colour(htw, 0, 6).ToArgb());
 		Assert.Equal("Times New Roman 10 0", Look(htw, 0, 0));
 		htw.tern.SetTerCursorPos(0, 7, false);
 		Assert.Equal("a.htm||", LinkData(htw));
+		bool relative;
+		Assert.Equal(5, htw.HtsGetFontSize(out relative));
 		htw.tern.SetTerCursorPos(0, 11, false);
 		Assert.True(htw.HtsInsertLink("new", null, "b.htm", null, false, true));
-		Assert.Equal(Color.Red.ToArgb(), Colour(htw, 0, 11).ToArgb());
 		Assert.Equal("Times New Roman 10 16386", Look(htw, 0, 11));
+		Assert.Equal(Color.Red.ToArgb(), Colour(htw, 0, 11).ToArgb());
 	}
 
 	//*************************** links ****************************
