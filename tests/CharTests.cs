@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Net;
-using System.Threading;
 using CalvoTia.HT;
 using CalvoTia.TE;
 using Xunit;
@@ -65,9 +64,14 @@ public class CharTests
 		return fg;
 	}
 
+	static string Dir()
+	{
+		return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "hts-chars")).FullName;
+	}
+
 	static string Pict(int width, int height, string ext)
 	{
-		string path = Path.Combine(Path.GetDirectoryName(TestUtil.TempFile("x", "")), "chars-" + width + "x" + height + ext);
+		string path = Path.Combine(Dir(), width + "x" + height + ext);
 		using (Bitmap bmp = new Bitmap(width, height))
 			bmp.Save(path, ext == ".bmp" ? ImageFormat.Bmp : ImageFormat.Png);
 		return path;
@@ -412,8 +416,8 @@ public class CharTests
 	public void PictFileBaseNamesDownloadedPictures()
 	{
 		string saved = HtmlEngine.DefBasePictFile;
-		string dir = Path.Combine(Path.GetTempPath(), "hts-chars-base");
-		Directory.CreateDirectory(dir);
+		string got = Path.Combine(Dir(), "pic_tmp.png");
+		File.Delete(got);
 		byte[] png = File.ReadAllBytes(Pict(6, 6, ".png"));
 		System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
 		free.Start();
@@ -422,24 +426,21 @@ public class CharTests
 		HttpListener server = new HttpListener();
 		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
 		server.Start();
-		Thread serve = new Thread(() =>
+		server.GetContextAsync().ContinueWith(t =>
 		{
-			HttpListenerContext c = server.GetContext();
-			c.Response.OutputStream.Write(png, 0, png.Length);
-			c.Response.Close();
-		});
-		serve.Start();
+			t.Result.Response.OutputStream.Write(png, 0, png.Length);
+			t.Result.Response.Close();
+		}, System.Threading.Tasks.TaskContinuationOptions.OnlyOnRanToCompletion);
 		try
 		{
-			Assert.True(HyperTextWindow.HtsSetPictFileBase(Path.Combine(dir, "pic_")));
+			Assert.True(HyperTextWindow.HtsSetPictFileBase(Path.Combine(Dir(), "pic_")));
 			HyperTextWindow htw = Open("<p><img src=\"http://127.0.0.1:" + port + "/p.png\"></p>");
-			Assert.True(File.Exists(Path.Combine(dir, "pic_tmp.png")));
+			Assert.True(File.Exists(got));
 			Assert.Equal(new Size(6, 6), PictSize(htw, FontAt(htw, 0, 0)));
 		}
 		finally
 		{
 			HtmlEngine.DefBasePictFile = saved;
-			serve.Join(5000);
 			server.Close();
 		}
 	}
