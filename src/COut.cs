@@ -738,10 +738,10 @@ namespace CalvoTia.HT
 					WriteObject(ids[i]);
 					continue;
 				}
-				// other marks than a line or page break write nothing
-				if (ch < ' ' && ch != CH_BREAK && ch != 14 && ch != 12 && ch != CH_SECT)
+				// other marks than a line or page break, or the one that keeps an empty anchor, write nothing
+				if (ch < ' ' && ch != CH_BREAK && ch != 14 && ch != CH_SECT && ch != 0x1C)
 					continue;
-				SetCharTags(CharTags(ids[i], false));
+				SetCharTags(CharTags(ids[i], ch == 0x1C));
 				if (ch == CH_BREAK)
 				{
 					if (hout.InPreformat)
@@ -753,13 +753,9 @@ namespace CalvoTia.HT
 						NewLine();
 					}
 				}
-				else if (ch == 12 || ch == CH_SECT)
-				{
-					// the character that keeps an empty anchor is no page break
-					if (CharTag[CTAG_LINK] == null)
-						Out("<br" + (False(e.HtsFlags & HFLAG_NO_STYLE) ? Attr("style", "page-break-before:always") : "") + TagEnd);
-				}
-				else
+				else if (ch == CH_SECT)
+					Out("<br" + (False(e.HtsFlags & HFLAG_NO_STYLE) ? Attr("style", "page-break-before:always") : "") + TagEnd);
+				else if (ch != 0x1C)
 					OutChar(ch);
 			}
 		}
@@ -786,6 +782,8 @@ namespace CalvoTia.HT
 				return tags;
 			tern.GetFontInfo(font, out str, out size, out style);
 			tern.TerGetTextColor(font, out TextColor, out TextBkColor);
+			// the reader's groups start with no text colour (Color.Empty), which stands for black
+			TextColor = Color.FromArgb(255, TextColor);
 			tern.TerGetPictInfo(font, out SkipInt, out SkipRectangle, out SkipInt, out slot);
 			// fonts made for links and anchors carry their slot plus 20 or 40
 			slot = slot >= 0 && slot < 60 ? slot % 20 : FONT_TEXT;
