@@ -35,6 +35,7 @@ namespace CalvoTia.HT
 		internal string OutName;			// the file written last
 		internal int TotalLines;
 		internal string[] CharTag = new string[CTAG_COUNT];	// the open character tags
+		internal string[] FontTags;			// the tags of the text font hout.TagFontId
 		internal string ParaEnd;			// closes the open paragraph tag
 		internal string[] ItemEnd = new string[MAX_LIST_LEVELS];	// closes the open item of each list level
 		internal bool AtParaEnd;			// the reader stands at a paragraph end, where a line end reads as nothing
@@ -123,6 +124,7 @@ namespace CalvoTia.HT
 			}
 			hout = new HtmlEngine.ClsHtmlOut();
 			hout.output = output;
+			hout.TagFontId = -1;
 			if (output == HTML_FILE)
 			{
 				// The reader takes each byte as a character, so the file holds one byte per character.
@@ -139,6 +141,8 @@ namespace CalvoTia.HT
 			OutText = new StringBuilder();
 			Array.Clear(CharTag, 0, CTAG_COUNT);
 			Array.Clear(ItemEnd, 0, MAX_LIST_LEVELS);
+			Array.Clear(e.CellOpen, 0, e.CellOpen.Length);
+			Array.Clear(e.RowOpen, 0, e.RowOpen.Length);
 			SpanCell.Clear();
 			ParaEnd = null;
 			AtParaEnd = true;
@@ -435,6 +439,7 @@ namespace CalvoTia.HT
 			ParaEnd = null;
 			e.ParaOpened = false;
 			hout.InPreformat = false;
+			hout.TagFontId = -1;
 		}
 
 		/// <summary>
@@ -741,7 +746,14 @@ namespace CalvoTia.HT
 				// other marks than a line or page break, or the one that keeps an empty anchor, write nothing
 				if (ch < ' ' && ch != CH_BREAK && ch != 14 && ch != CH_SECT && ch != 0x1C)
 					continue;
-				SetCharTags(CharTags(ids[i], ch == 0x1C));
+				if (ch == 0x1C)
+					SetCharTags(CharTags(ids[i], true));
+				else
+				{
+					// a run of one font needs its tags worked out once
+					if (ids[i] != hout.TagFontId) FontTags = CharTags(hout.TagFontId = ids[i], false);
+					SetCharTags(FontTags);
+				}
 				if (ch == CH_BREAK)
 				{
 					if (hout.InPreformat)
