@@ -356,7 +356,7 @@ namespace CalvoTia.HT
 		/// </summary>
 		internal bool WritePara(string text, int[] ids, int line)
 		{
-			int LeftIndent, RightIndent, AuxId, SpaceBefore, SpaceAfter, SpaceBetween, ParaFlags, CellId, hdr, misc, type, level, len;
+			int LeftIndent, RightIndent, AuxId, SpaceBefore, SpaceAfter, SpaceBetween, ParaFlags, CellId, hdr, MiscType, type, level, len;
 			char last;
 			string tag;
 
@@ -370,7 +370,7 @@ namespace CalvoTia.HT
 				out SkipInt, out SpaceBefore, out SpaceAfter, out SpaceBetween, out ParaFlags);
 			tern.TerGetLineInfo(line, out SkipInt, out SkipInt, out SkipInt, out SkipInt, out CellId, out SkipInt, out SkipInt, out SkipInt);
 			hdr = GetFlagHdr(AuxId);
-			misc = GetFlagMisc(AuxId);
+			MiscType = GetFlagMisc(AuxId);
 			type = GetFlagListType(AuxId);
 			level = GetFlagListLevel(AuxId);
 			if (type > PARA_LIST_DL) type = PARA_LIST_NONE;
@@ -382,28 +382,25 @@ namespace CalvoTia.HT
 			CloseLists(type, level);
 			// An empty paragraph the reader makes itself is not written: the one after a list, and
 			// the mark alone that ends a cell.
-			if (len == 0 && misc != PARA_HR && (ListClosed || last == CH_ENDCELL || text.Length == 0))
+			if (len == 0 && MiscType != PARA_HR && (ListClosed || last == CH_ENDCELL || text.Length == 0))
 				return true;
 
-			ImpliedStyle = TableLevel > 0 && e.OpenCellIsHdr[TableLevel - 1] ? (int)TextControl.FS.BOLD : 0;
-			if (OpenList(type, level, AuxId, line))
-				tag = hdr > 0 || misc == PARA_PRE || misc == PARA_BLOCKQUOTE || misc == PARA_ADDRESS ? "" : null;
-			else
-				tag = "";
-			if (type == PARA_LIST_DL && True(AuxId & PARA_DT)) ImpliedStyle |= (int)TextControl.FS.BOLD;
-
-			if (misc == PARA_HR)
+			ImpliedStyle = (TableLevel > 0 && e.OpenCellIsHdr[TableLevel - 1]) || (type == PARA_LIST_DL && True(AuxId & PARA_DT))
+				? (int)TextControl.FS.BOLD : 0;
+			ParaFont = hdr > 0 ? hdr : MiscType == PARA_BLOCKQUOTE ? FONT_QUOTE : MiscType == PARA_ADDRESS ? FONT_ADDRESS
+				: MiscType == PARA_PRE ? FONT_PRE : type == PARA_LIST_MENU ? FONT_MENU : type == PARA_LIST_DIR ? FONT_DIR : FONT_TEXT;
+			// The first paragraph of a list item needs no tag of its own unless it has a type.
+			if (OpenList(type, level, AuxId, line) && hdr == 0 && MiscType == 0)
+				tag = null;
+			else if (MiscType == PARA_HR)
 				return WriteRule(LeftIndent, RightIndent, SpaceBetween, ParaFlags);
-
-			ParaFont = hdr > 0 ? hdr : misc == PARA_BLOCKQUOTE ? FONT_QUOTE : misc == PARA_ADDRESS ? FONT_ADDRESS
-				: misc == PARA_PRE ? FONT_PRE : type == PARA_LIST_MENU ? FONT_MENU : type == PARA_LIST_DIR ? FONT_DIR : FONT_TEXT;
-			if (tag != null)
+			else
 			{
 				// A plain paragraph without spacing is a div, one with spacing a p.
-				e.DivForPara = hdr == 0 && misc == 0 && type == PARA_LIST_NONE && SpaceBefore == 0 && SpaceAfter == 0
+				e.DivForPara = hdr == 0 && MiscType == 0 && type == PARA_LIST_NONE && SpaceBefore == 0 && SpaceAfter == 0
 					&& False(e.HtsFlags & HFLAG_NO_DIV);
-				tag = hdr > 0 ? "h" + hdr : misc == PARA_PRE ? "pre" : misc == PARA_BLOCKQUOTE ? "blockquote"
-					: misc == PARA_ADDRESS ? "address" : e.DivForPara ? "div" : "p";
+				tag = hdr > 0 ? "h" + hdr : MiscType == PARA_PRE ? "pre" : MiscType == PARA_BLOCKQUOTE ? "blockquote"
+					: MiscType == PARA_ADDRESS ? "address" : e.DivForPara ? "div" : "p";
 				NewLine();
 				Out("<" + tag);
 				if (True(ParaFlags & (int)TextControl.FJ.CENTER)) Out(Attr("align", "center"));
@@ -413,7 +410,7 @@ namespace CalvoTia.HT
 				ParaEnd = "</" + tag + ">";
 				e.ParaOpened = true;
 			}
-			hout.InPreformat = misc == PARA_PRE;
+			hout.InPreformat = MiscType == PARA_PRE;
 			// An empty paragraph holds a line break, which the reader drops when the paragraph ends.
 			if (len == 0)
 			{
@@ -510,26 +507,28 @@ namespace CalvoTia.HT
 			}
 			Array.Reverse(chain, 0, n);
 			for (k = 0; k < TableLevel && k < n && OpenCell[k] == chain[k]; k++);
-			// A form ends with the cell it was opened in, or at a paragraph of its depth outside it.
-			FormEnd = FormOpen >= 0 && (FormLevel > k || (k == n && FormLevel == n && form != FormOpen));
+			// A form ends with the cell around it, or where a paragraph outside it starts anew at
+			// its depth; a table it holds cannot end inside it.
+			FormEnd = FormOpen >= 0 && (FormLevel > k || (FormLevel == k && form != FormOpen
+				&& (k >= n || k >= TableLevel || TableOf(chain[k]) != TableOf(OpenCell[k]))));
 			if (k < TableLevel || k < n || FormEnd)
 			{
 				EndPara();
 				CloseLists(0, 0);
 			}
-			if (FormEnd)
-			{
-				NewLine();
-				Out("</form>");
-				AtParaEnd = true;
-				FormOpen = -1;
-			}
 			for (j = TableLevel - 1; j >= k; j--)
+			{
+				if (FormEnd && j < FormLevel) CloseForm();
 				CloseCell(j, j == k && j < n ? chain[j] : 0);
+			}
+			if (FormEnd) CloseForm();
+			// A form opens around the table its first paragraph begins.
 			for (j = k; j < n; j++)
+			{
+				if (j >= TableLevel && form >= 0 && FormOpen < 0) OpenForm(form);
 				OpenCellAt(j, chain[j]);
-			if (form >= 0 && FormOpen < 0 && e.form != null && form < e.MaxForms)
-				OpenForm(form);
+			}
+			if (form >= 0 && FormOpen < 0) OpenForm(form);
 		}
 
 		internal int TableOf(int cell)
@@ -656,9 +655,12 @@ namespace CalvoTia.HT
 		/// </summary>
 		internal void OpenForm(int form)
 		{
-			HtmlEngine.ClsForm frm = e.form[form];
+			HtmlEngine.ClsForm frm;
 			int i;
 
+			if (e.form == null || form >= e.MaxForms)
+				return;
+			frm = e.form[form];
 			NewLine();
 			Out("<form" + (frm.action != null ? Attr("action", frm.action) : "") + Attr("method", frm.method == METHOD_POST ? "post" : "get")
 				+ (frm.name != null ? Attr("name", frm.name) : "") + ">");
@@ -668,6 +670,16 @@ namespace CalvoTia.HT
 			AtParaEnd = true;
 			FormOpen = form;
 			FormLevel = TableLevel;
+		}
+
+		internal void CloseForm()
+		{
+			if (FormOpen < 0)
+				return;
+			NewLine();
+			Out("</form>");
+			AtParaEnd = true;
+			FormOpen = -1;
 		}
 
 //******************* Lists ******************************
