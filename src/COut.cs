@@ -749,16 +749,11 @@ namespace CalvoTia.HT
 			for (i = 0; i < len; i++)
 			{
 				ch = text[i];
-				if (ch == ObjChar)
-				{
-					SetCharTags(CharTags(ids[i], true));
-					WriteObject(ids[i]);
+				// other marks than a line or page break write nothing
+				if (ch < ' ' && ch != CH_BREAK && ch != 14 && ch != CH_SECT && ch != ObjChar && ch != 0x1C)
 					continue;
-				}
-				// other marks than a line or page break, or the one that keeps an empty anchor, write nothing
-				if (ch < ' ' && ch != CH_BREAK && ch != 14 && ch != CH_SECT && ch != 0x1C)
-					continue;
-				if (ch == 0x1C)
+				// an object, and the mark that keeps an empty anchor, take only their link
+				if (ch == ObjChar || ch == 0x1C)
 					SetCharTags(CharTags(ids[i], true));
 				else
 				{
@@ -766,7 +761,9 @@ namespace CalvoTia.HT
 					if (ids[i] != hout.TagFontId) FontTags = CharTags(hout.TagFontId = ids[i], false);
 					SetCharTags(FontTags);
 				}
-				if (ch == CH_BREAK)
+				if (ch == ObjChar)
+					WriteObject(ids[i]);
+				else if (ch == CH_BREAK)
 				{
 					if (hout.InPreformat)
 						CrLf();
