@@ -21,7 +21,7 @@ public class WriteTests
 		"<hr>" +
 		"<p>caf&eacute; &amp; &nbsp;x &#65;</p>" +
 		"<form action=\"x.cgi\"><p><input type=text name=t value=v><input type=password name=p>" +
-		"<input type=checkbox name=c><input type=radio name=r value=1 checked>" +
+		"<input type=checkbox name=c checked><input type=radio name=r value=1 checked>" +
 		"<select name=s><option>o1<option selected>o2</select><textarea name=a>text</textarea>" +
 		"<input type=hidden name=h value=hv><input type=submit></p></form>" +
 		"</body></html>";
@@ -62,7 +62,7 @@ public class WriteTests
 			"<p>d</p>\r\n</td>\r\n</tr>\r\n</table>", "<a href=\"other.htm\">link text</a> <a name=\"here\">anchor</a>",
 			"<img src=\"" + pic + "\" />", "<hr />", "caf&eacute; &amp; &nbsp;x A", "<form action=\"x.cgi\" method=\"get\">",
 			"<input type=\"hidden\" name=\"h\" value=\"hv\" />", "<input type=\"text\" name=\"t\" value=\"v\" size=\"20\" />",
-			"<input type=\"password\" name=\"p\"", "<input type=\"checkbox\" name=\"c\" />",
+			"<input type=\"password\" name=\"p\"", "<input type=\"checkbox\" name=\"c\" checked=\"checked\" />",
 			"<input type=\"radio\" name=\"r\" value=\"1\" checked=\"checked\" />",
 			"<select name=\"s\" size=\"1\"><option>o1</option><option selected=\"selected\">o2</option></select>",
 			"<textarea name=\"a\" rows=\"2\" cols=\"20\">text</textarea>", "<input type=\"submit\" />" })
