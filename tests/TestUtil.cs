@@ -12,6 +12,12 @@ using Xunit;
 
 static class TestUtil
 {
+	static TestUtil()
+	{
+		// Mono's file dialogs start in the Desktop folder and refuse every file while it is missing.
+		Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+	}
+
 	/// <summary>A standalone window over a new editor control, as a host makes it.</summary>
 	public static HyperTextWindow NewWindow()
 	{
@@ -26,6 +32,7 @@ static class TestUtil
 	public static List<string> Answering(Action action, Action<Form> answer = null)
 	{
 		List<string> seen = new List<string>();
+		Exception failure = null;
 		HashSet<Form> before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
 		Timer timer = new Timer();
 		timer.Interval = 50;
@@ -35,12 +42,27 @@ static class TestUtil
 			if (box == null) return;
 			before.Add(box);
 			seen.Add(box.Text);
-			if (answer != null) answer(box);
-			else box.DialogResult = DialogResult.OK;
+			// answered from the box's own message loop, so that a box the answer opens in turn is
+			// answered by a later tick
+			box.BeginInvoke((Action)(() =>
+			{
+				try
+				{
+					if (answer != null) answer(box);
+					else box.DialogResult = DialogResult.OK;
+				}
+				catch (Exception ex)
+				{
+					// a box the answer could not fill is cancelled, and the test fails below
+					failure = failure ?? ex;
+					box.DialogResult = DialogResult.Cancel;
+				}
+			}));
 		};
 		timer.Start();
 		try { action(); }
 		finally { timer.Stop(); timer.Dispose(); }
+		if (failure != null) throw new Exception("answering " + string.Join(", ", seen), failure);
 		return seen;
 	}
 
