@@ -608,8 +608,8 @@ namespace CalvoTia.HT
 
 	   if (!tern.TerSetFontId(pict)) return false;
 
-	   // The new picture takes the old one's place and gets a new id. The tag lookup below uses
-	   // that new id.
+	   // The new picture takes the old one's place under the same id, so the size tagged for that
+	   // id below applies again.
 	   if ((pict=tern.TerInsertPictureFile(PictFile,false,align,false))==0)
 		return false;
 

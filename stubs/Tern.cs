@@ -1379,6 +1379,7 @@ namespace CalvoTia.TE
 				f.FieldId = HlinkField;
 				f.FieldCode = code ?? "";
 				f.Aux1Id = 0;
+				f.AuxId = f.AuxId % 20 + 20;	// as the add-on tags its link fonts: their font slot plus 20
 				id = FindOrAddFont(f);
 			}
 			else if (IsObject(pict))

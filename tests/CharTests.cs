@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using System.Net;
 using CalvoTia.HT;
 using CalvoTia.TE;
 using Xunit;
@@ -109,6 +108,7 @@ public class CharTests
 		Assert.Equal("a.htm||", LinkData(htw));
 		Assert.Equal(5, htw.HtsGetFontSize(out relative));
 		Assert.False(relative);
+		Assert.Contains("<p><font size=\"5\">hello </font><a href=\"a.htm\"><font size=\"5\">link</font></a> world</p>", TestUtil.Save(htw));
 	}
 
 	[Fact]
@@ -121,6 +121,7 @@ public class CharTests
 		Assert.True(relative);
 		htw.tern.TerInsertText("ab", -1, -1, false);
 		Assert.Equal("Times New Roman 8 0", Look(htw, 0, 1));
+		Assert.Contains("<font size=\"-2\">ab</font>", TestUtil.Save(htw));
 	}
 
 	[Fact]
@@ -131,6 +132,7 @@ public class CharTests
 		Assert.True(htw.HtsSetFontSize(4, true, true));
 		// +4 from the base size 3 is size 7: the heading's 24 points, raised by 36 - 11
 		Assert.Equal("Times New Roman 49 2", Look(htw, 0, 0));
+		Assert.Contains("<h1><font size=\"+4\">Title</font></h1>", TestUtil.Save(htw));
 	}
 
 	[Fact]
@@ -163,6 +165,7 @@ public class CharTests
 		Assert.Equal(Color.Yellow.ToArgb(), htw.tern.BackColor.ToArgb());
 		Assert.True(htw.HtsSetNewBkColor(Color.Green, false));
 		Assert.Equal(Color.White.ToArgb(), htw.tern.BackColor.ToArgb());
+		Assert.Contains("<body text=\"#ff0000\">", TestUtil.Save(htw));
 	}
 
 	[Fact]
@@ -210,18 +213,23 @@ public class CharTests
 		HyperTextWindow htw = Open("<p>plain <a href=\"a.htm\">link</a> </p>");
 		Select(htw, 0, 6, 10);
 		htw.HtsSetFontSize(5, false, true);
+		htw.tern.SetTerCursorPos(0, 11, false);
+		htw.HtsInsertLink("ins", null, "b.htm", null, false, true);
 		Assert.True(htw.HtsSetLinkInfo(TextControl.STYLE_BOLD, Color.Red));
 		Assert.Equal("Times New Roman 17 16386", Look(htw, 0, 6));
+		Assert.Equal("Times New Roman 10 16386", Look(htw, 0, 11));
 		Assert.Equal(Color.Red.ToArgb(), Colour(htw, 0, 6).ToArgb());
+		Assert.Equal(Color.Red.ToArgb(), Colour(htw, 0, 11).ToArgb());
 		Assert.Equal("Times New Roman 10 0", Look(htw, 0, 0));
 		htw.tern.SetTerCursorPos(0, 7, false);
 		Assert.Equal("a.htm||", LinkData(htw));
 		bool relative;
 		Assert.Equal(5, htw.HtsGetFontSize(out relative));
-		htw.tern.SetTerCursorPos(0, 11, false);
-		Assert.True(htw.HtsInsertLink("new", null, "b.htm", null, false, true));
-		Assert.Equal("Times New Roman 10 16386", Look(htw, 0, 11));
-		Assert.Equal(Color.Red.ToArgb(), Colour(htw, 0, 11).ToArgb());
+		htw.tern.SetTerCursorPos(0, 14, false);
+		Assert.True(htw.HtsInsertLink("new", null, "c.htm", null, false, true));
+		Assert.Equal("Times New Roman 10 16386", Look(htw, 0, 14));
+		Assert.Equal(Color.Red.ToArgb(), Colour(htw, 0, 14).ToArgb());
+		Assert.Contains("<a href=\"b.htm\">ins</a><a href=\"c.htm\">new</a>", TestUtil.Save(htw));
 	}
 
 	//*************************** links ****************************
@@ -238,6 +246,7 @@ public class CharTests
 		string href, name;
 		Assert.True(htw.HtsGetLinkData(out href, out name));
 		Assert.Equal("a.htm n1", href + " " + name);
+		Assert.Contains("<p>a<a href=\"a.htm\" name=\"n1\">click</a>b</p>", TestUtil.Save(htw));
 
 		// inside a link: refused with a beep, nothing changes
 		Assert.False(htw.HtsInsertLink("more", null, "b.htm", null, false, true));
@@ -264,6 +273,7 @@ public class CharTests
 		Assert.Equal(file, name);
 		htw.tern.SetTerCursorPos(0, 1, false);
 		Assert.Equal("map.htm||", LinkData(htw));
+		Assert.Contains("<p>a<a href=\"map.htm\"><img src=\"" + file + "\" ismap=\"ismap\" /></a>b</p>", TestUtil.Save(htw));
 
 		htw.tern.SetTerCursorPos(0, 0, false);
 		bool rc = true;
@@ -283,6 +293,7 @@ public class CharTests
 		Assert.Equal("b.htm|m|_top", LinkData(htw));
 		Assert.True(htw.HtsUpdateLink("c.htm", null, true));
 		Assert.Equal("c.htm||", LinkData(htw));
+		Assert.Contains("<p>x <a href=\"c.htm\">link</a> y</p>", TestUtil.Save(htw));
 
 		// off the link: refused, nothing changes
 		htw.tern.SetTerCursorPos(0, 0, false);
@@ -306,6 +317,7 @@ public class CharTests
 		Assert.True(htw.tern.TerGetImageMapRectInfo(map, 0, out name, out href, out target, out l, out t, out r, out b));
 		Assert.Equal("r1 b.htm _blank", name + " " + href + " " + target);
 		Assert.Equal("x.htm||", LinkData(htw));
+		Assert.Contains("<area shape=\"rect\" coords=\"0,0,10,10\" href=\"b.htm\" alt=\"r1\" target=\"_blank\" />", TestUtil.Save(htw));
 	}
 
 	[Fact]
@@ -342,6 +354,7 @@ public class CharTests
 		string name = null;
 		htw.tern.TerPictLinkName(pict, true, ref name);
 		Assert.Equal(file, name);
+		Assert.Contains("<p>a<img src=\"" + file + "\" align=\"top\" ismap=\"ismap\" />b</p>", TestUtil.Save(htw));
 
 		// a file that is no picture: an error message, nothing changes
 		int rc = -1;
@@ -371,6 +384,7 @@ public class CharTests
 		string name, text;
 		int data;
 		Assert.Equal(8, htw.HtsGetFieldData(0, aux - 2, out name, out data, out text));
+		Assert.Contains("<input type=\"image\" src=\"" + file + "\"", TestUtil.Save(htw));
 	}
 
 	[Fact]
@@ -393,6 +407,7 @@ public class CharTests
 		string name = null;
 		htw.tern.TerPictLinkName(id, true, ref name);
 		Assert.Equal(real, name);
+		Assert.Contains("<img src=\"" + real + "\" width=\"30\" height=\"20\" />", TestUtil.Save(htw));
 		Assert.False(htw.HtsSetPicture(id, 0, real + ".none"));
 		htw.tern.TerPictLinkName(id, true, ref name);
 		Assert.Equal(real, name);
@@ -407,41 +422,32 @@ public class CharTests
 		Assert.Equal(new Size(5, 5), htw.tern.BackgroundImage.Size);
 		Assert.True(htw.HtsSetBkPict(Pict(5, 5, ".png") + ".none"));
 		Assert.Equal(new Size(5, 5), htw.tern.BackgroundImage.Size);
+		Assert.Contains("<body background=\"" + Pict(5, 5, ".png") + "\">", TestUtil.Save(htw));
 		Assert.True(htw.HtsSetBkPict(""));
 		Assert.Null(htw.tern.BackgroundImage);
 		Assert.Equal("ab\u0015", Line(htw, 0));
+		Assert.DoesNotContain("background", TestUtil.Save(htw));
 	}
 
 	[Fact]
-	public void PictFileBaseNamesDownloadedPictures()
+	public void PictFileBaseNamesPicturesSavedWithTheDocument()
 	{
-		string saved = HtmlEngine.DefBasePictFile;
-		string got = Path.Combine(Dir(), "pic_tmp.png");
-		File.Delete(got);
-		byte[] png = File.ReadAllBytes(Pict(6, 6, ".png"));
-		System.Net.Sockets.TcpListener free = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-		free.Start();
-		int port = ((IPEndPoint)free.LocalEndpoint).Port;
-		free.Stop();
-		HttpListener server = new HttpListener();
-		server.Prefixes.Add("http://127.0.0.1:" + port + "/");
-		server.Start();
-		server.GetContextAsync().ContinueWith(t =>
-		{
-			t.Result.Response.OutputStream.Write(png, 0, png.Length);
-			t.Result.Response.Close();
-		}, System.Threading.Tasks.TaskContinuationOptions.OnlyOnRanToCompletion);
+		string saved = HtmlEngine.DefBasePictFile, made = Path.Combine(Dir(), "pic_1.PNG");
+		File.Delete(made);
 		try
 		{
 			Assert.True(HyperTextWindow.HtsSetPictFileBase(Path.Combine(Dir(), "pic_")));
-			HyperTextWindow htw = Open("<p><img src=\"http://127.0.0.1:" + port + "/p.png\"></p>");
-			Assert.True(File.Exists(got));
-			Assert.Equal(new Size(6, 6), PictSize(htw, FontAt(htw, 0, 0)));
+			HyperTextWindow htw = Open("<p>ab</p>");
+			int pict = htw.HtsInsertPicture(Pict(6, 6, ".png"), 0, false, false, true);
+			string none = "";
+			htw.tern.TerPictLinkName(pict, false, ref none);	// a picture with no file, as one pasted in
+			Assert.Contains("<img src=\"" + made + "\" />", TestUtil.Save(htw));
+			using (Image img = Image.FromFile(made))
+				Assert.Equal(new Size(6, 6), img.Size);
 		}
 		finally
 		{
 			HtmlEngine.DefBasePictFile = saved;
-			server.Close();
 		}
 	}
 
@@ -466,6 +472,7 @@ public class CharTests
 		// half the width, 3 points thick, to the right
 		Assert.True(htw.HtsEditRule(50, 3, 2, true));
 		Assert.Equal("6000 0 -60 8000", Rule(htw, 2));
+		Assert.Contains("<hr width=\"50%\" align=\"right\"", TestUtil.Save(htw));
 
 		// not on a rule: refused
 		htw.tern.SetTerCursorPos(3, 0, false);
