@@ -110,11 +110,12 @@ namespace CalvoTia.HT
 		}
 
 		/// <summary>
-		/// Compares the colour values only, so a named colour equals the same value made from numbers.
+		/// Compares red, green and blue only, as a COLORREF holds them: a named colour equals the same
+		/// value made from numbers, and the empty colour equals black.
 		/// </summary>
 		internal bool IsSameColor(Color color1, Color color2)
 		{
-			return color1.ToArgb() == color2.ToArgb();
+			return (color1.ToArgb() & 0xffffff) == (color2.ToArgb() & 0xffffff);
 		}
 
 		/// <summary>
