@@ -1261,7 +1261,7 @@ namespace CalvoTia.HT
 						}
 						else
 						{
-							ruleGroup.ParaAux1Id |= TwipsToScrX(ruleWidth);
+							ruleGroup.ParaAux1Id |= TwipsToScrX(-ruleWidth);
 						}
 
 						if (ruleAlign == (int)TextControl.FJ.CENTER || ruleAlign == (int)TextControl.FJ.RIGHT)
