@@ -308,10 +308,10 @@ public class CharTests
 		string file = Pict(20, 20, ".png");
 		HyperTextWindow htw = Open("<map name=\"m\"><area shape=\"rect\" coords=\"0,0,10,10\" href=\"a.htm\"></map>"
 			+ "<p><a href=\"x.htm\"><img src=\"" + file + "\" usemap=\"#m\"></a></p>");
-		int line = Line(htw, 0).IndexOf('\u0018') >= 0 ? 0 : 1;
-		htw.tern.SetTerCursorPos(line, Line(htw, line).IndexOf('\u0018'), false);
+		Assert.Equal("\u0018\u0015", Line(htw, 0));
+		htw.tern.SetTerCursorPos(0, 0, false);
 		Assert.True(htw.HtsUpdateLinkEx("b.htm", "r1", "_blank", true));
-		int map = htw.tern.TerGetPictMapId(FontAt(htw, line, Line(htw, line).IndexOf('\u0018')));
+		int map = htw.tern.TerGetPictMapId(FontAt(htw, 0, 0));
 		string name, href, target;
 		int l, t, r, b;
 		Assert.True(htw.tern.TerGetImageMapRectInfo(map, 0, out name, out href, out target, out l, out t, out r, out b));
@@ -418,11 +418,12 @@ public class CharTests
 	public void BkPictIsSetAndRemoved()
 	{
 		HyperTextWindow htw = Open("<p>ab</p>");
-		Assert.True(htw.HtsSetBkPict(Pict(5, 5, ".png")));
+		string file = Pict(5, 5, ".png");
+		Assert.True(htw.HtsSetBkPict(file));
 		Assert.Equal(new Size(5, 5), htw.tern.BackgroundImage.Size);
-		Assert.True(htw.HtsSetBkPict(Pict(5, 5, ".png") + ".none"));
+		Assert.True(htw.HtsSetBkPict(file + ".none"));
 		Assert.Equal(new Size(5, 5), htw.tern.BackgroundImage.Size);
-		Assert.Contains("<body background=\"" + Pict(5, 5, ".png") + "\">", TestUtil.Save(htw));
+		Assert.Contains("<body background=\"" + file + "\">", TestUtil.Save(htw));
 		Assert.True(htw.HtsSetBkPict(""));
 		Assert.Null(htw.tern.BackgroundImage);
 		Assert.Equal("ab\u0015", Line(htw, 0));
