@@ -1550,7 +1550,7 @@ namespace CalvoTia.HT
 			HtmlEngine.TempString = link.code ;
 			// When the code has no HREF attribute but is not empty, the jump is dropped. The
 			// target falls back to the owner's default.
-			if ( !ExtractHtmlAttrib( HtmlEngine.TempString, "HREF", out link.code ) && link.code.Length > 0 )
+			if ( !ExtractHtmlAttrib( HtmlEngine.TempString, "HREF", out link.code ) && HtmlEngine.TempString.Length > 0 )
 				return ;
 
 			string target ;

@@ -1259,7 +1259,7 @@ namespace CalvoTia.HT
 				child = FrameSet.child[i];
 				if (child.IsFrameSet)
 				{
-					if (child.htn.FrameSetReadOnly(child, ReadOnly))
+					if (FrameSetReadOnly(child, ReadOnly))
 						return true;
 				}
 				else
