@@ -1319,14 +1319,15 @@ namespace CalvoTia.TE
 		}
 
 		// The link code at a position: a field's code, or for a picture with an image map the
-		// href and target of the map's rectangle under the mouse; null when there is none.
+		// href and target of the map's rectangle under the mouse, "" for another picture marked as
+		// hypertext (an input image); null when there is none.
 		internal string LinkCode(int line, int col)
 		{
 			if (!ValidLine(line) || col < 0 || col >= lines[line].font.Count) return null;
 			int f = lines[line].font[col];
 			if (IsLink(f)) return fonts[f].FieldCode;
 			TerMapRect r = IsObject(f) ? MapRect(fonts[f].MapId, -1) : null;
-			if (r == null) return null;
+			if (r == null) return IsObject(f) && True(fonts[f].style & LinkStyleBit) ? "" : null;
 			return "href=\"" + r.href + "\"" + (r.target.Length > 0 ? " target=\"" + r.target + "\"" : "");
 		}
 
