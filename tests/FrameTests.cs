@@ -55,11 +55,14 @@ public class FrameTests
 		return Frames(htw).Select(Text).ToArray();
 	}
 
-	// The user clicks with the cursor at (line, col), as the editor sees a click; a read it leads to may show the trial notice.
-	static void Click(Tern tern, int line, int col)
+	// The user clicks at the point (x, y) with the cursor at (line, col), as the editor sees a click;
+	// a read it leads to may show the trial notice.
+	static void Click(Tern tern, int line, int col, int x = 0, int y = 0)
 	{
 		Assert.True(tern.SetTerCursorPos(line, col, false));
+		MethodInfo down = typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance);
 		MethodInfo click = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+		down.Invoke(tern, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
 		TestUtil.Answering(() => click.Invoke(tern, new object[] { EventArgs.Empty }), TestUtil.TrialOnly);
 	}
 
@@ -169,5 +172,26 @@ public class FrameTests
 		Assert.Equal(new[] { "top fr-two.htm", "main #end" }, seen);
 		Assert.Equal(new Point(5, 0), Cursor(frames[2]));
 		Assert.Equal(new[] { "head|", NavText, MainText }, Texts(htw));
+	}
+
+	[Fact]
+	public void InputImageClickSendsItsFormWithThePoint()
+	{
+		string pict = Path.Combine(Path.GetDirectoryName(Top), "fr-go.png");
+		using (Bitmap bmp = new Bitmap(20, 10))
+			bmp.Save(pict, System.Drawing.Imaging.ImageFormat.Png);
+		HyperTextWindow htw = TestUtil.NewWindow();
+		htw.HtsSetReadOnly(true);
+		Assert.True(TestUtil.Read(htw, "<form action=\"go.cgi\"><p>a <input type=\"image\" name=\"go\" src=\"" + pict + "\"></p></form>"));
+		List<string> seen = new List<string>();
+		htw.Form += (s, form) => seen.Add("form " + form);
+		htw.Link += (s, url) => seen.Add("link " + url);
+
+		Click(htw.tern, 0, 2, 7, 3);
+		Assert.Equal(new[] { "form 0" }, seen);
+		string name, point;
+		Assert.Equal(8, htw.HtsGetFieldData(-1, 0, out name, out _, out point));	// an input image
+		Assert.Equal("go", name);
+		Assert.Equal("7,3", point);
 	}
 }
