@@ -1218,7 +1218,7 @@ namespace CalvoTia.HT
 					if (FrameModified(child))
 						return true;
 				}
-				else
+				else if (child.htn != null)
 				{
 					if (child.htn.tern.GetTerFields(out TerFields))
 					{
@@ -1262,7 +1262,7 @@ namespace CalvoTia.HT
 					if (FrameSetReadOnly(child, ReadOnly))
 						return true;
 				}
-				else
+				else if (child.htn != null)
 					child.htn.tern.TerSetReadOnly(ReadOnly);
 			}
 			return false;

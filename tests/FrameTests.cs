@@ -95,6 +95,19 @@ public class FrameTests
 	}
 
 	[Fact]
+	public void FrameWithoutSrcGetsNoWindowAndIsPassedOver()
+	{
+		HyperTextWindow htw = NewWindow();
+		ReadFile(htw, TestUtil.TempFile("fr-blank.htm", "<frameset cols=\"50%,*\"><frame name=\"blank\"><frame src=\"fr-head.htm\"></frameset>"));
+		Tern frame = Frames(htw).Single();
+		Assert.Equal(new Rectangle(400, 0, 400, 600), frame.Bounds);
+		Assert.True(htw.HtsSetReadOnly(true));
+		Assert.True(frame.TerGetReadOnly());
+		frame.TerSetModify(true);
+		Assert.True(htw.HtsModified());
+	}
+
+	[Fact]
 	public void FrameWindowsShareTheTopWindowsTargetAndActiveWindow()
 	{
 		HyperTextWindow htw = Open();
