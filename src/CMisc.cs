@@ -1220,7 +1220,7 @@ namespace CalvoTia.HT
 					if (FrameModified(child))
 						return true;
 				}
-				else
+				else if (child.htn != null)
 				{
 					if (child.htn.tern.GetTerFields(out TerFields))
 					{
@@ -1261,10 +1261,10 @@ namespace CalvoTia.HT
 				child = FrameSet.child[i];
 				if (child.IsFrameSet)
 				{
-					if (child.htn.FrameSetReadOnly(child, ReadOnly))
+					if (FrameSetReadOnly(child, ReadOnly))
 						return true;
 				}
-				else
+				else if (child.htn != null)
 					child.htn.tern.TerSetReadOnly(ReadOnly);
 			}
 			return false;
