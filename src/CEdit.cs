@@ -678,7 +678,7 @@ namespace CalvoTia.HT
 				// font, whatever the column range.
 				for ( i = FirstChar ; i < EndChar || DirectChange ; i++ )
 				{
-					if ( ids[i] != id || i == FirstChar || DirectChange )
+					if ( DirectChange || ids[i] != id || i == FirstChar )
 					{
 						if ( DirectChange )
 							OldFont = tern.TerGetEffectiveFont() ;
@@ -1384,6 +1384,8 @@ namespace CalvoTia.HT
 				}
 
 				tern.TerPictLinkName( img, false, ref lpPict ) ;
+				if ( IsMap )
+					tern.TerSetPictInfo( img, 16384, 0, 1 ) ;
 				break ;
 			}
 
@@ -1493,7 +1495,7 @@ namespace CalvoTia.HT
 			// code string.
 			if ( CurMap > 0 )
 			{
-				tern.TerSetMapRectInfo( CurMap, -1, FullName, FullHref, FullTarget );
+				prompted = tern.TerSetMapRectInfo( CurMap, -1, FullName, FullHref, FullTarget );
 			}
 			else
 			{
@@ -1550,7 +1552,7 @@ namespace CalvoTia.HT
 			HtmlEngine.TempString = link.code ;
 			// When the code has no HREF attribute but is not empty, the jump is dropped. The
 			// target falls back to the owner's default.
-			if ( !ExtractHtmlAttrib( HtmlEngine.TempString, "HREF", out link.code ) && link.code.Length > 0 )
+			if ( !ExtractHtmlAttrib( HtmlEngine.TempString, "HREF", out link.code ) && HtmlEngine.TempString.Length > 0 )
 				return ;
 
 			string target ;

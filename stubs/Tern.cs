@@ -755,7 +755,7 @@ namespace CalvoTia.TE
 			return true;
 		}
 
-		// The next picture created takes the place of this font id in the text.
+		// The next picture file read replaces the picture of this id, under the same id.
 		public bool TerSetFontId(int id)
 		{
 			if (!ValidFont(id)) return false;
@@ -1118,21 +1118,20 @@ namespace CalvoTia.TE
 			}
 			catch (Exception)
 			{
+				ReplaceId = -1;
 				return 0;
 			}
-			int id = NewObject();
+			// a picture named by TerSetFontId is replaced under its own id
+			int id = IsObject(ReplaceId) ? ReplaceId : NewObject();
 			TerFont f = fonts[id];
 			f.pict = img;
 			f.size = img.Size;
 			f.LinkName = file;
 			f.PictAlign = align;
 			f.embed = embed;
-			if (ValidFont(ReplaceId) && ReplaceId != id)
+			if (id == ReplaceId)
 			{
-				foreach (TerLine l in lines)
-					for (int k = 0; k < l.font.Count; k++)
-						if (l.font[k] == ReplaceId) l.font[k] = id;
-				if (BkPictId == ReplaceId) TerSetBkPictId(id, BkPictType, false);
+				if (BkPictId == id) BackgroundImage = img;
 				state.modified = true;
 			}
 			ReplaceId = -1;
@@ -1319,8 +1318,8 @@ namespace CalvoTia.TE
 		}
 
 		// The link code at a position: a field's code, or for a picture with an image map the
-		// href and target of the map's rectangle under the mouse, or "" for another picture with
-		// the link style (an input image); null when there is none.
+		// href and target of the map's rectangle under the mouse, "" for another picture marked as
+		// hypertext (an input image); null when there is none.
 		internal string LinkCode(int line, int col)
 		{
 			if (!ValidLine(line) || col < 0 || col >= lines[line].font.Count) return null;
@@ -1381,6 +1380,7 @@ namespace CalvoTia.TE
 				f.FieldId = HlinkField;
 				f.FieldCode = code ?? "";
 				f.Aux1Id = 0;
+				f.AuxId = f.AuxId % 20 + 20;	// as the add-on tags its link fonts: their font slot plus 20
 				id = FindOrAddFont(f);
 			}
 			else if (IsObject(pict))

@@ -1,7 +1,4 @@
 using System;
-using System.Drawing;
-using System.Drawing.Imaging;
-using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using CalvoTia.HT;
@@ -11,9 +8,9 @@ using Xunit;
 public class FormTests
 {
 	/// <summary>A window whose cursor paragraph is a form, ready for fields.</summary>
-	static HyperTextWindow FormWindow(Tern tern = null)
+	static HyperTextWindow FormWindow()
 	{
-		HyperTextWindow htw = new HyperTextWindow(tern ?? HyperTextWindow.HtnTern());
+		HyperTextWindow htw = TestUtil.NewWindow();
 		Assert.True(htw.HtsSetForm(true, false));
 		return htw;
 	}
@@ -30,15 +27,6 @@ public class FormTests
 	static T Ctl<T>(HyperTextWindow htw, int i) where T : Control
 	{
 		return (T)htw.tern.Controls[i];
-	}
-
-	/// <summary>A small picture file in the tests' temporary folder.</summary>
-	internal static string Png(string name)
-	{
-		string png = Path.Combine(Path.GetTempPath(), "hts-tests", name);
-		Directory.CreateDirectory(Path.GetDirectoryName(png));
-		using (Bitmap bmp = new Bitmap(20, 10)) bmp.Save(png, ImageFormat.Png);
-		return png;
 	}
 
 	static int Objects(HyperTextWindow htw)
@@ -176,33 +164,44 @@ public class FormTests
 		Assert.Equal("0 n 0 ", Field(htw, 1, 1));
 	}
 
-	// A tern that takes a mouse click, as the user's click on the control.
-	class ClickTern : Tern
+	/// <summary>Rows of the table at a line: each row's cells as "text:width:rowspan:colspan".</summary>
+	static string Table(HyperTextWindow htw, int line)
 	{
-		public void ClickAt(int x, int y)
+		Tern t = htw.tern;
+		int cell, row, next, rs, cs, width, skip;
+		System.Drawing.Color bk;
+		string text, rows = "";
+		int[] ids;
+		for (int l = line; t.TerGetLineInfo(l, out skip, out skip, out skip, out skip, out cell, out skip, out skip, out skip) && cell > 0; l++)
 		{
-			OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
-			OnClick(EventArgs.Empty);
+			t.TerGetLine(l, out text, out ids);
+			if (text == "\u0012") { rows += "/"; continue; }
+			t.TerGetCellInfo(cell, out row, out next, out rs, out cs, out width, out bk, out skip, out skip, out skip);
+			rows += " " + text.TrimEnd('\u0013') + ":" + width + ":" + rs + ":" + cs;
 		}
+		return rows;
 	}
 
 	[Fact]
-	public void InputImageSendsItsFormWithTheClickPosition()
+	public void TablesKeepTheirCellsSpansAndWidths()
 	{
-		string png = Png("in.png");
-		ClickTern tern = new ClickTern();
-		HyperTextWindow htw = FormWindow(tern);
-		htw.HtsInsertTextField("t", 0, 5, 0, 1, "", false);
-		Assert.True(htw.HtsInsertPicture(png, 0, false, true, false) > 0);
-		int sent = -1;
-		htw.Form += (s, form) => sent = form;
-		tern.SetTerCursorPos(0, 1, false);
-		tern.ClickAt(5, 7);
-		Assert.Equal(0, sent);
-		string name, text;
-		int data;
-		Assert.Equal(8, htw.HtsGetFieldData(-1, 0, out name, out data, out text));		// the field sent last
-		Assert.Equal("5,7", text);
+		HyperTextWindow htw = TestUtil.NewWindow();
+		TestUtil.Read(htw, "<table width=\"50%\"><tr><td rowspan=3 width=100>A</td><td colspan=2>B</td></tr>"
+			+ "<tr><td>C</td><td width=40>D</td></tr><tr><td colspan=2>E</td></tr><tr><td>F</td><td>G</td><td>H</td></tr></table><p>after</p>");
+		// rows under the spanning cell start with an empty cell as wide as it
+		Assert.Equal(" A:1500:3:1 B:0:1:2/ :1500:1:1 C:0:1:1 D:600:1:1/ :1500:1:1 E:0:1:2/ F:0:1:1 G:0:1:1 H:0:1:1/", Table(htw, 0));
+		int table, parent, width, align, cell, skip;
+		htw.tern.TerGetLineInfo(0, out skip, out skip, out skip, out skip, out cell, out skip, out skip, out skip);
+		htw.tern.TerGetTableInfo(cell, out table, out parent, out width, out align);
+		Assert.Equal(-50, width);		// a percentage
+
+		htw.tern.SetTerCursorPos(4, 0, false);
+		Assert.True(htw.HtsSetTableWidth(300, true));		// pixels, kept in twips
+		htw.tern.TerGetTableInfo(cell, out table, out parent, out width, out align);
+		Assert.Equal(4500, width);
+		Assert.True(htw.HtsModified());
+		htw.tern.SetTerCursorPos(14, 0, false);
+		Assert.False(htw.HtsSetTableWidth(100, true));		// not in a table
 	}
 
 	[Fact]

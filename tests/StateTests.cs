@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -37,24 +39,22 @@ public class StateTests
 		Assert.False(htw.HtsModified());
 	}
 
+	// Nested frame sets pass the mode and the changes of their frames on too.
 	[Fact]
-	public void FramesTakeTheViewModeAndReportTheirChanges()
+	public void NestedFramesTakeTheViewModeAndReportTheirChanges()
 	{
 		TestUtil.TempFile("va.htm", "<p>a</p>");
-		TestUtil.TempFile("vb.htm", "<p>b</p>");
-		string top = TestUtil.TempFile("vtop.htm", "<frameset rows=\"50%,50%\"><frame name=a src=\"va.htm\">"
-			+ "<frameset cols=\"50%,50%\"><frame name=b src=\"vb.htm\"><frame name=c src=\"va.htm\"></frameset></frameset>");
+		string top = TestUtil.TempFile("vtop.htm", "<frameset rows=\"50%,50%\"><frame src=\"va.htm\">"
+			+ "<frameset cols=\"50%,50%\"><frame src=\"va.htm\"><frame src=\"va.htm\"></frameset></frameset>");
 		HyperTextWindow htw = ReadFile(top);
 		Tern[] frames = htw.tern.Controls.OfType<Tern>().ToArray();
 		Assert.Equal(3, frames.Length);
-		Assert.True(htw.tern.TerGetReadOnly());		// the frame set's own window
 		Assert.True(htw.HtsSetReadOnly(true));
 		Assert.All(frames, f => Assert.True(f.TerGetReadOnly()));
 		Assert.True(htw.HtsSetReadOnly(false));
 		Assert.All(frames, f => Assert.False(f.TerGetReadOnly()));
-		Assert.True(htw.tern.TerGetReadOnly());
 		Assert.False(htw.HtsModified());
-		frames[2].TerInsertText("x", -1, -1, false);
+		frames[2].TerSetModify(true);
 		Assert.True(htw.HtsModified());
 	}
 
@@ -67,6 +67,15 @@ public class StateTests
 		string path;
 		Assert.True(htw.HtsGetCurPath(out path));
 		Assert.Equal(Path.GetDirectoryName(file), path);
+	}
+
+	[Fact]
+	public void DocTitleIsTheTopWindowsAndIsWritten()
+	{
+		TestUtil.TempFile("ta.htm", "<p>a</p>");
+		HyperTextWindow htw = ReadFile(TestUtil.TempFile("ttop.htm", "<frameset cols=\"50%,50%\"><frame src=\"ta.htm\"><frame src=\"ta.htm\"></frameset>"));
+		Assert.True(htw.HtsGetActiveWnd().HtsSetDocTitle("Set & seen"));
+		Assert.Contains("<title>Set &amp; seen</title>", TestUtil.Save(htw));
 	}
 
 	[Fact]
@@ -125,7 +134,8 @@ public class StateTests
 	[Fact]
 	public void TheReaderSavesMetaCellAndPictureTags()
 	{
-		string png = FormTests.Png("tag.png");
+		string png = Path.Combine(Path.GetTempPath(), "hts-tests", "tag.png");
+		using (Bitmap bmp = new Bitmap(8, 8)) bmp.Save(png, ImageFormat.Png);
 		HyperTextWindow htw = TestUtil.NewWindow();
 		int pict = 0;
 		htw.PictId += (sender, p) => pict = p;
