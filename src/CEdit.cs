@@ -2455,6 +2455,15 @@ namespace CalvoTia.HT
 				}
 			}
 
+			// An image field is a picture from the file in value, inserted at the cursor
+			if ( type == 8 )
+			{
+				if ( HtsInsertPicture( value, 0, false, true, repaint ) == 0 )
+					return 0 ;
+				Owner.InField[Owner.TotalFields - 1].name = name ;
+				return Owner.InField[Owner.TotalFields - 1].CtlId ;
+			}
+
 			// Set up a field, group and HTML structure
 			if ( !PreInsertField( out html, out group, out fld ) )
 				return 0 ;

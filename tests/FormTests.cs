@@ -1,4 +1,6 @@
 using System;
+using System.Drawing;
+using System.Drawing.Imaging;
 using System.Linq;
 using System.Windows.Forms;
 using CalvoTia.HT;
@@ -43,7 +45,10 @@ public class FormTests
 		Assert.True(htw.HtsInsertTextField("memo", 4, 20, 0, 3, "a", false) > 0);
 		Assert.True(htw.HtsInsertButtonField("ok", 5, true, "yes", false) > 0);
 		Assert.True(htw.HtsInsertButtonField("hid", 6, false, "secret", false) > 0);
-		Assert.Equal(4, Objects(htw));		// a hidden field takes no place in the text
+		string png = TestUtil.TempFile("im.png", "");
+		using (Bitmap bmp = new Bitmap(9, 9)) bmp.Save(png, ImageFormat.Png);
+		Assert.True(htw.HtsInsertButtonField("im", 8, false, png, false) > 0);
+		Assert.Equal(5, Objects(htw));		// a hidden field takes no place in the text
 		Assert.Equal('*', Ctl<TextBox>(htw, 1).PasswordChar);
 		Assert.True(Ctl<TextBox>(htw, 2).Multiline);
 		Assert.Equal("5 ok 1 yes", Field(htw, 0, 3));
@@ -53,13 +58,14 @@ public class FormTests
 		Ctl<TextBox>(htw, 2).Text = "l1\r\nl2";
 		Ctl<CheckBox>(htw, 3).Checked = false;
 		string action, method;
-		Assert.Equal(5, htw.HtsGetFormInfo(0, out action, out method));
+		Assert.Equal(6, htw.HtsGetFormInfo(0, out action, out method));
 		Assert.Equal("empty GET", action + " " + method);		// the default form
 		Assert.Equal("0 user 0 ann", Field(htw, 0, 0));
 		Assert.Equal("7 pw 0 pw1", Field(htw, 0, 1));
 		Assert.Equal("4 memo 0 l1\r\nl2", Field(htw, 0, 2));
 		Assert.Equal("5 ok 0 yes", Field(htw, 0, 3));
 		Assert.Equal("6 hid 0 secret", Field(htw, 0, 4));
+		Assert.Equal("8 im 0 0,0", Field(htw, 0, 5));		// the point of the last click on it
 		Assert.True(htw.HtsModified());
 	}
 

@@ -134,7 +134,7 @@ public class StateTests
 	[Fact]
 	public void TheReaderSavesMetaCellAndPictureTags()
 	{
-		string png = Path.Combine(Path.GetTempPath(), "hts-tests", "tag.png");
+		string png = TestUtil.TempFile("tag.png", "");
 		using (Bitmap bmp = new Bitmap(8, 8)) bmp.Save(png, ImageFormat.Png);
 		HyperTextWindow htw = TestUtil.NewWindow();
 		int pict = 0;
