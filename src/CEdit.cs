@@ -678,7 +678,7 @@ namespace CalvoTia.HT
 				// font, whatever the column range.
 				for ( i = FirstChar ; i < EndChar || DirectChange ; i++ )
 				{
-					if ( ids[i] != id || i == FirstChar || DirectChange )
+					if ( DirectChange || ids[i] != id || i == FirstChar )
 					{
 						if ( DirectChange )
 							OldFont = tern.TerGetEffectiveFont() ;
@@ -1384,6 +1384,8 @@ namespace CalvoTia.HT
 				}
 
 				tern.TerPictLinkName( img, false, ref lpPict ) ;
+				if ( IsMap )
+					tern.TerSetPictInfo( img, 16384, 0, 1 ) ;
 				break ;
 			}
 
@@ -1493,7 +1495,7 @@ namespace CalvoTia.HT
 			// code string.
 			if ( CurMap > 0 )
 			{
-				tern.TerSetMapRectInfo( CurMap, -1, FullName, FullHref, FullTarget );
+				prompted = tern.TerSetMapRectInfo( CurMap, -1, FullName, FullHref, FullTarget );
 			}
 			else
 			{
@@ -1550,7 +1552,7 @@ namespace CalvoTia.HT
 			HtmlEngine.TempString = link.code ;
 			// When the code has no HREF attribute but is not empty, the jump is dropped. The
 			// target falls back to the owner's default.
-			if ( !ExtractHtmlAttrib( HtmlEngine.TempString, "HREF", out link.code ) && link.code.Length > 0 )
+			if ( !ExtractHtmlAttrib( HtmlEngine.TempString, "HREF", out link.code ) && HtmlEngine.TempString.Length > 0 )
 				return ;
 
 			string target ;
@@ -2452,16 +2454,25 @@ namespace CalvoTia.HT
 				}
 			}
 
+			// An image field is a picture from the file in value, inserted at the cursor
+			if ( type == 8 )
+			{
+				if ( HtsInsertPicture( value, 0, false, true, repaint ) == 0 )
+					return 0 ;
+				Owner.InField[Owner.TotalFields - 1].name = name ;
+				return Owner.InField[Owner.TotalFields - 1].CtlId ;
+			}
+
 			// Set up a field, group and HTML structure
 			if ( !PreInsertField( out html, out group, out fld ) )
 				return 0 ;
 			
 			fld.type = type;
 			fld.name = name;
-			if ( True( value ) )
+			if ( True( value ) && value.Length > 0 )
 				fld.pData = value ;
 			else
-				fld.pData = "" ;
+				fld.pData = null ;		// no value: buttons show their default caption
 			fld.iData = IsChecked ? 1 : 0 ;
 			
 			// Display field
@@ -2637,6 +2648,8 @@ namespace CalvoTia.HT
 					return false;
 			}
 			
+			if ( FormId >= Owner.TotalForms )
+				return false;
 			Owner.InField[idx].FormId = FormId;
 			
 			return true ;
@@ -2682,6 +2695,8 @@ namespace CalvoTia.HT
 				id = Owner.TotalForms;
 				Owner.TotalForms++;
 			}
+			else if ( id < 0 || id >= Owner.TotalForms )
+				return -1;
 				
 			// Update values
 			Owner.form[id].method = method ;

@@ -295,13 +295,12 @@ namespace CalvoTia.HT
 
 			// Relative sizes shift the slot's point size by the table difference between the
 			// requested size and BaseFontSize. For example, a size code of 5 with BaseFontSize 3
-			// adds FontSize[5] - FontSize[3]. Codes above 7 are clamped to 7 and codes below 1 to
+			// adds FontSize[4] - FontSize[2]. Codes above 7 are clamped to 7 and codes below 1 to
 			// 1. Absolute sizes, and fonts outside slots 1 to 7, take the table value directly.
 			if (absolute_size || (font < 1) || (font > 7))
 				return HtmlEngine.FontSize[size-1];
 
-			// Here the table is indexed by size itself, but the absolute branch above uses size-1.
-			return PointSize + HtmlEngine.FontSize[size] - HtmlEngine.FontSize[e.BaseFontSize];
+			return PointSize + HtmlEngine.FontSize[size-1] - HtmlEngine.FontSize[e.BaseFontSize-1];
 		}
 	
 		//-----------------------------------------------------------------
@@ -487,6 +486,7 @@ namespace CalvoTia.HT
 
 				tern.TerGetFontFieldCode(i, out field_code);				// save original font_code
 				field_id = tern.TerGetFontFieldId(i);
+				tern.TerSetNextFontAux1Id(tern.TerGetFontAux1Id(i));
 				// Every link-tagged font (tag 20 to 39) is recreated with the new style plus the
 				// link bit 16384 and the new colour. Its size, face and background are kept.
 				font_id = tern.TerCreateFont3(i, false, typeface, point_size,
@@ -502,6 +502,8 @@ namespace CalvoTia.HT
 			if (!tern.GetTerFields(out TerFields))
 				return false;
 
+			TerFields.LinkStyle = style | 16384;
+			TerFields.LinkColor = TextColor;
 			tern.SetTerFields(TerFields);
 
 			tern.DeselectTerText(true);
@@ -771,10 +773,10 @@ namespace CalvoTia.HT
 			HtmlEngine.DownloadDir = path;
 
 			int len = path.Length;
-			// A separator is added unless the path is empty or already ends in '\' or ':', e.g.
+			// A separator is added unless the path is empty or already ends in a separator or ':', e.g.
 			// "c:\temp" becomes "c:\temp\".
-			if (len > 0 && path[len-1] != '\\' && path[len-1] != ':')
-				HtmlEngine.DownloadDir += "\\";
+			if (len > 0 && path[len-1] != '\\' && path[len-1] != ':' && path[len-1] != '/')
+				HtmlEngine.DownloadDir += Path.DirectorySeparatorChar;
 			return true;
 		}
 		
@@ -1073,7 +1075,7 @@ namespace CalvoTia.HT
 			// "c:y.htm" gives "c".
 			for (k = path.Length-1; k >= 0; --k)
 			{
-				if (path[k] == '\\' || path[k] == ':')
+				if (path[k] == '\\' || path[k] == ':' || path[k] == '/')
 					break;
 			}
 			if (k >= 0)
@@ -1218,7 +1220,7 @@ namespace CalvoTia.HT
 					if (FrameModified(child))
 						return true;
 				}
-				else
+				else if (child.htn != null)
 				{
 					if (child.htn.tern.GetTerFields(out TerFields))
 					{
@@ -1259,10 +1261,10 @@ namespace CalvoTia.HT
 				child = FrameSet.child[i];
 				if (child.IsFrameSet)
 				{
-					if (child.htn.FrameSetReadOnly(child, ReadOnly))
+					if (FrameSetReadOnly(child, ReadOnly))
 						return true;
 				}
-				else
+				else if (child.htn != null)
 					child.htn.tern.TerSetReadOnly(ReadOnly);
 			}
 			return false;
