@@ -35,17 +35,10 @@ public class DialogTests
 		box.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
 	}
 
-	static HyperTextWindow Doc(string html)
-	{
-		HyperTextWindow htw = TestUtil.NewWindow();
-		Assert.True(TestUtil.Read(htw, html));
-		return htw;
-	}
-
 	[Fact]
 	public void FontSizeRuleAndPictureComeFromTheirDialogs()
 	{
-		HyperTextWindow htw = Doc("<hr><p>text</p>");
+		HyperTextWindow htw = TestUtil.Doc("<hr><p>text</p>");
 		Tern tern = htw.tern;
 		bool rc = false, relative;
 		TestUtil.Answering(() => rc = htw.HtsSetFontSize(0, false, true), box =>
@@ -83,7 +76,7 @@ public class DialogTests
 	[Fact]
 	public void LinkIsInsertedThenUpdatedFromItsData()
 	{
-		HyperTextWindow htw = Doc("<p>text</p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>text</p>");
 		bool rc = false;
 		TestUtil.Answering(() => rc = htw.HtsInsertLink(null, null, null, null, false, true), box => Ok(box, "text", "Go", "href", "b.htm", "name", "n1"));
 		Assert.True(rc);
@@ -106,7 +99,7 @@ public class DialogTests
 	[Fact]
 	public void FieldsAndSelectionItemsComeFromTheirDialogs()
 	{
-		HyperTextWindow htw = Doc("<form action=\"/a\"><p>text</p></form>");
+		HyperTextWindow htw = TestUtil.Doc("<form action=\"/a\"><p>text</p></form>");
 		int id = 0;
 		TestUtil.Answering(() => id = htw.HtsInsertTextField(null, 0, 0, 0, 0, null, true), box => Ok(box, "name", "q", "type", "Password", "cols", 12));
 		Assert.NotEqual(0, id);
@@ -133,7 +126,7 @@ public class DialogTests
 	[Fact]
 	public void FormsAreEditedAndSetFromTheirLists()
 	{
-		HyperTextWindow htw = Doc("<form action=\"/a\"><input name=\"x\"></form>");
+		HyperTextWindow htw = TestUtil.Doc("<form action=\"/a\"><input name=\"x\"></form>");
 		int id = 0;
 		TestUtil.Answering(() => id = htw.HtsEditFormId(false, 0, 0, "", true), box =>
 		{
@@ -160,7 +153,7 @@ public class DialogTests
 	[Fact]
 	public void FontSlotAndLinkLookComeFromTheirDialogs()
 	{
-		HyperTextWindow htw = Doc("<h1>head</h1><p><a href=\"b.htm\">go</a></p>");
+		HyperTextWindow htw = TestUtil.Doc("<h1>head</h1><p><a href=\"b.htm\">go</a></p>");
 		bool rc = false;
 		TestUtil.Answering(() => rc = htw.HtsSetFontDlg(-1), box =>
 		{
@@ -195,7 +188,7 @@ public class DialogTests
 	[Fact]
 	public void CancelLeavesTheDocumentAsItWas()
 	{
-		HyperTextWindow htw = Doc("<form action=\"/a\"><p>text</p></form>");
+		HyperTextWindow htw = TestUtil.Doc("<form action=\"/a\"><p>text</p></form>");
 		string before = TestUtil.Text(htw);
 		int id = -1;
 		TestUtil.Answering(() => id = htw.HtsInsertTextField(null, 0, 0, 0, 0, null, true), box => Press(box, "Cancel"));

@@ -11,13 +11,6 @@ public class MenuTests
 	const string Page = "<p>one</p><p>two</p><p>three</p>";
 	const string TablePage = "<p>one</p><table><tr><td>a</td><td>b</td></tr></table><p>end</p>";
 
-	static HyperTextWindow Open(string html)
-	{
-		HyperTextWindow htw = TestUtil.NewWindow();
-		Assert.True(TestUtil.Read(htw, html));
-		return htw;
-	}
-
 	static IEnumerable<OurMenuItem> Items(MainMenu menu)
 	{
 		return menu.MenuItems.Cast<MenuItem>().SelectMany(m => m.MenuItems.Cast<OurMenuItem>());
@@ -93,7 +86,7 @@ public class MenuTests
 	[Fact]
 	public void MenuItemsEditAsTheirMethods()
 	{
-		HyperTextWindow a = Open(Page), b = Open(Page);
+		HyperTextWindow a = TestUtil.Doc(Page), b = TestUtil.Doc(Page);
 		MainMenu menu = a.BuildMenu();
 
 		Click(menu, HtmlEngine.HTM_HDR2);
@@ -125,7 +118,7 @@ public class MenuTests
 	[Fact]
 	public void ViewModeDisablesEditingCommands()
 	{
-		HyperTextWindow htw = Open(Page);
+		HyperTextWindow htw = TestUtil.Doc(Page);
 		Assert.True(htw.HtsCommand(HtmlEngine.HTM_VIEWER));
 		Assert.True(htw.HtsMenuSelect(HtmlEngine.HTM_VIEWER));
 		Select(htw, 0, 0, 3);
@@ -139,7 +132,7 @@ public class MenuTests
 	[Fact]
 	public void CharacterCommandsToggleAndRestoreTheFont()
 	{
-		HyperTextWindow htw = Open(Page);
+		HyperTextWindow htw = TestUtil.Doc(Page);
 		Select(htw, 1, 0, 3);
 		string plain = Dump(htw);
 		Assert.True(htw.HtsCommand(HtmlEngine.HTM_ITALIC));
@@ -158,7 +151,7 @@ public class MenuTests
 	[Fact]
 	public void TableCommandsEditOnlyTheCursorsTable()
 	{
-		HyperTextWindow htw = Open(TablePage);
+		HyperTextWindow htw = TestUtil.Doc(TablePage);
 		System.Func<char, int> count = c => TestUtil.Text(htw).Count(x => x == c);
 		Assert.False(htw.HtsMenuEnable(HtmlEngine.HTM_TBL_APPEND_ROW));
 		Assert.False(htw.HtsCommand(HtmlEngine.HTM_TBL_DELETE_ROW));

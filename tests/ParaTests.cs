@@ -10,13 +10,6 @@ using Xunit;
 // cursor's paragraph or the selected ones, and a rich-text document turned into HTML form.
 public class ParaTests
 {
-	static HyperTextWindow Doc(string html)
-	{
-		HyperTextWindow htw = TestUtil.NewWindow();
-		Assert.True(TestUtil.Read(htw, html));
-		return htw;
-	}
-
 	// Selects lines first..last as a mouse drag would, the cursor at the end.
 	static void Select(Tern tern, int first, int last)
 	{
@@ -83,7 +76,7 @@ public class ParaTests
 	[Fact]
 	public void HeaderIsSetOnTheCursorParagraphWithTheHeaderFont()
 	{
-		HyperTextWindow htw = Doc("<p>one</p><p>two</p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>one</p><p>two</p>");
 		htw.tern.SetTerCursorPos(0, 1, false);
 		Assert.True(htw.HtsSetHeader(2, true));
 		Assert.Equal(new[] { 2, 0, 0, 2 << 6, 0 }, Attrib(htw, 0));
@@ -97,7 +90,7 @@ public class ParaTests
 	[Fact]
 	public void ParaNormalClearsHeaderListAndBlockquoteOfTheSelection()
 	{
-		HyperTextWindow htw = Doc("<h3>a</h3><ul><li>b</li></ul><blockquote>c</blockquote><hr><h4>d</h4>");
+		HyperTextWindow htw = TestUtil.Doc("<h3>a</h3><ul><li>b</li></ul><blockquote>c</blockquote><hr><h4>d</h4>");
 		Select(htw.tern, 0, 4);			// line 2 is the empty paragraph after the list, 4 the rule
 		Assert.True(htw.HtsParaNormal(true));
 		int NumType, level;
@@ -116,7 +109,7 @@ public class ParaTests
 	[Fact]
 	public void NumberedListOverTheSelectionIsOneListAtTheLevel()
 	{
-		HyperTextWindow htw = Doc("<p>a</p><p>b</p><p>c</p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>a</p><p>b</p><p>c</p>");
 		Select(htw.tern, 0, 1);
 		Assert.True(htw.HtsSetListEx(1, 2, 0, 2, true));		// ordered, level 2, numbered I, II, ...
 		int NumType, level, NumType1, level1;
@@ -134,7 +127,7 @@ public class ParaTests
 	[Fact]
 	public void BulletListLevelZeroIsOneAndTypeZeroKeepsTheType()
 	{
-		HyperTextWindow htw = Doc("<p>a</p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>a</p>");
 		Assert.True(htw.HtsSetList(2, 0, 0, true));
 		Assert.Equal(new[] { 0, 2, 1 }, Attrib(htw, 0).Take(3));
 		Assert.True(htw.HtsSetList(0, 3, 0, true));
@@ -148,7 +141,7 @@ public class ParaTests
 	[Fact]
 	public void DefinitionTermAndDescriptionHaveNoBullet()
 	{
-		HyperTextWindow htw = Doc("<ul><li>term</li><li>text</li></ul>");
+		HyperTextWindow htw = TestUtil.Doc("<ul><li>term</li><li>text</li></ul>");
 		htw.tern.SetTerCursorPos(0, 0, false);
 		Assert.True(htw.HtsSetList(5, 1, 1, true));
 		htw.tern.SetTerCursorPos(1, 0, false);
@@ -168,7 +161,7 @@ public class ParaTests
 	[Fact]
 	public void BlockquoteAddressAndPreTakeTheirTypeAndFont()
 	{
-		HyperTextWindow htw = Doc("<p>q</p><p>a</p><p>p</p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>q</p><p>a</p><p>p</p>");
 		int[] types = { 1, 2, 4 };
 		for (int line = 0; line < 3; line++)
 		{
@@ -186,7 +179,7 @@ public class ParaTests
 	[Fact]
 	public void ParaSpaceIsSetOnPlainParagraphsOnly()
 	{
-		HyperTextWindow htw = Doc("<p>a</p><h1>b</h1>");
+		HyperTextWindow htw = TestUtil.Doc("<p>a</p><h1>b</h1>");
 		htw.tern.SetTerCursorPos(0, 0, false);
 		Assert.True(htw.HtsSetParaSpace(false, true));
 		Assert.Equal(new[] { 0, 0 }, Para(htw.tern, 0).Skip(4).Take(2));
@@ -200,7 +193,7 @@ public class ParaTests
 	[Fact]
 	public void FormIsSetOnEverySelectedParagraphAndTakenOff()
 	{
-		HyperTextWindow htw = Doc("<p>a</p><p>b</p><p>c</p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>a</p><p>b</p><p>c</p>");
 		Select(htw.tern, 0, 1);
 		Assert.True(htw.HtsSetForm(true, true));
 		TextControl.StrTerField f;
@@ -266,7 +259,7 @@ public class ParaTests
 	[Fact]
 	public void ReformatGivesTheTextTheNewFontAndSizes()
 	{
-		HyperTextWindow htw = Doc("<p>text <font size=5>big</font></p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>text <font size=5>big</font></p>");
 		try
 		{
 			Assert.True(htw.HtsSetFont(0, "Arial", 12, 0, Color.Black, Color.White, false));

@@ -66,6 +66,14 @@ static class TestUtil
 		return seen;
 	}
 
+	/// <summary>A new window holding the page read from the HTML.</summary>
+	public static HyperTextWindow Doc(string html)
+	{
+		HyperTextWindow htw = NewWindow();
+		Assert.True(Read(htw, html));
+		return htw;
+	}
+
 	/// <summary>Reads HTML from a buffer, closing the trial notice if this read shows it.</summary>
 	public static bool Read(HyperTextWindow htw, string html, string dest = null)
 	{

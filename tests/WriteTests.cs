@@ -33,13 +33,6 @@ public class WriteTests
 		return path;
 	}
 
-	static HyperTextWindow Window(string html)
-	{
-		HyperTextWindow htw = TestUtil.NewWindow();
-		Assert.True(TestUtil.Read(htw, html));
-		return htw;
-	}
-
 	static void Select(HyperTextWindow htw, int BegRow, int BegCol, int EndRow, int EndCol)
 	{
 		TextControl.StrTerField f;
@@ -53,7 +46,7 @@ public class WriteTests
 	public void SavedPageHoldsTheDocumentAndReadsBackTheSame()
 	{
 		string pic = Picture();
-		string html = TestUtil.Save(Window(Page.Replace("PIC", pic)));
+		string html = TestUtil.Save(TestUtil.Doc(Page.Replace("PIC", pic)));
 		foreach (string part in new string[] { "<title>Test Page</title>", "<meta name=\"author\" content=\"Me\" />",
 			"<body bgcolor=\"#ffffcc\">", "<h1>Header One</h1>", "<h2>Two</h2>", "<h3>Three</h3>",
 			"<p>Plain <b>bold</b> <i>it</i> <u>un</u> x<sup>2</sup> H<sub>2</sub>O <strike>st</strike></p>",
@@ -67,13 +60,13 @@ public class WriteTests
 			"<select name=\"s\" size=\"1\"><option>o1</option><option selected=\"selected\">o2</option></select>",
 			"<textarea name=\"a\" rows=\"2\" cols=\"20\">text</textarea>", "<input type=\"submit\" />" })
 			Assert.Contains(part, html);
-		Assert.Equal(html, TestUtil.Save(Window(html)));
+		Assert.Equal(html, TestUtil.Save(TestUtil.Doc(html)));
 	}
 
 	[Fact]
 	public void SaveToFileWritesItAndTheDocumentIsSaved()
 	{
-		HyperTextWindow htw = Window("<p>hello</p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>hello</p>");
 		string path = TestUtil.TempFile("saved.htm", ""), none;
 		htw.tern.SetTerCursorPos(0, 0, false);
 		Assert.True(htw.HtsSetHeader(1, false));
@@ -87,7 +80,7 @@ public class WriteTests
 	[Fact]
 	public void WriteSelectionWritesOnlyTheHighlightedText()
 	{
-		HyperTextWindow htw = Window("<p>first para</p><p>second para</p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>first para</p><p>second para</p>");
 		string html;
 		Select(htw, 0, 6, 1, 6);
 		Assert.True(htw.HtsWrite(HtmlEngine.HTML_BUF, null, out html, true));
@@ -99,7 +92,7 @@ public class WriteTests
 	[Fact]
 	public void EditedDocumentIsWrittenWithItsEdits()
 	{
-		HyperTextWindow htw = Window("<p>first para</p><p>second para</p><p>third</p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>first para</p><p>second para</p><p>third</p>");
 		htw.tern.SetTerCursorPos(0, 2, false);
 		Assert.True(htw.HtsSetHeader(2, false));
 		htw.tern.SetTerCursorPos(1, 7, false);
@@ -115,7 +108,7 @@ public class WriteTests
 	[Fact]
 	public void SavingIntoAMissingFolderFailsWithAMessage()
 	{
-		HyperTextWindow htw = Window("<p>x</p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>x</p>");
 		string path = Path.Combine(Path.Combine(Path.GetTempPath(), "hts-no-such-folder"), "x.htm"), none;
 		bool rc = true;
 		List<string> boxes = TestUtil.Answering(() => rc = htw.HtsSave(HtmlEngine.HTML_FILE, path, out none));
@@ -127,7 +120,7 @@ public class WriteTests
 	[Fact]
 	public void CloseSavesThenDropsTheWindowsForms()
 	{
-		HyperTextWindow htw = Window("<form action=\"a\"><p><input name=t></p></form>");
+		HyperTextWindow htw = TestUtil.Doc("<form action=\"a\"><p><input name=t></p></form>");
 		string path = TestUtil.TempFile("closed.htm", ""), closed = null, none, action, method;
 		htw.Close += (sender, file) => closed = file;
 		Assert.True(htw.HtsClose(HtmlEngine.HTML_FILE, path, out none));
@@ -139,7 +132,7 @@ public class WriteTests
 	[Fact]
 	public void SaveFromTerIsTheEditorsExportCall()
 	{
-		HyperTextWindow htw = Window("<p>x <b>y</b></p>");
+		HyperTextWindow htw = TestUtil.Doc("<p>x <b>y</b></p>");
 		string path = TestUtil.TempFile("export.htm", ""), buf;
 		Assert.True(htw.HtsSaveFromTer(false, null, out buf, null));
 		Assert.Contains("<p>x <b>y</b></p>", buf);
@@ -156,9 +149,9 @@ public class WriteTests
 	{
 		string page = "<table><tr><td rowspan=2>tall</td><td>b</td></tr><tr><td>c<table border=1><tr><td>in</td></tr></table></td></tr></table>" +
 			"<ul><li>a<ul><li>b</li></ul></li><li>c</li></ul><p>after</p>";
-		HyperTextWindow first = Window(page);
+		HyperTextWindow first = TestUtil.Doc(page);
 		string html = TestUtil.Save(first);
-		HyperTextWindow second = Window(html);
+		HyperTextWindow second = TestUtil.Doc(html);
 		Assert.Equal(4, html.Split(new string[] { "<td" }, System.StringSplitOptions.None).Length - 1);
 		Assert.Contains("<td rowspan=\"2\">", html);
 		Assert.Equal(TestUtil.Text(first), TestUtil.Text(second));
@@ -168,7 +161,7 @@ public class WriteTests
 	[Fact]
 	public void PictureWithoutFileIsSavedAndNamedBySavePicture()
 	{
-		HyperTextWindow htw = Window("<p><img src=\"" + Picture() + "\"></p>");
+		HyperTextWindow htw = TestUtil.Doc("<p><img src=\"" + Picture() + "\"></p>");
 		string text, none = "", named = null, html;
 		int[] fonts;
 		htw.tern.TerGetLine(0, out text, out fonts);
@@ -191,7 +184,7 @@ public class WriteTests
 	[Fact]
 	public void OutputFlagsChangeTheOutput()
 	{
-		HyperTextWindow htw = Window("<html><head><title>T</title></head><body><p><font color=red>r</font> caf&eacute;<br>x</p>" +
+		HyperTextWindow htw = TestUtil.Doc("<html><head><title>T</title></head><body><p><font color=red>r</font> caf&eacute;<br>x</p>" +
 			"<ul><li>i</li></ul><table><tr><td width=50>w</td></tr></table></body></html>");
 		string html = TestUtil.Save(htw);
 		foreach (string part in new string[] { "<?xml version=\"1.0\"?>", "<!DOCTYPE html>", "<title>T</title>", "<font color=\"#ff0000\">",
