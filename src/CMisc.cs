@@ -1265,7 +1265,7 @@ namespace CalvoTia.HT
 						return true;
 				}
 				else if (child.htn != null)
-					child.htn.tern.TerSetReadOnly(ReadOnly);
+					child.htn.HtsSetReadOnly(ReadOnly);
 			}
 			return false;
 		}

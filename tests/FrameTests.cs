@@ -17,7 +17,7 @@ public class FrameTests
 	static readonly string Head = TestUtil.TempFile("fr-head.htm", "<p>head</p>");
 	static readonly string Nav = TestUtil.TempFile("fr-nav.htm", "<p><a href=\"fr-two.htm\" target=\"main\">two</a> <a href=\"fr-none.htm\" target=\"main\">none</a></p>");
 	static readonly string Main = TestUtil.TempFile("fr-main.htm", "<p><a href=\"fr-two.htm\">two</a> <a href=\"#end\">end</a></p><p>x</p><p><a name=\"end\">here</a></p>");
-	static readonly string Two = TestUtil.TempFile("fr-two.htm", "<p>two page</p>");
+	static readonly string Two = TestUtil.TempFile("fr-two.htm", "<p>two <a href=\"fr-two.htm\" target=\"main\">page</a></p>");
 	const string NavText = "two none|", MainText = "two end|x|here|";
 
 	static HyperTextWindow NewWindow()
@@ -64,6 +64,12 @@ public class FrameTests
 		MethodInfo click = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
 		down.Invoke(tern, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
 		TestUtil.Answering(() => click.Invoke(tern, new object[] { EventArgs.Empty }), TestUtil.TrialOnly);
+	}
+
+	// The frames' windows, in the same order.
+	static IEnumerable<HyperTextWindow> Windows(HtmlEngine.ClsFrame set)
+	{
+		return set.child.Take(set.TotalFrames).SelectMany(c => c.IsFrameSet ? Windows(c) : new[] { c.htn });
 	}
 
 	static Point Cursor(Tern tern)
@@ -162,6 +168,35 @@ public class FrameTests
 		Assert.Equal(new Point(0, 2), Cursor(frames[2]));
 		Click(frames[2], 2, 1);		// the anchor "end" itself is no link to follow
 		Assert.Equal(new[] { "fr-none.htm", "fr-two.htm", "fr-two.htm", "internal #end" }, seen);
+	}
+
+	[Fact]
+	public void ViewModeSetAfterTheFramesAreMadeHoldsThroughTheHostsClearAndRead()
+	{
+		HyperTextWindow htw = Open();
+		Assert.True(htw.HtsSetReadOnly(true));
+		Assert.All(Windows(htw.frame), w => Assert.True(w.HtsInViewMode()));
+		HyperTextWindow main = htw.HtsGetActiveWnd();
+		Tern[] frames = Frames(htw);
+		List<string> seen = new List<string>();
+		htw.LinkInfo += (s, info) => seen.Add("info " + info);
+		htw.Link += (s, url) =>
+		{
+			seen.Add(url);
+			HyperTextWindow w = (HyperTextWindow)s;
+			w.HtsClearWindow();
+			w.HtsRead(HtmlEngine.HTML_FILE, Path.Combine(Path.GetDirectoryName(Top), url), null, null);
+		};
+
+		Click(frames[1], 0, 1);		// "two", target=main
+		Assert.Equal(new[] { "head|", NavText, "two page|" }, Texts(htw));
+		Assert.True(frames[2].TerGetReadOnly());
+		Assert.True(main.HtsInViewMode());
+		Click(frames[2], 0, 5);		// "page", in the page just read
+		Assert.Equal(new[] { "fr-two.htm", "fr-two.htm" }, seen);
+
+		Assert.True(htw.HtsSetReadOnly(false));
+		Assert.All(Windows(htw.frame), w => Assert.False(w.HtsInViewMode()));
 	}
 
 	[Fact]
