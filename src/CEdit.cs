@@ -262,7 +262,7 @@ namespace CalvoTia.HT
 				for ( i = HtmlEngine.DefBasePictFile.Length - 1 ; i >= 0 ; i-- )
 				{
 					// Hit the path separator, so we have a base filename in FileName[i+1..]
-					if ( HtmlEngine.DefBasePictFile[i] == '\\' || HtmlEngine.DefBasePictFile[i] == ':' )
+					if ( HtmlEngine.DefBasePictFile[i] == '\\' || HtmlEngine.DefBasePictFile[i] == ':' || HtmlEngine.DefBasePictFile[i] == '/' )
 						break;
 					
 					// Found the '.' extension, strip it
@@ -1027,7 +1027,7 @@ namespace CalvoTia.HT
 				for (i = fnlen - 1 ; i >= 0 ; i-- )
 				{
 					// Hit the path separator
-					if ( FileName[i] == '\\' || FileName[i] == ':' )
+					if ( FileName[i] == '\\' || FileName[i] == ':' || FileName[i] == '/' )
 						break;
 					
 					// Found the '.' extension, strip it

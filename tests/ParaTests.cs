@@ -1,5 +1,7 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using CalvoTia.HT;
@@ -254,6 +256,25 @@ public class ParaTests
 		Assert.Equal(new[] { 0, 2, 1 }, Attrib(htw, 3).Take(3));
 		Assert.Equal(3, Attrib(htw, 5)[4]);
 		Assert.Matches("<h2>.*title.*</h2><div>.*bodywith.*<ul><li>.*item.*</ul>.*end.*<hr/></body>", Html(htw));
+	}
+
+	[Fact]
+	public void RtfPictureWithoutAFileIsSavedBesideTheDocument()
+	{
+		string file = TestUtil.TempFile("harbour.rtf", Rtf), dir = Path.GetDirectoryName(file);
+		string png = Path.Combine(dir, "harbour-src.png"), saved = Path.Combine(dir, "harb_1.PNG");
+		using (Bitmap bmp = new Bitmap(6, 4))
+			bmp.Save(png, ImageFormat.Png);
+		File.Delete(saved);
+		HyperTextWindow htw = TestUtil.NewWindow();
+		Assert.True(htw.tern.ReadTerFile(file));
+		// a pasted picture: no file of its own
+		int pict = htw.tern.TerInsertPictureFile(png, true, 0, true);
+		string none = "";
+		Assert.True(htw.tern.TerPictLinkName(pict, false, ref none));
+		Assert.True(Rereads(() => htw.HtsRtfToHtml(file)));
+		Assert.Contains("src=\"" + saved + "\"", TestUtil.Save(htw));
+		Assert.True(File.Exists(saved));
 	}
 
 	[Fact]
