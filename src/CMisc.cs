@@ -346,15 +346,19 @@ namespace CalvoTia.HT
 			if (font == -1)		// cancelled dialog
 				return true;
 
-			if (!ChooseFont(ref e.HtsFont[font].typeface,
-				ref e.HtsFont[font].PointSize, 
-				ref e.HtsFont[font].style,
-				ref e.HtsFont[font].TextColor))
+			// The dialog fills copies: HtsSetFont takes the slot's own style off the text first.
+			string typeface = e.HtsFont[font].typeface;
+			int PointSize = e.HtsFont[font].PointSize, style = e.HtsFont[font].style;
+			Color TextColor = e.HtsFont[font].TextColor;
+			if (!ChooseFont(ref typeface,
+				ref PointSize, 
+				ref style,
+				ref TextColor))
 				return false;
-			e.HtsSetFont(font, e.HtsFont[font].typeface,
-				e.HtsFont[font].PointSize, 
-				e.HtsFont[font].style,
-				e.HtsFont[font].TextColor,
+			e.HtsSetFont(font, typeface,
+				PointSize, 
+				style,
+				TextColor,
 				e.HtsFont[font].TextBkColor, true);
 			return true;
 		}

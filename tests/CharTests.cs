@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using CalvoTia.HT;
 using CalvoTia.TE;
 using Xunit;
@@ -205,6 +207,31 @@ public class CharTests
 		Assert.Equal("a.htm||", LinkData(htw));
 		Assert.Equal(head, Look(htw, 1, 0));
 		Assert.False(htw.HtsSetFont(20, "Arial", 14, 0, Color.Green, Color.White, true));
+	}
+
+	[Fact]
+	public void FontDialogGivesTheSlotTheChosenStyleInPlaceOfItsOwn()
+	{
+		HyperTextWindow htw = Open("<h2>Head</h2>");
+		string before = Look(htw, 0, 0), face = null;
+		Assert.EndsWith(" 2", before);		// the heading slot is bold
+		bool rc = true;
+		TestUtil.Answering(() => rc = htw.HtsSetFontDlg(2), box => box.DialogResult = DialogResult.Cancel);
+		Assert.False(rc);
+		Assert.Equal(before, Look(htw, 0, 0));
+
+		// the face, size and style lists of the dialog
+		TestUtil.Answering(() => rc = htw.HtsSetFontDlg(2), box =>
+		{
+			ListBox[] lists = box.Controls.OfType<ListBox>().ToArray();
+			lists[0].SelectedItem = "12";
+			lists[1].SelectedItem = "Italic";
+			face = lists[2].Items.Cast<string>().First(f => !before.StartsWith(f));
+			lists[2].SelectedItem = face;
+			box.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+		});
+		Assert.True(rc);
+		Assert.Equal(face + " 12 4", Look(htw, 0, 0));
 	}
 
 	[Fact]
