@@ -581,7 +581,7 @@ namespace CalvoTia.HT
 		/// </summary>
 		internal void OpenCellAt(int level, int cell)
 		{
-			int TableId, width, align, border, padding, RowSpan, ColSpan, flags, next, NextCell, col;
+			int TableId, width, align, border, padding, RowSpan, ColSpan, flags, next, NextCell, col, total, other;
 			Color BkColor, DefColor;
 			string str;
 
@@ -634,9 +634,16 @@ namespace CalvoTia.HT
 			Out(e.OpenCellIsHdr[level] ? "<th" : "<td");
 			if (ColSpan > 1) Out(Attr("colspan", ColSpan));
 			if (RowSpan > 1) Out(Attr("rowspan", RowSpan));
-			// The reader adds the padding on both sides to the width it reads.
-			if (True(e.HtsFlags & HFLAG_SAVE_CELL_WIDTH) && width > 0)
-				Out(Attr("width", Math.Max(1, TwipsToScrX(width) - 2 * hout.table[level].cellpadding)));
+			// As a percentage of the row's cells together, or as held: the reader adds the padding on
+			// both sides to a width in pixels, and holds a percentage as a negative width.
+			if (True(e.HtsFlags & HFLAG_SAVE_CELL_WIDTH_PCT) && width > 0)
+			{
+				for (total = 0, next = RowOf(cell); next > 0; next = NextCell, total += other)
+					tern.TerGetCellInfo(next, out SkipInt, out NextCell, out SkipInt, out SkipInt, out other, out SkipColor, out SkipInt, out SkipInt, out SkipInt);
+				Out(Attr("width", MulDiv(width, 100, total) + "%"));
+			}
+			else if (True(e.HtsFlags & (HFLAG_SAVE_CELL_WIDTH | HFLAG_SAVE_CELL_WIDTH_PCT)) && width != 0)
+				Out(Attr("width", width > 0 ? Math.Max(1, TwipsToScrX(width) - 2 * hout.table[level].cellpadding) + "" : -width + "%"));
 			// A cell's colour is that of the cell around its table, or of the page, unless it has its own.
 			if (level > 0)
 				tern.TerGetCellInfo(OpenCell[level - 1], out SkipInt, out SkipInt, out SkipInt, out SkipInt, out SkipInt, out DefColor, out SkipInt, out SkipInt, out SkipInt);
@@ -816,6 +823,9 @@ namespace CalvoTia.HT
 			// the HTML size the font was made with, else the one nearest its point size
 			k = tern.TerGetFontAux1Id(font);
 			if (k == 0) k = misc.PointSizeToSize(size, slot);
+			// the slot's own size too with HFLAG_OUTPUT_DEF_FONTSIZE: a heading's unchanged, else the table's nearest
+			if (k == 0 && True(e.HtsFlags & HFLAG_OUTPUT_DEF_FONTSIZE))
+				k = slot >= 1 && slot <= 7 ? e.BaseFontSize : 101 + Math.Max(0, Array.FindLastIndex(FontSize, s => s <= size));
 			if (k > 100) attr += Attr("size", k - 100);
 			else if (k > 0) attr += Attr("size", (k >= e.BaseFontSize ? "+" : "") + (k - e.BaseFontSize));
 			if (True(e.HtsFlags & HFLAG_OUTPUT_DEF_FONTCOLOR) || !IsSameColor(TextColor, link ? e.LinkColor : e.HtsFont[slot].TextColor))

@@ -204,4 +204,42 @@ public class WriteTests
 		htw.HtsSetFlags(true, HtmlEngine.HFLAG_NO_HTML | HtmlEngine.HFLAG_NO_BODY);
 		Assert.StartsWith("<p>r caf&#233;<br>", TestUtil.Save(htw));
 	}
+
+	// A page saved with the flags reads back into a document that saves the same.
+	static string SavedWith(int flags, string page)
+	{
+		HyperTextWindow htw = TestUtil.Doc(page);
+		htw.HtsSetFlags(true, flags);
+		string html = TestUtil.Save(htw);
+		HyperTextWindow again = TestUtil.Doc(html);
+		again.HtsSetFlags(true, flags);
+		Assert.Equal(html, TestUtil.Save(again));
+		return html;
+	}
+
+	[Fact]
+	public void SaveCellWidthWritesPercentagesAsHeld()
+	{
+		string html = SavedWith(HtmlEngine.HFLAG_SAVE_CELL_WIDTH, "<table width=\"80%\"><tr><td width=\"30%\">a</td><td width=\"70%\">b</td></tr></table>");
+		foreach (string part in new string[] { "<table width=\"80%\">", "<td width=\"30%\">", "<td width=\"70%\">" })
+			Assert.Contains(part, html);
+	}
+
+	[Fact]
+	public void SaveCellWidthPctWritesEachCellsShareOfItsRow()
+	{
+		string html = SavedWith(HtmlEngine.HFLAG_SAVE_CELL_WIDTH_PCT, "<table cellpadding=0 width=400><tr><td width=100>a</td><td width=300>b</td></tr></table>");
+		Assert.Contains("<td width=\"25%\">", html);
+		Assert.Contains("<td width=\"75%\">", html);
+	}
+
+	[Fact]
+	public void OutputDefFontSizeWritesTheSlotsOwnSize()
+	{
+		const string page = "<p>plain</p><h2>head</h2>";
+		Assert.DoesNotContain("size=", TestUtil.Save(TestUtil.Doc(page)));
+		string html = SavedWith(HtmlEngine.HFLAG_OUTPUT_DEF_FONTSIZE, page);
+		Assert.Contains("<font size=\"2\">plain", html);		// 10 points in the size table
+		Assert.Contains("<font size=\"+0\">head", html);
+	}
 }
