@@ -228,7 +228,7 @@ public class CharTests
 			lists[1].SelectedItem = "Italic";
 			face = lists[2].Items.Cast<string>().First(f => !before.StartsWith(f));
 			lists[2].SelectedItem = face;
-			box.Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+			TestUtil.Press(box, "OK");
 		});
 		Assert.True(rc);
 		Assert.Equal(face + " 12 4", Look(htw, 0, 0));

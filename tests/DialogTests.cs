@@ -27,12 +27,7 @@ public class DialogTests
 			else
 				ctl.Text = (string)value;
 		}
-		Press(box, "OK");
-	}
-
-	static void Press(Form box, string button)
-	{
-		box.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+		TestUtil.Press(box, "OK");
 	}
 
 	[Fact]
@@ -163,7 +158,7 @@ public class DialogTests
 			{
 				ListBox styles = box.Controls.OfType<ListBox>().First(l => l.Items.Contains("Italic"));
 				styles.SelectedItem = "Italic";
-				Press(box, "OK");
+				TestUtil.Press(box, "OK");
 			}
 		});
 		Assert.True(rc);
@@ -191,7 +186,7 @@ public class DialogTests
 		HyperTextWindow htw = TestUtil.Doc("<form action=\"/a\"><p>text</p></form>");
 		string before = TestUtil.Text(htw);
 		int id = -1;
-		TestUtil.Answering(() => id = htw.HtsInsertTextField(null, 0, 0, 0, 0, null, true), box => Press(box, "Cancel"));
+		TestUtil.Answering(() => id = htw.HtsInsertTextField(null, 0, 0, 0, 0, null, true), box => TestUtil.Press(box, "Cancel"));
 		Assert.Equal(0, id);
 		Assert.Equal(before, TestUtil.Text(htw));
 		Assert.Equal(0, htw.TotalFields);

@@ -318,7 +318,7 @@ public class ReadTests
 			}
 			// Mono's file dialog: the file name box and the Open button
 			box.Controls.OfType<ComboBox>().First(c => !c.Text.Contains("*.")).Text = file;
-			box.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
+			TestUtil.Press(box, "Open");
 		});
 		Assert.True(rc);
 		Assert.Equal("opened\u0015", TestUtil.Text(h));

@@ -124,6 +124,12 @@ static class TestUtil
 		return path;
 	}
 
+	/// <summary>Presses the button of the open box that has this text.</summary>
+	public static void Press(Form box, string button)
+	{
+		box.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+	}
+
 	/// <summary>A control of the open box, found by its Name.</summary>
 	public static T Find<T>(Form box, string name) where T : Control
 	{
