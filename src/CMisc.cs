@@ -837,11 +837,11 @@ namespace CalvoTia.HT
 		{
 			pFile = pDir = "";
 			int k, n = path.Length;
-			// The directory part keeps its trailing '\' or ':', e.g. "c:\x\y.htm" gives "c:\x\"
-			// and "y.htm". A path without either character is returned entirely as the file name.
+			// The directory part keeps its trailing '\', '/' or ':', e.g. "c:\x\y.htm" gives "c:\x\"
+			// and "y.htm". A path without any of them is returned entirely as the file name.
 			for (k = n-1; k >= 0; --k)
 			{
-				if (path[k] == '\\' || path[k] == ':')
+				if (path[k] == '\\' || path[k] == ':' || path[k] == '/')
 					break;
 			}
 			if (k >= 0)

@@ -171,6 +171,24 @@ public class FrameTests
 	}
 
 	[Fact]
+	public void LinkNamingItsOwnFileAndAnAnchorJumpsInViewModeAndIsOnlyReportedInEditMode()
+	{
+		HyperTextWindow htw = NewWindow();
+		ReadFile(htw, TestUtil.TempFile("fr-self.htm", "<p><a href=\"fr-self.htm#end\">to end</a></p><p>x</p><p><a name=\"end\">the end</a></p>"));
+		List<string> seen = new List<string>();
+		htw.Link += (s, url) => seen.Add("link " + url);
+		htw.LinkInfo += (s, info) => seen.Add("info " + info);
+		htw.InternalLink += (s, name) => seen.Add("internal " + name);
+
+		Click(htw.tern, 0, 1);
+		Assert.Equal(new Point(1, 0), Cursor(htw.tern));
+		htw.HtsSetReadOnly(true);
+		Click(htw.tern, 0, 1);
+		Assert.Equal(new Point(0, 2), Cursor(htw.tern));
+		Assert.Equal(new[] { "info fr-self.htm#end", "internal fr-self.htm#end" }, seen);
+	}
+
+	[Fact]
 	public void ViewModeSetAfterTheFramesAreMadeHoldsThroughTheHostsClearAndRead()
 	{
 		HyperTextWindow htw = Open();
