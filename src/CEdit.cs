@@ -675,7 +675,7 @@ namespace CalvoTia.HT
 				
 				id = 0 ;
 				// With DirectChange the loop body runs once and breaks after setting the effective
-				// font, whatever the column range.
+				// font, or at once on a picture, whatever the column range.
 				for ( i = FirstChar ; i < EndChar || DirectChange ; i++ )
 				{
 					if ( DirectChange || ids[i] != id || i == FirstChar )
@@ -696,7 +696,11 @@ namespace CalvoTia.HT
 					}
 
 					if ( True( attr & 192 ) )
+					{
+						if ( DirectChange )
+							break ;
 						continue ;
+					}
 
 					DfltSizeId = CurSize ;
 
@@ -1680,8 +1684,8 @@ namespace CalvoTia.HT
 					ThisPath = HtmlEngine.LinkPath ;
 					TopHtn.HtsSetTarget( "" ) ;
 
-					// ThisPath starts with LinkBase, so pos is applied to the combined path here.
-					if ( IsSameFile( TopHtn.FileName, ThisPath.Substring( 0, pos ) ) )
+					// ThisPath starts with LinkBase, so its file part ends pos past LinkBase.
+					if ( IsSameFile( TopHtn.FileName, ThisPath.Substring( 0, Owner.LinkBase.Length + pos ) ) )
 						return TopHtn.edit.JumpLink( ThisPath, TopHtn.DefTarget );
 				}
 

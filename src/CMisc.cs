@@ -528,7 +528,7 @@ namespace CalvoTia.HT
 //-----------------------------------------------------------------
 		internal bool ChooseFont(ref string typeface, ref int PointSize, ref int style, ref Color color)
 		{
-			FontDialog dlg = new FontDialog();
+			using FontDialog dlg = new FontDialog();
 			Font newfont;
 			FontStyle fontStyle = 0;
 
@@ -542,8 +542,8 @@ namespace CalvoTia.HT
 			if (True(style & 8))
 				fontStyle |= FontStyle.Strikeout;
 
-			newfont = new Font(typeface, PointSize, fontStyle);
-			dlg.Font = newfont;
+			using Font initial = new Font(typeface, PointSize, fontStyle);
+			dlg.Font = initial;
 			dlg.Color = color;
 			dlg.FontMustExist = true;
 			dlg.ShowColor = true;

@@ -124,6 +124,13 @@ public class CharTests
 		htw.tern.TerInsertText("ab", -1, -1, false);
 		Assert.Equal("Times New Roman 8 0", Look(htw, 0, 1));
 		Assert.Contains("<font size=\"-2\">ab</font>", TestUtil.Save(htw));
+
+		// the cursor on a picture: the picture keeps its font
+		int pict = htw.HtsInsertPicture(Pict(6, 6, ".png"), 0, false, false, true);
+		htw.tern.SetTerCursorPos(0, 2, false);
+		Assert.True(htw.HtsSetFontSize(5, false, true));
+		Assert.Equal(pict, FontAt(htw, 0, 2));
+		Assert.Equal(pict, htw.tern.TerGetEffectiveFont());
 	}
 
 	[Fact]
