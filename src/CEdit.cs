@@ -456,6 +456,8 @@ namespace CalvoTia.HT
 			int		FontClass = 0 ;
 			string	FontName = "" ;
 			int OldFontSize, FontSize ;
+			int		CurType = 0 ;
+			string	CurFldVal = "" ;
 
 			txCol = TextControl.CLR_BLACK ;
 			bkCol = TextControl.CLR_WHITE ;
@@ -472,6 +474,8 @@ namespace CalvoTia.HT
 					tern.GetFontInfo( ids[i], out FontName, out FontSize, out HtmlEngine.SkipInt ) ;
 				
 					OldFontSize = tern.TerGetFontAux1Id( ids[i] ) ;
+					CurType = tern.TerGetFontFieldId( ids[i] ) ;
+					tern.TerGetFontFieldCode( ids[i], out CurFldVal ) ;
 					id = ids[i] ;
 				}
 				
@@ -524,6 +528,10 @@ namespace CalvoTia.HT
 					OldFontSize = FontSize = 0 ;
 
 				ids[i] = RetrieveFont( NewSizeId, attrib, DefTxCol, DefBkCol, FontClass >= 20, OldFontSize, FontSize, isHeader ? null : FontName, Owner.DocWinCharSet ) ;
+
+				// Links and anchors keep their field
+				if ( CurType > 0 )
+					ids[i] = tern.TerGetFieldFont( ids[i], CurType, CurFldVal ) ;
 			}
 			tern.TerSetLine(line, lpchLine, ids);
 			return true ;

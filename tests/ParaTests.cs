@@ -87,6 +87,11 @@ public class ParaTests
 		Assert.False(htw.HtsSetHeader(9, true));		// no such level: nothing changes
 		Assert.Equal(new int[5], Attrib(htw, 1));
 		Assert.Matches("<h2>one</h2><p>two", Html(htw));
+
+		// a link and an anchor in the paragraph stay what they are
+		htw = TestUtil.Doc("<p>see <a href=\"a.htm\">link</a> <a name=\"n\">here</a></p>");
+		Assert.True(htw.HtsSetHeader(1, true));
+		Assert.Matches("<h1>see<ahref=\"a.htm\">link</a><aname=\"n\">here</a></h1>", Html(htw));
 	}
 
 	[Fact]
