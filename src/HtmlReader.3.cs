@@ -1488,7 +1488,7 @@ namespace CalvoTia.HT
 							}
 
 							b = ExtractHtmlAttrib(html.CtrlArgs, "size", out HtmlEngine.TempString);
-							if (b)
+							if (b && HtmlEngine.TempString.Length > 0)
 							{
 								// A relative size is added to the current size, or to the base
 								// font size when the group has none. Absolute HTML sizes are

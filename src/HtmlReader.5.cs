@@ -656,11 +656,11 @@ namespace CalvoTia.HT {
                             break;
                         buf += str[k];
                     }
-                    cr[j] = ToInt(buf);
+                    cr[j] = Math.Min(Math.Max(ToInt(buf), 0), 255);
                     buf = "";
                     i = k + 1;
                 }
-                // Color.FromArgb throws for components outside 0 to 255, for example rgb(300,0,0).
+                // Each component is clamped to 0 to 255, so rgb(300,-5,0) gives red.
                 return Color.FromArgb(cr[0], cr[1], cr[2]);
             }
             // handle # forms

@@ -715,7 +715,7 @@ bool InField = false;
 				{ // it set fonts
 					html.NewCharSet = 0;
 				}
-				else if (s[0] == '#')
+				else if (s.Length > 0 && s[0] == '#')
 				{
 					HtmlEngine.TempString = s.Substring (1);
 				char wch = (char) ToInt (HtmlEngine.TempString);

@@ -22,12 +22,13 @@ public class ReadTests
 		"<body bgcolor=\"#ffffcc\">" +
 		"<h1>Header One</h1><h2>Two</h2><h3>Three</h3>" +
 		"<p>Plain <b>bold</b> <i>it</i> <u>un</u> x<sup>2</sup> H<sub>2</sub>O <strike>st</strike></p>" +
-		"<p><font size=\"5\" color=\"#0000ff\" face=\"Arial\">big blue</font> <span class=\"red\">red</span></p>" +
+		"<p><font size=\"5\" color=\"#0000ff\" face=\"Arial\">big blue</font> <span class=\"red\">red</span> " +
+		"<font size=\"\" color=\"rgb(300,-5,0)\">over</font></p>" +
 		"<ul><li>one<ul><li>inner</li></ul></li><li>two</li></ul><ol><li>first</li></ol>" +
 		"<table border=1><tr><td>a</td><td>b</td></tr><tr><td>c</td><td>d</td></tr></table>" +
 		"<p><a href=\"other.htm\">link text</a> <a name=\"here\">anchor</a> <img src=\"pic.png\"></p>" +
 		"<hr>" +
-		"<p>caf&eacute; &amp; &nbsp;x &#65;</p>" +
+		"<p>caf&eacute; &amp; &nbsp;x &#65; a&;b</p>" +
 		"<form action=\"x.cgi\"><input type=text name=t value=v><input type=password name=p>" +
 		"<input type=checkbox name=c checked><input type=radio name=r value=1>" +
 		"<select name=s><option>o1<option selected>o2</select><input type=submit></form>" +
@@ -131,8 +132,8 @@ public class ReadTests
 		Tern t = h.tern;
 
 		Assert.Equal(Describe(hf.tern), Describe(t));
-		Assert.StartsWith("Header One\u0015Two\u0015Three\u0015Plain bold it un x2 H2O st\u0015big blue red\u0015", TestUtil.Text(h));
-		Assert.Contains("caf\u00e9 & \u000ex A\u0015", TestUtil.Text(h));
+		Assert.StartsWith("Header One\u0015Two\u0015Three\u0015Plain bold it un x2 H2O st\u0015big blue red over\u0015", TestUtil.Text(h));
+		Assert.Contains("caf\u00e9 & \u000ex A a&;b\u0015", TestUtil.Text(h));
 		Assert.Equal("Test Page", title);
 		Assert.Equal("http://example.com/docs/", docBase);
 		Assert.Equal(Color.FromArgb(255, 255, 255, 204).ToArgb(), t.BackColor.ToArgb());
@@ -168,7 +169,12 @@ public class ReadTests
 		Assert.Equal("Arial", face);
 		Assert.True(size > h.HtsFont[0].PointSize);
 		Assert.Equal(Color.Blue.ToArgb(), fg.ToArgb());
-		t.TerGetTextColor(FontOf(h, "red\u0015"), out fg, out bg);
+		t.TerGetTextColor(FontOf(h, "red "), out fg, out bg);
+		Assert.Equal(Color.Red.ToArgb(), fg.ToArgb());
+		// an empty size is no size, an rgb part past 0..255 is clamped
+		t.GetFontInfo(FontOf(h, "over"), out face, out size, out style);
+		t.TerGetTextColor(FontOf(h, "over"), out fg, out bg);
+		Assert.Equal(h.HtsFont[0].PointSize, size);
 		Assert.Equal(Color.Red.ToArgb(), fg.ToArgb());
 
 		// nested lists: bullets at levels 0 and 1 of one list, a numbered list apart
