@@ -63,7 +63,7 @@ if (len > 2)
 	   units = "";
     if (OurCmp(units, "pt")) {
        HtmlEngine.TempString1 = HtmlEngine.TempString1.Substring(0, len-2);
-       value = (int)(ToDouble(HtmlEngine.TempString1) * 16);
+       value = (int)(ToDouble(HtmlEngine.TempString1) * 20);
     }
     else if (OurCmp(units, "pi")) {
        HtmlEngine.TempString1 = HtmlEngine.TempString1.Substring(0, len-2);
@@ -239,7 +239,8 @@ if (i == j)
    return i;
 
 // A quoted value runs to the matching quote and may hold spaces or the delimiter. Unquoted values
-// end at a space when there is no delimiter, or at the delimiter otherwise.
+// end at a space when there is no delimiter, or at the delimiter otherwise, less the spaces before
+// it: "color: red ;" gives "red".
 if (str[i] == Ch || str[i] == Ch2) {
 	bQuote = true;
 	TerminateChar = str[i];
@@ -256,6 +257,8 @@ while (i < j && str[i] != TerminateChar) {
 	}
  n = i - k;
 value = str.Substring(k, n);
+if (!bQuote)
+   value = value.TrimEnd(' ');
 
 // The closing quote or delimiter is consumed so the next pair starts cleanly.
 if (i < j && str[i] == TerminateChar)

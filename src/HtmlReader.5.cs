@@ -867,10 +867,10 @@ namespace CalvoTia.HT {
             if (True(pStyle.PropUsed & 2097152))
                 pGroup.SpaceAfter = pStyle.SpaceAfter;
             if (True(pStyle.PropUsed & 65536)) {
-                // Bits 3075 are cleared and then replaced, so any other paragraph flags on the
-                // group are dropped as well.
+                // Only the alignment bits 3075 are replaced; any other paragraph flags on the
+                // group stay.
                 HtmlEngine.ResetUintFlag(ref pGroup.ParaFlags, 3075);
-                pGroup.ParaFlags = pStyle.ParaFlags & 3075;
+                pGroup.ParaFlags |= pStyle.ParaFlags & 3075;
             }
             // A negative TwipsSize means no size; otherwise twips become points, for example 240
             // twips gives 12 points.
@@ -961,15 +961,16 @@ namespace CalvoTia.HT {
                             break;
                         }
                 }
-                else if (ch != ' ' && ch != '\t') {
-                    // @ rule
-                    if (ch == '@' && String.Compare(Owner.pStyleBuf.Substring(i), 0, "import", 0, 6) == 0) {
+                else if (ch != ' ' && ch != '\t' && ch != '\n') {
+                    // @ rule: an import is skipped up to and with its ';'
+                    if (ch == '@' && String.Compare(Owner.pStyleBuf.Substring(i + 1), 0, "import", 0, 6) == 0) {
                         i++;
                         while (i < nLen) {
                             if (Owner.pStyleBuf[i] == ';')
                                 break;
                             i++;
                         }
+                        continue;
                     }
                     // we got a style element, find name
                     start = i;

@@ -18,12 +18,13 @@ public class ReadTests
 	const string Page =
 		"<html><head><title>Test Page</title><base href=\"http://example.com/docs/\">" +
 		"<meta http-equiv=\"Content-Type\" content=\"text/html; charset=windows-1251\">" +
-		"<style>.red { color: #ff0000 }</style></head>" +
+		"<style>\n@import url(none.css);\n.red { color: #ff0000 }\n.mid { text-align: center }\n</style></head>" +
 		"<body bgcolor=\"#ffffcc\">" +
 		"<h1>Header One</h1><h2>Two</h2><h3>Three</h3>" +
 		"<p>Plain <b>bold</b> <i>it</i> <u>un</u> x<sup>2</sup> H<sub>2</sub>O <strike>st</strike></p>" +
 		"<p><font size=\"5\" color=\"#0000ff\" face=\"Arial\">big blue</font> <span class=\"red\">red</span> " +
 		"<font size=\"\" color=\"rgb(300,-5,0)\">over</font></p>" +
+		"<p class=\"mid\" style=\"margin-left:36pt; border:1px solid\">boxed</p>" +
 		"<ul><li>one<ul><li>inner</li></ul></li><li>two</li></ul><ol><li>first</li></ol>" +
 		"<table border=1><tr><td>a</td><td>b</td></tr><tr><td>c</td><td>d</td></tr></table>" +
 		"<p><a href=\"other.htm\">link text</a> <a name=\"here\">anchor</a> <img src=\"pic.png\"></p>" +
@@ -132,7 +133,7 @@ public class ReadTests
 		Tern t = h.tern;
 
 		Assert.Equal(Describe(hf.tern), Describe(t));
-		Assert.StartsWith("Header One\u0015Two\u0015Three\u0015Plain bold it un x2 H2O st\u0015big blue red over\u0015", TestUtil.Text(h));
+		Assert.StartsWith("Header One\u0015Two\u0015Three\u0015Plain bold it un x2 H2O st\u0015big blue red over\u0015boxed\u0015", TestUtil.Text(h));
 		Assert.Contains("caf\u00e9 & \u000ex A a&;b\u0015", TestUtil.Text(h));
 		Assert.Equal("Test Page", title);
 		Assert.Equal("http://example.com/docs/", docBase);
@@ -176,6 +177,12 @@ public class ReadTests
 		t.TerGetTextColor(FontOf(h, "over"), out fg, out bg);
 		Assert.Equal(h.HtsFont[0].PointSize, size);
 		Assert.Equal(Color.Red.ToArgb(), fg.ToArgb());
+
+		// a class centres a paragraph and keeps its border; a point is 20 twips
+		int li, paraFlags;
+		t.TerGetParaInfo(LineOf(h, "boxed"), out li, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out paraFlags);
+		Assert.Equal(720, li);
+		Assert.Equal(0x100F0 | (int)TextControl.FJ.CENTER, paraFlags);
 
 		// nested lists: bullets at levels 0 and 1 of one list, a numbered list apart
 		bool IsBullet;
