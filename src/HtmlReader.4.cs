@@ -1071,6 +1071,7 @@ namespace CalvoTia.HT
             int level, Lvl;
             int TextSize = 0;
             int TextStyle = 0;
+            string TextFace = "";
             int ListType;
             int SpBfr;
             int SpAfr;
@@ -1141,14 +1142,14 @@ namespace CalvoTia.HT
                 GetTablePtr(html).InCell = false;
             }
 
-            // For list types the bullet color, size and style are used just for the marker; color,
-            // FontSize and style are put back afterwards, but PointSize and FontFace keep the
-            // bullet values.
+            // For list types the bullet color, size, style and face are used just for the marker
+            // and put back afterwards.
             if (ListType == 2 || ListType == 1)
             {
                 TextCol = pGroupg.TextColor;
-                TextSize = pGroupg.FontSize;
+                TextSize = pGroupg.PointSize;
                 TextStyle = pGroupg.style;
+                TextFace = pGroupg.FontFace;
 
                 pGroupg.TextColor = pGroupg.BulletColor;
                 pGroupg.PointSize = html.BltSize;
@@ -1168,8 +1169,9 @@ namespace CalvoTia.HT
             if (ListType == 2 || ListType == 1)
             {
                 pGroupg.TextColor = TextCol;
-                pGroupg.FontSize = TextSize;
+                pGroupg.PointSize = TextSize;
                 pGroupg.style = TextStyle;
+                pGroupg.FontFace = TextFace;
             }
 
             // The bullet settings last for one marker only and are reset to black and the base

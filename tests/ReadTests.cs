@@ -25,7 +25,7 @@ public class ReadTests
 		"<p><font size=\"5\" color=\"#0000ff\" face=\"Arial\">big blue</font> <span class=\"red\">red</span> " +
 		"<font size=\"\" color=\"rgb(300,-5,0)\">over</font></p>" +
 		"<p class=\"mid\" style=\"margin-left:36pt; border:1px solid\">boxed</p>" +
-		"<ul><li>one<ul><li>inner</li></ul></li><li>two</li></ul><ol><li>first</li></ol>" +
+		"<ul><li style=\"font-size:20pt; font-family:Courier New\">one<ul><li>inner</li></ul></li><li>two</li></ul><ol><li>first</li></ol>" +
 		"<table border=1><tr><td>a</td><td>b</td></tr><tr><td>c</td><td>d</td></tr></table>" +
 		"<p><a href=\"other.htm\">link text</a> <a name=\"here\">anchor</a> <img src=\"pic.png\"></p>" +
 		"<hr>" +
@@ -193,6 +193,10 @@ public class ReadTests
 		Assert.Equal(0, level0);
 		Assert.Equal(1, level1);
 		Assert.Equal(ListOr0, ListOr1);
+		// the first item's size and face are its bullet's alone: the inner list's text keeps its own
+		t.GetFontInfo(FontOf(h, "inner"), out face, out size, out style);
+		Assert.Equal(h.HtsFont[0].typeface, face);
+		Assert.Equal(h.HtsFont[0].PointSize, size);
 		Assert.NotEqual(0, t.TerGetBulletInfo2(0, LineOf(h, "first"), out IsBullet, out NumType, out level0, out start, out ListOr2, out skip));
 		Assert.NotEqual(23, NumType);
 		Assert.NotEqual(ListOr0, ListOr2);
