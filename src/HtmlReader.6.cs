@@ -20,7 +20,7 @@ bool descendant = false;
 	// comma would.
 	for (x = 0; x <= SelLen; x++)
 	{ // form the element name & parent
-		if (pSel[x] == ',' || x == SelLen)
+		if (x == SelLen || pSel[x] == ',')
 		{
 			if (EleName.Length > 0 && EleName[EleName.Length-1] == '\n')
 				EleName = EleName.Substring (0, EleName.Length - 1);
