@@ -139,7 +139,7 @@ internal bool ExtractHtmlAttrib2(string args, string locate, out string OutText,
    
    // Cached pairs are reused only while the same argument string is read with the same assign and
    // delimiter characters. Any change reparses and refills the cache.
-   if (args == AttrArgs && AttrAssignChar == AssignChar && AttrDelim == delim && AttrCount < 30) {
+   if (args == AttrArgs && AttrAssignChar == AssignChar && AttrDelim == delim && AttrCount < 29) {
 		// We can use our cached attrib data!
 		for (i=0; i < AttrCount; i++) {
 		   // Cached lookups ignore case and return the first stored pair with that name.

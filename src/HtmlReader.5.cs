@@ -406,7 +406,7 @@ namespace CalvoTia.HT {
             if (OurCmp(str, "cornflowerblue"))
                 return ToColor(0xed9564);
             if (OurCmp(str, "crimson"))
-                return ToColor(0x3614dc);
+                return ToColor(0x3c14dc);
             if (OurCmp(str, "darkblue"))
                 return ToColor(0x8b0000);
             if (OurCmp(str, "darkgoldenrod"))
@@ -610,7 +610,7 @@ namespace CalvoTia.HT {
             if (OurCmp(str, "palevioletred"))
                 return ToColor(0x9370db);
             if (OurCmp(str, "peachpuff"))
-                return ToColor(0xb9adff);
+                return ToColor(0xb9daff);
             if (OurCmp(str, "pink"))
                 return ToColor(0xcbc0ff);
             if (OurCmp(str, "powderblue"))

@@ -565,7 +565,7 @@ namespace CalvoTia.HT
 		path = HtnFileName;
 		return true;
 	   }
-	    save=path;
+	    save=path.ToUpper();
 	    // A "//LOCALHOST/" prefix is stripped, leaving a local path.
 	    if (save.IndexOf("//LOCALHOST")==0)
 	    {
@@ -823,7 +823,7 @@ namespace CalvoTia.HT
 	internal void RadioButtonCheckedChanged(System.Object sender,EventArgs ev)
 	{
 	RadioButton button = (RadioButton)sender;
-	int i;
+	int i,form;
 	String group;
 
 	  if (!button.Checked) return;
@@ -831,11 +831,13 @@ namespace CalvoTia.HT
 		if (e.InField[i].ctl == sender) break;
 	  if (i == e.TotalFields) return;;
 	  group=e.InField[i].name;
-	  // Unchecks the other radio buttons with the same name in every form. This name comparison is
-	  // case-sensitive.
+	  form=e.InField[i].FormId;
+	  // Unchecks the other radio buttons with the same name in the same form. This name comparison
+	  // is case-sensitive.
 	  for (i=0;i<e.TotalFields;i++)
 	     if (e.InField[i].ctl!=sender
 		  && e.InField[i].name==group
+		  && e.InField[i].FormId==form
 		  && 1==e.InField[i].type)
 		  {
 			button =(RadioButton)e.InField[i].ctl;
