@@ -448,7 +448,7 @@ namespace CalvoTia.HT
 	    {
 	    int i=0;
 		// A leading '#' on the map name is skipped.
-		if(data[i]=='#') i++;
+		if(data.Length>0 && data[i]=='#') i++;
 		ImapId=tern.TerImageMapNameToId(data.Substring(i));
 	    }
 

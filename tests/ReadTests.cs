@@ -27,7 +27,7 @@ public class ReadTests
 		"<p class=\"mid\" style=\"margin-left:36pt; border:1px solid\">boxed</p>" +
 		"<ul><li style=\"font-size:20pt; font-family:Courier New\">one<ul><li>inner</li></ul></li><li>two</li></ul><ol><li>first</li></ol>" +
 		"<table border=1><tr><td>a</td><td>b</td></tr><tr><td>c</td><td>d</td></tr></table>" +
-		"<p><a href=\"other.htm\">link text</a> <a name=\"here\">anchor</a> <img src=\"pic.png\"></p>" +
+		"<p><a href=\"other.htm\">link text</a> <a name=\"here\">anchor</a> <img src=\"pic.png\" usemap=\"\"></p>" +
 		"<hr>" +
 		"<p>caf&eacute; &amp; &nbsp;x &#65; a&;b</p>" +
 		"<form action=\"x.cgi\"><input type=text name=t value=v><input type=password name=p>" +
