@@ -406,7 +406,7 @@ namespace CalvoTia.HT {
             if (OurCmp(str, "cornflowerblue"))
                 return ToColor(0xed9564);
             if (OurCmp(str, "crimson"))
-                return ToColor(0x3614dc);
+                return ToColor(0x3c14dc);
             if (OurCmp(str, "darkblue"))
                 return ToColor(0x8b0000);
             if (OurCmp(str, "darkgoldenrod"))
@@ -610,7 +610,7 @@ namespace CalvoTia.HT {
             if (OurCmp(str, "palevioletred"))
                 return ToColor(0x9370db);
             if (OurCmp(str, "peachpuff"))
-                return ToColor(0xb9adff);
+                return ToColor(0xb9daff);
             if (OurCmp(str, "pink"))
                 return ToColor(0xcbc0ff);
             if (OurCmp(str, "powderblue"))
@@ -656,11 +656,11 @@ namespace CalvoTia.HT {
                             break;
                         buf += str[k];
                     }
-                    cr[j] = ToInt(buf);
+                    cr[j] = Math.Min(Math.Max(ToInt(buf), 0), 255);
                     buf = "";
                     i = k + 1;
                 }
-                // Color.FromArgb throws for components outside 0 to 255, for example rgb(300,0,0).
+                // Each component is clamped to 0 to 255, so rgb(300,-5,0) gives red.
                 return Color.FromArgb(cr[0], cr[1], cr[2]);
             }
             // handle # forms
@@ -867,10 +867,10 @@ namespace CalvoTia.HT {
             if (True(pStyle.PropUsed & 2097152))
                 pGroup.SpaceAfter = pStyle.SpaceAfter;
             if (True(pStyle.PropUsed & 65536)) {
-                // Bits 3075 are cleared and then replaced, so any other paragraph flags on the
-                // group are dropped as well.
+                // Only the alignment bits 3075 are replaced; any other paragraph flags on the
+                // group stay.
                 HtmlEngine.ResetUintFlag(ref pGroup.ParaFlags, 3075);
-                pGroup.ParaFlags = pStyle.ParaFlags & 3075;
+                pGroup.ParaFlags |= pStyle.ParaFlags & 3075;
             }
             // A negative TwipsSize means no size; otherwise twips become points, for example 240
             // twips gives 12 points.
@@ -961,15 +961,16 @@ namespace CalvoTia.HT {
                             break;
                         }
                 }
-                else if (ch != ' ' && ch != '\t') {
-                    // @ rule
-                    if (ch == '@' && String.Compare(Owner.pStyleBuf.Substring(i), 0, "import", 0, 6) == 0) {
+                else if (ch != ' ' && ch != '\t' && ch != '\n') {
+                    // @ rule: an import is skipped up to and with its ';'
+                    if (ch == '@' && String.Compare(Owner.pStyleBuf.Substring(i + 1), 0, "import", 0, 6) == 0) {
                         i++;
                         while (i < nLen) {
                             if (Owner.pStyleBuf[i] == ';')
                                 break;
                             i++;
                         }
+                        continue;
                     }
                     // we got a style element, find name
                     start = i;

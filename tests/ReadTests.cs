@@ -18,16 +18,18 @@ public class ReadTests
 	const string Page =
 		"<html><head><title>Test Page</title><base href=\"http://example.com/docs/\">" +
 		"<meta http-equiv=\"Content-Type\" content=\"text/html; charset=windows-1251\">" +
-		"<style>.red { color: #ff0000 }</style></head>" +
+		"<style>\n@import url(none.css);\n.red { color: #ff0000 }\n.mid { text-align: center }\n</style></head>" +
 		"<body bgcolor=\"#ffffcc\">" +
 		"<h1>Header One</h1><h2>Two</h2><h3>Three</h3>" +
 		"<p>Plain <b>bold</b> <i>it</i> <u>un</u> x<sup>2</sup> H<sub>2</sub>O <strike>st</strike></p>" +
-		"<p><font size=\"5\" color=\"#0000ff\" face=\"Arial\">big blue</font> <span class=\"red\">red</span></p>" +
-		"<ul><li>one<ul><li>inner</li></ul></li><li>two</li></ul><ol><li>first</li></ol>" +
+		"<p><font size=\"5\" color=\"#0000ff\" face=\"Arial\">big blue</font> <span class=\"red\">red</span> " +
+		"<font size=\"\" color=\"rgb(300,-5,0)\">over</font></p>" +
+		"<p class=\"mid\" style=\"margin-left:36pt; border:1px solid\">boxed</p>" +
+		"<ul><li style=\"font-size:20pt; font-family:Courier New\">one<ul><li>inner</li></ul></li><li>two</li></ul><ol><li>first</li></ol>" +
 		"<table border=1><tr><td>a</td><td>b</td></tr><tr><td>c</td><td>d</td></tr></table>" +
-		"<p><a href=\"other.htm\">link text</a> <a name=\"here\">anchor</a> <img src=\"pic.png\"></p>" +
+		"<p><a href=\"other.htm\">link text</a> <a name=\"here\">anchor</a> <img src=\"pic.png\" usemap=\"\"></p>" +
 		"<hr>" +
-		"<p>caf&eacute; &amp; &nbsp;x &#65;</p>" +
+		"<p>caf&eacute; &amp; &nbsp;x &#65; a&;b</p>" +
 		"<form action=\"x.cgi\"><input type=text name=t value=v><input type=password name=p>" +
 		"<input type=checkbox name=c checked><input type=radio name=r value=1>" +
 		"<select name=s><option>o1<option selected>o2</select><input type=submit></form>" +
@@ -131,8 +133,8 @@ public class ReadTests
 		Tern t = h.tern;
 
 		Assert.Equal(Describe(hf.tern), Describe(t));
-		Assert.StartsWith("Header One\u0015Two\u0015Three\u0015Plain bold it un x2 H2O st\u0015big blue red\u0015", TestUtil.Text(h));
-		Assert.Contains("caf\u00e9 & \u000ex A\u0015", TestUtil.Text(h));
+		Assert.StartsWith("Header One\u0015Two\u0015Three\u0015Plain bold it un x2 H2O st\u0015big blue red over\u0015boxed\u0015", TestUtil.Text(h));
+		Assert.Contains("caf\u00e9 & \u000ex A a&;b\u0015", TestUtil.Text(h));
 		Assert.Equal("Test Page", title);
 		Assert.Equal("http://example.com/docs/", docBase);
 		Assert.Equal(Color.FromArgb(255, 255, 255, 204).ToArgb(), t.BackColor.ToArgb());
@@ -168,8 +170,19 @@ public class ReadTests
 		Assert.Equal("Arial", face);
 		Assert.True(size > h.HtsFont[0].PointSize);
 		Assert.Equal(Color.Blue.ToArgb(), fg.ToArgb());
-		t.TerGetTextColor(FontOf(h, "red\u0015"), out fg, out bg);
+		t.TerGetTextColor(FontOf(h, "red "), out fg, out bg);
 		Assert.Equal(Color.Red.ToArgb(), fg.ToArgb());
+		// an empty size is no size, an rgb part past 0..255 is clamped
+		t.GetFontInfo(FontOf(h, "over"), out face, out size, out style);
+		t.TerGetTextColor(FontOf(h, "over"), out fg, out bg);
+		Assert.Equal(h.HtsFont[0].PointSize, size);
+		Assert.Equal(Color.Red.ToArgb(), fg.ToArgb());
+
+		// a class centres a paragraph and keeps its border; a point is 20 twips
+		int li, paraFlags;
+		t.TerGetParaInfo(LineOf(h, "boxed"), out li, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out paraFlags);
+		Assert.Equal(720, li);
+		Assert.Equal(0x100F0 | (int)TextControl.FJ.CENTER, paraFlags);
 
 		// nested lists: bullets at levels 0 and 1 of one list, a numbered list apart
 		bool IsBullet;
@@ -180,6 +193,10 @@ public class ReadTests
 		Assert.Equal(0, level0);
 		Assert.Equal(1, level1);
 		Assert.Equal(ListOr0, ListOr1);
+		// the first item's size and face are its bullet's alone: the inner list's text keeps its own
+		t.GetFontInfo(FontOf(h, "inner"), out face, out size, out style);
+		Assert.Equal(h.HtsFont[0].typeface, face);
+		Assert.Equal(h.HtsFont[0].PointSize, size);
 		Assert.NotEqual(0, t.TerGetBulletInfo2(0, LineOf(h, "first"), out IsBullet, out NumType, out level0, out start, out ListOr2, out skip));
 		Assert.NotEqual(23, NumType);
 		Assert.NotEqual(ListOr0, ListOr2);
