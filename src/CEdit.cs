@@ -278,18 +278,32 @@ namespace CalvoTia.HT
 			// Backup text
 
 			if ( !Owner.HtsWrite( 1, null, out	TempFile, false ) )
+			{
+				HtmlEngine.DefBasePictFile = BasePictFile ;
+				Owner.IgnoreActiveWnd = saveIgnorActive ;
 				return false;
+			}
 
 			// Clear window
 
 			if ( !Owner.HtsClearWindow() )
+			{
+				HtmlEngine.DefBasePictFile = BasePictFile ;
+				Owner.IgnoreActiveWnd = saveIgnorActive ;
 				return false;
+			}
 
 			// Import HTML file but retain Picture Id's
 
 			Owner.HtsOpFlags |= 1 ;
 			if ( !Owner.HtsRead( 1, null, TempFile, null ) )
+			{
+				HtmlEngine.ResetUintFlag( ref Owner.HtsOpFlags, 1 ) ;
+				Owner.FileName = FileName ;
+				HtmlEngine.DefBasePictFile = BasePictFile ;
+				Owner.IgnoreActiveWnd = saveIgnorActive ;
 				return false;
+			}
 			
 			HtmlEngine.ResetUintFlag( ref Owner.HtsOpFlags, 1 ) ;
 
