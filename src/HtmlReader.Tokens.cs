@@ -3,7 +3,7 @@ using System;
 namespace CalvoTia.HT
     {
 	internal partial class HtmlReader : HtmlImportOp
-    {// Start Partial Class
+    {
 
 /// <summary>
 /// Registers one style record per comma-separated selector in pSel, all built from pStyle. For "div
@@ -1035,5 +1035,5 @@ internal bool PushHtmlChar (HtmlEngine.HtmlReader html)
 	return true;
 } /* PushHtmlChar */
 
-    }// End Of Partial Class
+    }
 }
