@@ -273,7 +273,7 @@ namespace CalvoTia.HT
 				case HTM_EDITOR:			return !e.InViewMode;
 				case HTM_SHOW_HIDDEN:		return tern.ShowHiddenText;
 				case HTM_SHOW_PARA_MARK:	return tern.ShowParaMarks;
-				case HTM_PARA_NORMAL:		return HdrLevel == 0 && ListType == 0 && MiscType == 0;
+				case HTM_PARA_NORMAL:		return HdrLevel == 0 && ListType == PARA_LIST_NONE && MiscType == 0;
 				case HTM_BLOCKQUOTE:		return MiscType == PARA_BLOCKQUOTE;
 				case HTM_ADDRESS:			return MiscType == PARA_ADDRESS;
 				case HTM_PRE:				return MiscType == PARA_PRE;

@@ -825,7 +825,7 @@ namespace CalvoTia.HT
 			if (k == 0) k = misc.PointSizeToSize(size, slot);
 			// the slot's own size too with HFLAG_OUTPUT_DEF_FONTSIZE: a heading's unchanged, else the table's nearest
 			if (k == 0 && True(e.HtsFlags & HFLAG_OUTPUT_DEF_FONTSIZE))
-				k = slot >= 1 && slot <= 7 ? e.BaseFontSize : 101 + Math.Max(0, Array.FindLastIndex(FontSize, s => s <= size));
+				k = slot >= FONT_H1 && slot <= FONT_H7 ? e.BaseFontSize : 101 + Math.Max(0, Array.FindLastIndex(FontSize, s => s <= size));
 			if (k > 100) attr += Attr("size", k - 100);
 			else if (k > 0) attr += Attr("size", (k >= e.BaseFontSize ? "+" : "") + (k - e.BaseFontSize));
 			if (True(e.HtsFlags & HFLAG_OUTPUT_DEF_FONTCOLOR) || !IsSameColor(TextColor, link ? e.LinkColor : e.HtsFont[slot].TextColor))

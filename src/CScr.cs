@@ -123,7 +123,7 @@ namespace CalvoTia.HT
 			ObjectInstance fo = new JsObject(eng);
 			fo.Set("name", form.name ?? "");
 			fo.Set("action", form.action ?? "");
-			fo.Set("method", form.method == 0 ? "GET" : "POST");
+			fo.Set("method", form.method == METHOD_GET ? "GET" : "POST");
 			string name, value;
 			int IntData;
 			for (int i = 0; edit.HtsGetFieldData(FormNo, i, out name, out IntData, out value) >= 0; i++)

@@ -127,7 +127,7 @@ namespace CalvoTia.HT
 			if (!tern.TerGetParaInfo(line, out SkipInt, out SkipInt, out SkipInt, out SkipInt, out SkipInt, out SkipInt,
 				out SkipInt, out SkipInt, out SkipInt, out SkipInt, out SkipInt, out ParaFlags))
 				return false;
-			return True(ParaFlags & 8);
+			return True(ParaFlags & (int)HTS_SET_PARA_FLAGS.BULLET);
 		}
 
 		/// <summary>

@@ -12,7 +12,7 @@ namespace CalvoTia.HT
 		internal htsdlg_form_edit(HtmlWindow Htn) : base(Htn, "Edit Form")
 		{
 			HtmlEngine.ClsForm form = (e.DlgInt1 < e.TotalForms) ? e.form[e.DlgInt1] : null;
-			method = AddChoice("method", "Method:", new string[] { "GET", "POST" }, null, form == null ? 0 : form.method);
+			method = AddChoice("method", "Method:", new string[] { "GET", "POST" }, null, form == null ? HtmlEngine.METHOD_GET : form.method);
 			action = AddText("action", "Action:", form == null ? "" : form.action);
 		}
 

@@ -1,8 +1,10 @@
+using CalvoTia.TE;
+
 namespace CalvoTia.HT
 {
 	/// <summary>
 	/// Horizontal rule for HtsEditRule: DlgInt1 is the width in percent, DlgInt2 the thickness
-	/// in points and DlgInt3 the alignment (1024 left, 1 centre, 2 right).
+	/// in points and DlgInt3 the alignment (an FJ value).
 	/// </summary>
 	internal class htsdlg_rule : htsdlg_base
 	{
@@ -14,7 +16,7 @@ namespace CalvoTia.HT
 		{
 			width = AddNumber("width", "Width (%):", e.DlgInt1, 1, 100);
 			thickness = AddNumber("thickness", "Thickness (points):", e.DlgInt2, 0, 50);
-			align = AddChoice("align", "Alignment:", new string[] { "Left", "Center", "Right" }, new int[] { 1024, 1, 2 }, e.DlgInt3);
+			align = AddChoice("align", "Alignment:", new string[] { "Left", "Center", "Right" }, new int[] { (int)TextControl.FJ.LEFT, (int)TextControl.FJ.CENTER, (int)TextControl.FJ.RIGHT }, e.DlgInt3);
 		}
 
 		protected override void Save()

@@ -317,7 +317,7 @@ namespace CalvoTia.TE
 
 		internal static string NormalBreaks(string text)
 		{
-			return text.Replace("\r\n", "\u0015").Replace('\r', ParaChar).Replace('\n', ParaChar);
+			return text.Replace("\r\n", ParaChar.ToString()).Replace('\r', ParaChar).Replace('\n', ParaChar);
 		}
 
 		// Inserts text with one font at a position and moves the position past it.
@@ -1506,9 +1506,9 @@ namespace CalvoTia.TE
 		internal int RtfFont(RichTextBox rtb)
 		{
 			Font f = rtb.SelectionFont ?? rtb.Font;
-			int style = (f.Underline ? 1 : 0) | (f.Bold ? 2 : 0) | (f.Italic ? 4 : 0) | (f.Strikeout ? 8 : 0);
-			if (rtb.SelectionCharOffset > 0) style |= 16;
-			else if (rtb.SelectionCharOffset < 0) style |= 32;
+			int style = (f.Underline ? (int)TextControl.FS.UNDERLINE : 0) | (f.Bold ? (int)TextControl.FS.BOLD : 0) | (f.Italic ? (int)TextControl.FS.ITALIC : 0) | (f.Strikeout ? (int)TextControl.FS.STRIKE : 0);
+			if (rtb.SelectionCharOffset > 0) style |= (int)TextControl.FS.SUPER;
+			else if (rtb.SelectionCharOffset < 0) style |= (int)TextControl.FS.SUB;
 			Color fg = Color.FromArgb(255, rtb.SelectionColor);
 			return TerCreateFont3(-1, true, f.OriginalFontName ?? f.Name, (int)Math.Round(f.SizeInPoints), style, fg, Color.White, 0, 0, 0, 0, 0, 1);
 		}
