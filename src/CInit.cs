@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using CalvoTia.TE;
 
-namespace CalvoTia.HT 		/* HTN.C --- HTN Initialization, Closing Functions */
+namespace CalvoTia.HT 		/* HTN Initialization, Closing Functions */
 {
 /// <summary>
 /// Sets up shared tables once per process, and the fonts, forms, frame and script state of the one
@@ -32,7 +32,7 @@ internal class CInit : HtmlImportOp
     // changes every window opened afterwards.
     HtmlEngine.HtsGlbFlags = 0x3000400;
 
-    HtmlEngine.HtsGlbFlags2 = 1;
+    HtmlEngine.HtsGlbFlags2 = HFLAG2_DOCTYPE;
     HtmlEngine.DefBasePictFile = "HTS_";
     HtmlEngine.DownloadDir = "";
 
@@ -49,27 +49,27 @@ internal class CInit : HtmlImportOp
 
     // Style names by font slot. These match the 20 HtsFont slots that HtsInit fills, so slot 1 is
     // "Header 1" and slot 12 is "Preformatted Text".
-    HtmlEngine.FontDesc [0] = "Body Text";
-    HtmlEngine.FontDesc [1] = "Header 1";
-    HtmlEngine.FontDesc [2] = "Header 2";
-    HtmlEngine.FontDesc [3] = "Header 3";
-    HtmlEngine.FontDesc [4] = "Header 4";
-    HtmlEngine.FontDesc [5] = "Header 5";
-    HtmlEngine.FontDesc [6] = "Header 6";
-    HtmlEngine.FontDesc [7] = "Header 7";
-    HtmlEngine.FontDesc [8] = "Address";
-    HtmlEngine.FontDesc [9] = "Block Quote";
-    HtmlEngine.FontDesc [10] = "Menu List";
-    HtmlEngine.FontDesc [11] = "Directory List";
-    HtmlEngine.FontDesc [12] = "Preformatted Text";
-    HtmlEngine.FontDesc [13] = "Example";
-    HtmlEngine.FontDesc [14] = "Variables";
-    HtmlEngine.FontDesc [15] = "Keyboard Input";
-    HtmlEngine.FontDesc [16] = "Sample Text";
+    HtmlEngine.FontDesc [FONT_TEXT] = "Body Text";
+    HtmlEngine.FontDesc [FONT_H1] = "Header 1";
+    HtmlEngine.FontDesc [FONT_H2] = "Header 2";
+    HtmlEngine.FontDesc [FONT_H3] = "Header 3";
+    HtmlEngine.FontDesc [FONT_H4] = "Header 4";
+    HtmlEngine.FontDesc [FONT_H5] = "Header 5";
+    HtmlEngine.FontDesc [FONT_H6] = "Header 6";
+    HtmlEngine.FontDesc [FONT_H7] = "Header 7";
+    HtmlEngine.FontDesc [FONT_ADDRESS] = "Address";
+    HtmlEngine.FontDesc [FONT_QUOTE] = "Block Quote";
+    HtmlEngine.FontDesc [FONT_MENU] = "Menu List";
+    HtmlEngine.FontDesc [FONT_DIR] = "Directory List";
+    HtmlEngine.FontDesc [FONT_PRE] = "Preformatted Text";
+    HtmlEngine.FontDesc [FONT_EXAMPLE] = "Example";
+    HtmlEngine.FontDesc [FONT_VAR] = "Variables";
+    HtmlEngine.FontDesc [FONT_KBD] = "Keyboard Input";
+    HtmlEngine.FontDesc [FONT_SAMP] = "Sample Text";
     // Slot 18 is written before slot 17. The order has no effect; each slot gets its own name.
-    HtmlEngine.FontDesc [18] = "Helvetica Font";
-    HtmlEngine.FontDesc [17] = "Times Roman";
-    HtmlEngine.FontDesc [19] = "Typewriter Style";
+    HtmlEngine.FontDesc [FONT_HV] = "Helvetica Font";
+    HtmlEngine.FontDesc [FONT_TR] = "Times Roman";
+    HtmlEngine.FontDesc [FONT_TT] = "Typewriter Style";
 
     // Pairs an HTML charset name with a Windows charset at the same index. Several names share one
     // Windows charset, so a lookup from the Windows side finds the first name with that charset.
@@ -389,14 +389,14 @@ internal class CInit : HtmlImportOp
     if (!tern.IsHandleCreated)
        tern.TerCreateControl ();
 
-    Owner.MaxForms = 100;
+    Owner.MaxForms = MAX_FORMS;
     // The array has MaxForms+1 slots, but only the first MaxForms are filled. The last slot stays
     // null.
     Owner.form = new HtmlEngine.ClsForm [Owner.MaxForms + 1];
     for (i = 0; i < Owner.MaxForms; i++)
       Owner.form [i] = (new HtmlEngine.ClsForm ()).init ();
 
-    Owner.MaxFields = 200;
+    Owner.MaxFields = MAX_FIELDS;
     Owner.InField = new HtmlEngine.ClsField [Owner.MaxFields + 1];
     for (i = 0; i < Owner.MaxFields; i++)
       Owner.InField [i] = (new HtmlEngine.ClsField ()).init ();
@@ -411,7 +411,7 @@ internal class CInit : HtmlImportOp
     Owner.SentForm = -1;
     Owner.ParaChar = (char)21;
     Owner.BulletChar = (char)149;
-    Owner.ParaSpaceAfter = 40;
+    Owner.ParaSpaceAfter = PARA_SPACE_AFTER;
     Owner.ParaSpaceBefore = 40;
     Owner.LinkBase = "";
     // Field ids count up from FIRST_FIELD_ID for each window and are not reused until the next
@@ -434,7 +434,7 @@ internal class CInit : HtmlImportOp
     Owner.UsfList = 0;
     Owner.DocHtmlCharSet = "";
     Owner.DocWinCharSet = 1;
-    Owner.ScriptLang = 1;
+    Owner.ScriptLang = JSCRIPT;
     Owner.ScriptObject = ScriptObj;
     // An empty or null path falls back to "top", and an empty class suffix falls back to "Top". An
     // empty parent path is kept as "".
@@ -478,7 +478,7 @@ internal class CInit : HtmlImportOp
 
     // Every one of the 20 style slots starts from the control's current font and colours. The
     // lines after this override only some slots, so the rest keep the control's defaults.
-    for (i = 0; i < 20; i++)
+    for (i = 0; i < FONT_TOTAL; i++)
       {
       Owner.HtsFont [i].init ();
 
@@ -494,40 +494,40 @@ internal class CInit : HtmlImportOp
       Owner.HtsFont [i].style = 0;
       }
 
-    Owner.HtsFont [11].typeface = "Century Gothic";
-    Owner.HtsFont [13].typeface = "Courier New";
-    Owner.HtsFont [12].typeface = "Courier New";
-    Owner.HtsFont [19].typeface = "Courier New";
-    Owner.HtsFont [14].typeface = "Courier New";
-    Owner.HtsFont [15].typeface = "Courier New";
-    Owner.HtsFont [16].typeface = "Courier New";
-    Owner.HtsFont [18].typeface = "Arial";
+    Owner.HtsFont [FONT_DIR].typeface = "Century Gothic";
+    Owner.HtsFont [FONT_EXAMPLE].typeface = "Courier New";
+    Owner.HtsFont [FONT_PRE].typeface = "Courier New";
+    Owner.HtsFont [FONT_TT].typeface = "Courier New";
+    Owner.HtsFont [FONT_VAR].typeface = "Courier New";
+    Owner.HtsFont [FONT_KBD].typeface = "Courier New";
+    Owner.HtsFont [FONT_SAMP].typeface = "Courier New";
+    Owner.HtsFont [FONT_HV].typeface = "Arial";
 
     // Only a standalone window forces body text to 10 points. Otherwise it keeps the size read
     // from the control.
     if (standalone)
-      Owner.HtsFont [0].PointSize = 10;
+      Owner.HtsFont [FONT_TEXT].PointSize = 10;
 
-    Owner.HtsFont [1].PointSize = 24;
-    Owner.HtsFont [2].PointSize = 18;
-    Owner.HtsFont [3].PointSize = 14;
-    Owner.HtsFont [4].PointSize = 12;
-    Owner.HtsFont [5].PointSize = 10;
-    Owner.HtsFont [6].PointSize = 8;
-    Owner.HtsFont [7].PointSize = 8;
-    Owner.HtsFont [11].PointSize = 14;
-    Owner.HtsFont [13].PointSize = 9;
-    Owner.HtsFont [12].PointSize = 10;
-    Owner.HtsFont [19].PointSize = 9;
+    Owner.HtsFont [FONT_H1].PointSize = 24;
+    Owner.HtsFont [FONT_H2].PointSize = 18;
+    Owner.HtsFont [FONT_H3].PointSize = 14;
+    Owner.HtsFont [FONT_H4].PointSize = 12;
+    Owner.HtsFont [FONT_H5].PointSize = 10;
+    Owner.HtsFont [FONT_H6].PointSize = 8;
+    Owner.HtsFont [FONT_H7].PointSize = 8;
+    Owner.HtsFont [FONT_DIR].PointSize = 14;
+    Owner.HtsFont [FONT_EXAMPLE].PointSize = 9;
+    Owner.HtsFont [FONT_PRE].PointSize = 10;
+    Owner.HtsFont [FONT_TT].PointSize = 9;
 
-    Owner.HtsFont [1].style = (int)TextControl.STYLE_BOLD;
-    Owner.HtsFont [2].style = (int)TextControl.STYLE_BOLD;
-    Owner.HtsFont [3].style = (int)TextControl.STYLE_BOLD;
-    Owner.HtsFont [4].style = (int)TextControl.STYLE_BOLD;
-    Owner.HtsFont [5].style = (int)TextControl.STYLE_BOLD;
-    Owner.HtsFont [6].style = (int)TextControl.STYLE_BOLD;
-    Owner.HtsFont [7].style = (int)TextControl.STYLE_BOLD;
-    Owner.HtsFont [8].style = (int)TextControl.STYLE_ITALIC;
+    Owner.HtsFont [FONT_H1].style = TextControl.STYLE_BOLD;
+    Owner.HtsFont [FONT_H2].style = TextControl.STYLE_BOLD;
+    Owner.HtsFont [FONT_H3].style = TextControl.STYLE_BOLD;
+    Owner.HtsFont [FONT_H4].style = TextControl.STYLE_BOLD;
+    Owner.HtsFont [FONT_H5].style = TextControl.STYLE_BOLD;
+    Owner.HtsFont [FONT_H6].style = TextControl.STYLE_BOLD;
+    Owner.HtsFont [FONT_H7].style = TextControl.STYLE_BOLD;
+    Owner.HtsFont [FONT_ADDRESS].style = TextControl.STYLE_ITALIC;
 
     // In rich text mode, the style fonts are applied to the control only when the document is
     // empty, that is when line 0 holds at most one character. Existing text is left as it is.
@@ -536,7 +536,7 @@ internal class CInit : HtmlImportOp
       int LineLen = tern.TerGetLine (0, out HtmlEngine.SkipStr, out HtmlEngine.SkipIntArray);
       if (LineLen <= 1)
         {
-        for (i = 0; i < 20; i++)
+        for (i = 0; i < FONT_TOTAL; i++)
           RetrieveFont (i, 0, Color.Black, Color.White, false, 0, 0, null, Owner.DocWinCharSet);
         }
       }
@@ -548,10 +548,10 @@ internal class CInit : HtmlImportOp
     // embedded one only copies the link style and colour the control already has.
     if (standalone)
       {
-      tern.TerSetDefTabWidth (300, false);
+      tern.TerSetDefTabWidth (DEF_TAB_WIDTH, false);
 
       Owner.LinkColor = ToColor (TextControl.CLR_BLUE);
-      Owner.LinkStyle = (int) TextControl.STYLE_UNDERLINE;
+      Owner.LinkStyle = TextControl.STYLE_UNDERLINE;
       tern.GetTerFields (out ter);
       ter.TextBkColor = Owner.TextDefBkColor;
       ter.LinkStyle = 16512;
@@ -778,12 +778,12 @@ internal class CInit : HtmlImportOp
     if (!Owner.HtsInViewMode () && tern.TerGetReadOnly ())
       tern.TerSetReadOnly (false);
 
-    tern.TerSetBkPictId (0, 2, false);
+    tern.TerSetBkPictId (0, (int)TextControl.TXBKG_PICT_TYPE.TXBKG_PAG_USR, false);
     tern.TerSetFlags (false, TextControl.THF_USE_BOX);
     tern.Data = "";
     tern.TerSetFlags (false, TextControl.THF_PARA_BORDER);
 
-    for (i = 0; i < 20; i++)
+    for (i = 0; i < FONT_TOTAL; i++)
       {
       Owner.HtsFont [i].InUse = false;
       // InUse is cleared first, and then each slot is applied again with the document's charset.

@@ -860,8 +860,7 @@ namespace CalvoTia.HT
          {
             // MemberwiseClone is shallow: html, FrameSet and the string fields are shared with the
             // copy, while value fields and Colors are copied.
-            ClsHtmlGroup c = (ClsHtmlGroup)this.MemberwiseClone();
-            return c;
+            return (ClsHtmlGroup)this.MemberwiseClone();
          }
       }
       internal class ClsHtmlOut
@@ -1005,14 +1004,14 @@ namespace CalvoTia.HT
       /// <summary>
       /// Clears the given bits in the caller's variable and returns the new value.
       /// </summary>
-      internal static int ResetUintFlag( ref int flags, int flag ){ return flags &= (int)~flag; }
+      internal static int ResetUintFlag( ref int flags, int flag ){ return flags &= ~flag; }
       internal static int ResetUintFlag( ref int flags, uint flag ){ return flags &= (int)~flag; }
-      internal static int ResetLongFlag( ref int flags, int flag ){ return flags &= (int)~flag; }
+      internal static int ResetLongFlag( ref int flags, int flag ){ return flags &= ~flag; }
       /// <summary>
       /// Takes flags by value, so only the returned value carries the cleared bits and the caller's
       /// variable is unchanged.
       /// </summary>
-      internal static int ResetFlag( int flags, int flag ){ return flags &= (int)~flag; }
+      internal static int ResetFlag( int flags, int flag ){ return flags &= ~flag; }
       
       /// <summary>
       /// The first argument becomes the high byte. MakeWord(0x12, 0x34) gives 0x1234.

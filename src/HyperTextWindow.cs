@@ -111,8 +111,8 @@ namespace CalvoTia.HT
 		/// Fixed-size tables: HtsFont has 20 slots and HtsStyle has 100. Indexes must stay below
 		/// those sizes, because nothing here grows the arrays.
 		/// </summary>
-		internal  StrFont[]   HtsFont=new StrFont[20];
-		internal  ClsHtsStyle[]   HtsStyle=new ClsHtsStyle[100];
+		internal  StrFont[]   HtsFont=new StrFont[FONT_TOTAL];
+		internal  ClsHtsStyle[]   HtsStyle=new ClsHtsStyle[MAX_HTS_STYLES];
 
 		internal  String pStyleBuf;
 
