@@ -13,7 +13,7 @@ namespace CalvoTia.HT
 			// or a run of body text. Returns 0 to continue, 1 when sending buffered text or a
 			// marker fails, and 2 when ImportHtmlData fails for an input control or an image.
 			int       i;
-			int	      q = html.GroupLevel;
+			int	      level = html.GroupLevel;
 			bool      b;
 			int       n;
 			string    pictFile;
@@ -71,7 +71,7 @@ namespace CalvoTia.HT
 					// The style info for the new group is applied before any tag branch runs, so
 					// the branches below can read StyPropUsed, StyColor and StyBkColor for this
 					// group.
-					SetStyleInfo(html, q);
+					SetStyleInfo(html, level);
 				}
 
 
@@ -130,14 +130,14 @@ namespace CalvoTia.HT
 					b = ExtractHtmlAttrib(html.CtrlArgs, "http-equiv", out HtmlEngine.TempString);
 					if (b)
 					{
-						n = SaveTag((int)HtmlEngine.HT_TYPE_METAHEADER, (int)HtmlEngine.HT_CONTROL_DATA, HtmlEngine.TempString);
+						n = SaveTag(HtmlEngine.HT_TYPE_METAHEADER, HtmlEngine.HT_CONTROL_DATA, HtmlEngine.TempString);
 					}
 					else
 					{
 						b = ExtractHtmlAttrib(html.CtrlArgs, "name", out HtmlEngine.TempString);
 						if (b)
 						{
-							n = SaveTag((int)HtmlEngine.HT_TYPE_METAHEADER, (int)HtmlEngine.HT_CONTROL_INFO, HtmlEngine.TempString);
+							n = SaveTag(HtmlEngine.HT_TYPE_METAHEADER, HtmlEngine.HT_CONTROL_INFO, HtmlEngine.TempString);
 						}
 					}
 
@@ -212,9 +212,9 @@ namespace CalvoTia.HT
 							Owner.NewWinBkColor = ExtractColor(HtmlEngine.TempString);
 							Owner.BkColorSet = true;
 						}
-						else if (True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.BKGCOLOR))
+						else if (True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.BKGCOLOR))
 						{
-							Owner.NewWinBkColor = group[q].StyBkColor;
+							Owner.NewWinBkColor = group[level].StyBkColor;
 							Owner.BkColorSet = true;
 						}
 
@@ -229,9 +229,9 @@ namespace CalvoTia.HT
 							Owner.CurTextColor = ExtractColor(HtmlEngine.TempString);
 							Owner.TextColorSet = true;
 						}
-						else if(True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.COLOR))
+						else if(True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.COLOR))
 						{
-							Owner.CurTextColor = group[q].StyColor;
+							Owner.CurTextColor = group[level].StyColor;
 							Owner.TextColorSet = true;
 						}
 
@@ -327,7 +327,7 @@ namespace CalvoTia.HT
 							// The paragraph mark is sent only for p and only when text is pending.
 							// Outside pre, a p right after a paragraph end does not produce an
 							// empty paragraph.
-							if(!html.ParaEnded && !group[q].InPreFormat && OurCmp(html.CurWord, "p"))
+							if(!html.ParaEnded && !group[level].InPreFormat && OurCmp(html.CurWord, "p"))
 							{
 								if(html.LineBreak) DelLastBreak(html, HtmlEngine.CH_BREAK);
 
@@ -341,28 +341,28 @@ namespace CalvoTia.HT
 								b = SendMarker(html, Owner.ParaChar, true);
 								if(!b) return 1;
 								paraSent = true;
-								// SendMarker may change the group level, so q is read again before
+								// SendMarker may change the group level, so level is read again before
 								// the indents are touched.
-								q = html.GroupLevel;
+								level = html.GroupLevel;
 								// Indents are reset only outside lists, so a p inside a list item
 								// keeps the list's hanging indent.
-								if (group[q].ListType == 0)
-									group[q].LeftIndent = group[q].RightIndent = group[q].FirstIndent = 0;
+								if (group[level].ListType == 0)
+									group[level].LeftIndent = group[level].RightIndent = group[level].FirstIndent = 0;
 
-								group[q].ParaFlags = HtmlEngine.ResetUintFlag(ref group[q].ParaFlags, 
+								group[level].ParaFlags = HtmlEngine.ResetUintFlag(ref group[level].ParaFlags, 
 								  (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
-								group[q].ParaFlags |= (int)HtmlEngine.FJ_DEFAULT_VAL;
+								group[level].ParaFlags |= HtmlEngine.FJ_DEFAULT_VAL;
 							}
-							q = html.GroupLevel;
+							level = html.GroupLevel;
 							// Bit 8192 is set by li, dt and dd. Once a paragraph mark has been
 							// sent it is cleared so the bullet is not repeated on the next
 							// paragraph.
-							if(paraSent && True(group[q].AuxFlags & 8192))
+							if(paraSent && True(group[level].AuxFlags & HtmlEngine.PARA_BEGIN_LI))
 							{
-								group[q].AuxFlags = HtmlEngine.ResetUintFlag(ref group[q].AuxFlags, 8192);
+								group[level].AuxFlags = HtmlEngine.ResetUintFlag(ref group[level].AuxFlags, HtmlEngine.PARA_BEGIN_LI);
 							}
 
-							group[q].ParaFlags = HtmlEngine.ResetUintFlag(ref group[q].ParaFlags, 
+							group[level].ParaFlags = HtmlEngine.ResetUintFlag(ref group[level].ParaFlags, 
 							  (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
 
 							if (html.InTable)
@@ -373,7 +373,7 @@ namespace CalvoTia.HT
 									// Inside a table the paragraph starts with the current cell's
 									// alignment. An ALIGN attribute or text-align style is then
 									// added on top.
-									group[q].ParaFlags = table.CellAlign;
+									group[level].ParaFlags = table.CellAlign;
 								}
 							}
 
@@ -382,34 +382,34 @@ namespace CalvoTia.HT
 							{
 								if (OurCmp(HtmlEngine.TempString, "right"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.RIGHT;
+									group[level].ParaFlags |= (int)TextControl.FJ.RIGHT;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "center"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
+									group[level].ParaFlags |= (int)TextControl.FJ.CENTER;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "middle"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
+									group[level].ParaFlags |= (int)TextControl.FJ.CENTER;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "justify"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
+									group[level].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 								}
 								else
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.LEFT;
+									group[level].ParaFlags |= (int)TextControl.FJ.LEFT;
 								}
 							}
 
 							b = ExtractHtmlAttrib(html.CtrlArgs, "style", out styleArgs);
 							if(b)
 							{
-								ExtractHtmlIndent(html, styleArgs, out group[q].LeftIndent, out group[q].RightIndent, out group[q].FirstIndent, out HtmlEngine.SkipInt);
+								ExtractHtmlIndent(html, styleArgs, out group[level].LeftIndent, out group[level].RightIndent, out group[level].FirstIndent, out HtmlEngine.SkipInt);
 								// A non-zero first-line indent cannot apply to a line that began
 								// with a soft break, so that break is turned into a real paragraph
 								// first.
-								if(group[q].FirstIndent != 0 && html.LineBreak)
+								if(group[level].FirstIndent != 0 && html.LineBreak)
 								{
 									LineBreakToPara(html);
 								}
@@ -418,19 +418,19 @@ namespace CalvoTia.HT
 								{
 									if (OurCmp(HtmlEngine.TempString, "right"))
 									{
-										group[q].ParaFlags |= (int)TextControl.FJ.RIGHT;
+										group[level].ParaFlags |= (int)TextControl.FJ.RIGHT;
 									}
 									else if (OurCmp(HtmlEngine.TempString, "center"))
 									{
-										group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
+										group[level].ParaFlags |= (int)TextControl.FJ.CENTER;
 									}
 									else if (OurCmp(HtmlEngine.TempString, "justify"))
 									{
-										group[q].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
+										group[level].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 									}
 									else
 									{
-										group[q].ParaFlags |= (int)TextControl.FJ.LEFT;
+										group[level].ParaFlags |= (int)TextControl.FJ.LEFT;
 									}
 								}
 
@@ -438,26 +438,26 @@ namespace CalvoTia.HT
 								{
 									// line-height is stored as a negative SpaceBetween, which
 									// keeps it apart from positive spacing values.
-									group[q].SpaceBetween = -SizeToTwips(HtmlEngine.TempString, true, true, ref HtmlEngine.SkipBool);
+									group[level].SpaceBetween = -SizeToTwips(HtmlEngine.TempString, true, true, ref HtmlEngine.SkipBool);
 								}
 
 								if (ExtractSpanStyleAttrib(styleArgs, "background", out HtmlEngine.TempString))
 								{
-									group[q].ParaBkColor = ExtractColor(HtmlEngine.TempString);
+									group[level].ParaBkColor = ExtractColor(HtmlEngine.TempString);
 								}
 								else if (ExtractSpanStyleAttrib(styleArgs, "background-color", out HtmlEngine.TempString))
 								{
-									group[q].ParaBkColor = ExtractColor(HtmlEngine.TempString);
+									group[level].ParaBkColor = ExtractColor(HtmlEngine.TempString);
 								}
 							}
 
 							// The style info is applied again after the inline attributes are
 							// read. A CSS background colour therefore overrides the inline
 							// background.
-							SetStyleInfo(html, q);
-							if (True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.BKGCOLOR))
+							SetStyleInfo(html, level);
+							if (True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.BKGCOLOR))
 							{
-								group[q].ParaBkColor = group[q].StyBkColor;
+								group[level].ParaBkColor = group[level].StyBkColor;
 							}
 						}
 						else
@@ -475,22 +475,22 @@ namespace CalvoTia.HT
 								if(html.LineBreak) DelLastBreak(html, HtmlEngine.CH_BREAK);
 								b = SendMarker(html, Owner.ParaChar, true);
 								if(!b) return 1;
-								if(True(group[q].AuxFlags & 8192))
+								if(True(group[level].AuxFlags & HtmlEngine.PARA_BEGIN_LI))
 								{
-									group[q].AuxFlags = HtmlEngine.ResetUintFlag(ref group[q].AuxFlags, 8192);
+									group[level].AuxFlags = HtmlEngine.ResetUintFlag(ref group[level].AuxFlags, HtmlEngine.PARA_BEGIN_LI);
 								}
 
-								group[q].ParaFlags = HtmlEngine.ResetUintFlag(ref group[q].ParaFlags, 
+								group[level].ParaFlags = HtmlEngine.ResetUintFlag(ref group[level].ParaFlags, 
 								  (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY));
 								// The group level may have changed inside SendMarker, so the
 								// indents are reset on the group that is now current.
-								q = html.GroupLevel;
-								if (group[q].ListType == 0)
-									group[q].LeftIndent = group[q].RightIndent = group[q].FirstIndent = 0;
-								group[q].ParaFlags = HtmlEngine.ResetUintFlag(ref group[q].ParaFlags, 
+								level = html.GroupLevel;
+								if (group[level].ListType == 0)
+									group[level].LeftIndent = group[level].RightIndent = group[level].FirstIndent = 0;
+								group[level].ParaFlags = HtmlEngine.ResetUintFlag(ref group[level].ParaFlags, 
 								  (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
 
-								group[q].ParaFlags |= (int)HtmlEngine.FJ_DEFAULT_VAL;
+								group[level].ParaFlags |= HtmlEngine.FJ_DEFAULT_VAL;
 							}
 
 							// InParaGroup is cleared on every closing p or div, whether or not a
@@ -643,7 +643,7 @@ namespace CalvoTia.HT
 						if(!b) return 1;
 						if(html.GroupBegin)
 						{
-							BuildFrameSet(html, group[q]);
+							BuildFrameSet(html, group[level]);
 						}
 						else
 						{
@@ -654,7 +654,7 @@ namespace CalvoTia.HT
 					{
 						if(html.GroupBegin)
 						{
-							AddFrame(html, group[q]);
+							AddFrame(html, group[level]);
 						}
 						if (html.GroupLevel > 0) html.GroupLevel--;
 					}
@@ -664,7 +664,7 @@ namespace CalvoTia.HT
 						{
 							// The noframes content is suppressed through the group's IgnoreText,
 							// so it ends when that group is popped.
-							group[q].IgnoreText = true;
+							group[level].IgnoreText = true;
 						}
 						else
 						{
@@ -734,7 +734,7 @@ namespace CalvoTia.HT
 								table.TableAlign = 0;
 								table.CellWidth = 0;
 								table.RowHeight = 0;
-								table.CellLeftWidth = table.CellRightWidth = table.CellTopWidth = table.CellBotWidth = (int)HtmlEngine.NO_BORDERS;
+								table.CellLeftWidth = table.CellRightWidth = table.CellTopWidth = table.CellBotWidth = HtmlEngine.NO_BORDERS;
 								table.SaveCaption = false;
 								table.pCapFirst = table.pCapLast = null;
 								table.CellMargin = -1;
@@ -744,7 +744,7 @@ namespace CalvoTia.HT
 								table.RowIndent = 0;
 								table.cellspacing = 0;
 								table.cellpadding = 0;
-								table.StyId = group[q].StyId;
+								table.StyId = group[level].StyId;
 
 								b = ExtractHtmlAttrib(html.CtrlArgs, "BORDER", out HtmlEngine.TempString);
 								if (b)
@@ -753,7 +753,7 @@ namespace CalvoTia.HT
 									// width on all four sides and a 3D look.
 									if (string.Compare(HtmlEngine.TempString, "0", true) != 0)
 									{
-										table.CellLeftWidth = table.CellRightWidth = table.CellTopWidth = table.CellBotWidth = (int)HtmlEngine.DEF_BORDER;
+										table.CellLeftWidth = table.CellRightWidth = table.CellTopWidth = table.CellBotWidth = HtmlEngine.DEF_BORDER;
 										table.Border3D = true;
 									}
 								}
@@ -763,9 +763,9 @@ namespace CalvoTia.HT
 								{
 									table.TableWidth = SizeToTwips(HtmlEngine.TempString, true, true, ref HtmlEngine.SkipBool);
 								}
-								else if(True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.WIDTH))
+								else if(True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.WIDTH))
 								{
-									table.TableWidth = group[q].width;
+									table.TableWidth = group[level].width;
 								}
 								else
 								{
@@ -800,27 +800,27 @@ namespace CalvoTia.HT
 										table.TableAlign |= (int)TextControl.FJ.LEFT;
 									}
 								}
-								else if (True(group[q].ParaFlags & (int)TextControl.FJ.CENTER))
+								else if (True(group[level].ParaFlags & (int)TextControl.FJ.CENTER))
 								{
 									table.TableAlign |= (int)TextControl.FJ.CENTER;
 								}
-								else if (True(group[q].ParaFlags & (int)TextControl.FJ.RIGHT))
+								else if (True(group[level].ParaFlags & (int)TextControl.FJ.RIGHT))
 								{
 									table.TableAlign |= (int)TextControl.FJ.RIGHT;
 								}
 
-								group[q].FirstIndent = 0;
-								if (group[q].font == (int)HtmlEngine.HFONT_BLOCKQUOTE)
+								group[level].FirstIndent = 0;
+								if (group[level].font == HtmlEngine.HFONT_BLOCKQUOTE)
 								{
 									// A table that starts inside a blockquote takes the quote's
 									// indent as a row indent, and the quote font, flags and left
 									// indent are cleared so the cells are not indented a second
 									// time.
-									table.RowIndent = (int)(300*HtmlEngine.INDENT_TABLE_BLOCKQUOTE);
-									group[q].font = (int)HtmlEngine.HTML_THE_FONTS.HFONT_NORMAL;
+									table.RowIndent = HtmlEngine.INDENTBASE*HtmlEngine.INDENT_TABLE_BLOCKQUOTE;
+									group[level].font = (int)HtmlEngine.HTML_THE_FONTS.HFONT_NORMAL;
 
-									SetFlagMisc(ref group[q].AuxFlags, 0);
-									group[q].LeftIndent = 0;
+									SetFlagMisc(ref group[level].AuxFlags, 0);
+									group[level].LeftIndent = 0;
 								}
 
 								b = ExtractHtmlAttrib(html.CtrlArgs, "cellpadding", out HtmlEngine.TempString);
@@ -859,9 +859,9 @@ namespace CalvoTia.HT
 								{
 									table.TableBackColor = ExtractColor( HtmlEngine.TempString);
 								}
-								else if(True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.BKGCOLOR))
+								else if(True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.BKGCOLOR))
 								{
-									table.TableBackColor = group[q].StyBkColor;
+									table.TableBackColor = group[level].StyBkColor;
 								}
 								else if(parentTable != null) 
 								{
@@ -1018,9 +1018,9 @@ namespace CalvoTia.HT
 								{
 									table.RowBackColor = ExtractColor(HtmlEngine.TempString);
 								}
-								else if(True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.BKGCOLOR))
+								else if(True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.BKGCOLOR))
 								{
-									table.RowBackColor = group[q].StyBkColor;
+									table.RowBackColor = group[level].StyBkColor;
 								}
 								else 
 								{
@@ -1110,8 +1110,8 @@ namespace CalvoTia.HT
 						{
 							// A caption is centered and bold. ALIGN="bottom" sets SaveCaption so
 							// the caption can be kept back rather than placed above the rows.
-							group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
-							group[q].style |= (int)TextControl.FS.BOLD;
+							group[level].ParaFlags |= (int)TextControl.FJ.CENTER;
+							group[level].style |= (int)TextControl.FS.BOLD;
 
 							html.flags |= (int)HtmlEngine.HTS_IN_MODE.CAPTION;
 
@@ -1153,12 +1153,12 @@ namespace CalvoTia.HT
 						{
 							html.ResetParaFlags |= (int)TextControl.FJ.CENTER;
 							if (html.GroupLevel > 0) html.GroupLevel--;
-							q = html.GroupLevel;
+							level = html.GroupLevel;
 							// If the closing center falls at a paragraph boundary, the flag is
 							// cleared at once so the next paragraph is not centered.
 							if(html.ParaEnded)
 							{
-								group[q].ParaFlags = HtmlEngine.ResetUintFlag(ref group[q].ParaFlags, (uint)TextControl.FJ.CENTER);
+								group[level].ParaFlags = HtmlEngine.ResetUintFlag(ref group[level].ParaFlags, (uint)TextControl.FJ.CENTER);
 								html.SetParaFlags = HtmlEngine.ResetUintFlag(ref html.SetParaFlags, (uint)TextControl.FJ.CENTER);
 							}
 						}
@@ -1170,10 +1170,10 @@ namespace CalvoTia.HT
 
 						// InPreFormat is true from the opening tag until the closing tag. Outside
 						// pre, p does not produce empty paragraphs.
-						group[q].InPreFormat = html.GroupBegin;
-						group[q].font = (int)HtmlEngine.HFONT_PRE;
-						group[q].ParaFlags1 |= 16;
-						SetFlagMisc(ref group[q].AuxFlags, (int)HtmlEngine.HTS_HP.PRE);
+						group[level].InPreFormat = html.GroupBegin;
+						group[level].font = HtmlEngine.HFONT_PRE;
+						group[level].ParaFlags1 |= 16;
+						SetFlagMisc(ref group[level].AuxFlags, (int)HtmlEngine.HTS_HP.PRE);
 
 						if (html.GroupEnd && html.GroupLevel > 0) html.GroupLevel--;
 					}
@@ -1183,7 +1183,7 @@ namespace CalvoTia.HT
 						// size is given.
 						ruleWidth = 100;
 						ruleAlign = (int)TextControl.FJ.CENTER;
-						ruleGroup = group[q];
+						ruleGroup = group[level];
 
 						b = TerminatePrevLine(html, true);
 						if(!b) return 1;
@@ -1249,7 +1249,7 @@ namespace CalvoTia.HT
 							         ref ruleGroup.shading,
 					                 ref ruleGroup.ParaFlags);
 
-						SetFlagMisc(ref group[q].AuxFlags, (int)HtmlEngine.HTS_HP.RULER);
+						SetFlagMisc(ref group[level].AuxFlags, (int)HtmlEngine.HTS_HP.RULER);
 						ruleGroup.ParaAux1Id = 0;
 						// ParaAux1Id packs the rule: the low bits hold the percentage, or the
 						// absolute width in screen units, and bits 16 and up hold the alignment
@@ -1297,77 +1297,77 @@ namespace CalvoTia.HT
 						if(!b) return 1;
 						// A heading clears the inherited character style and paragraph flags
 						// before the heading font and alignment are set.
-						group[q].style = 0;
-						group[q].ParaFlags = 0;
-						SetFlagHdr(ref group[q].AuxFlags, n);
+						group[level].style = 0;
+						group[level].ParaFlags = 0;
+						SetFlagHdr(ref group[level].AuxFlags, n);
 
 						if (html.GroupBegin)
 						{
 							if (n == 1)
 							{
-								group[q].font = (int)HtmlEngine.HFONT_H1;
+								group[level].font = HtmlEngine.HFONT_H1;
 							}
 							else if (n == 2)
 							{
-								group[q].font = (int)HtmlEngine.HFONT_H2;
+								group[level].font = HtmlEngine.HFONT_H2;
 							}
 							else if (n == 3)
 							{
-								group[q].font = (int)HtmlEngine.HFONT_H3;
+								group[level].font = HtmlEngine.HFONT_H3;
 							}
 							else if (n == 4)
 							{
-								group[q].font = (int)HtmlEngine.HFONT_H4;
+								group[level].font = HtmlEngine.HFONT_H4;
 							}
 							else if (n == 5)
 							{
-								group[q].font = (int)HtmlEngine.HFONT_H5;
+								group[level].font = HtmlEngine.HFONT_H5;
 							}
 							else if (n == 6)
 							{
-								group[q].font = (int)HtmlEngine.HFONT_H6;
+								group[level].font = HtmlEngine.HFONT_H6;
 							}
 							else if (n == 7)
 							{
-								group[q].font = (int)HtmlEngine.HFONT_H7;
+								group[level].font = HtmlEngine.HFONT_H7;
 							}
 
 							b = ExtractHtmlAttrib(html.CtrlArgs, "ALIGN", out HtmlEngine.TempString);
 							if(b)
 							{
-								q = html.GroupLevel;
-								group[q].ParaFlags = 
-									HtmlEngine.ResetUintFlag(ref group[q].ParaFlags, 
+								level = html.GroupLevel;
+								group[level].ParaFlags = 
+									HtmlEngine.ResetUintFlag(ref group[level].ParaFlags, 
 									(uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
 								if (OurCmp(HtmlEngine.TempString, "right"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.RIGHT;
+									group[level].ParaFlags |= (int)TextControl.FJ.RIGHT;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "center"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
+									group[level].ParaFlags |= (int)TextControl.FJ.CENTER;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "middle"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
+									group[level].ParaFlags |= (int)TextControl.FJ.CENTER;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "justify"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
+									group[level].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 								}
 								else
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.LEFT;
+									group[level].ParaFlags |= (int)TextControl.FJ.LEFT;
 								}
 							}
 						}
 						else
 						{
 							if (html.GroupLevel > 0) html.GroupLevel--;
-							q = html.GroupLevel;
+							level = html.GroupLevel;
 							// After the closing tag, alignment is cleared on the outer group so
 							// the heading's alignment does not spread to later text.
-							group[q].ParaFlags = HtmlEngine.ResetUintFlag(ref group[q].ParaFlags, 
+							group[level].ParaFlags = HtmlEngine.ResetUintFlag(ref group[level].ParaFlags, 
 								(uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
 						}
 					}
@@ -1378,7 +1378,7 @@ namespace CalvoTia.HT
 							if(!SendHtmlText(html)) return 1;
 							// A new anchor while another is still open closes the earlier one
 							// first, since anchors do not nest.
-							if(group[q].InAnchor)
+							if(group[level].InAnchor)
 							{
 								if(!html.AnchorTextFound)
 								{
@@ -1388,15 +1388,15 @@ namespace CalvoTia.HT
 									html.OutBufLen++;
 									if(!SendHtmlText(html)) return 1;
 								}
-								if(html.EleLevel[0] > 0) 
+								if(html.EleLevel[HtmlEngine.ELE_A] > 0) 
 								{
-									html.EleLevel[0]--;
+									html.EleLevel[HtmlEngine.ELE_A]--;
 								}
 								if(html.GroupLevel > 0) 
 								{
 									html.GroupLevel--;
 								}
-								q = html.GroupLevel;
+								level = html.GroupLevel;
 							}
 
 							b = ExtractHtmlAttrib(html.CtrlArgs, "HREF", out HtmlEngine.TempString);
@@ -1404,7 +1404,7 @@ namespace CalvoTia.HT
 							{
 								// Hex escapes in the URL are translated unless the owner set
 								// HFLAG_NO_URL_TO_UNICODE.
-								if (!True(Owner.HtsFlags & (uint)HtmlEngine.HFLAG_NO_URL_TO_UNICODE ))
+								if (!True(Owner.HtsFlags & HtmlEngine.HFLAG_NO_URL_TO_UNICODE ))
 								{
 									XlateHexChars(ref HtmlEngine.TempString);
 								}
@@ -1418,20 +1418,20 @@ namespace CalvoTia.HT
 							html.FieldCode = html.CtrlArgs;
 							if(b)
 							{
-								group[q].TextColor = Owner.LinkColor;
-								group[q].style |= 16384 | Owner.LinkStyle;
-								group[q].InLinkAnchor = true;
+								group[level].TextColor = Owner.LinkColor;
+								group[level].style |= 16384 | Owner.LinkStyle;
+								group[level].InLinkAnchor = true;
 
 							}
-							group[q].InAnchor = true;
+							group[level].InAnchor = true;
 							html.AnchorTextFound = false;
-							// EleLevel[0] counts open anchors. The closing tag is honoured only
+							// EleLevel[HtmlEngine.ELE_A] counts open anchors. The closing tag is honoured only
 							// while it is above 0.
-							html.EleLevel[0]++;
+							html.EleLevel[HtmlEngine.ELE_A]++;
 						}
 						if (html.GroupEnd)
 						{
-							if (html.EleLevel[0] > 0)
+							if (html.EleLevel[HtmlEngine.ELE_A] > 0)
 							{
 								if (html.GroupLevel > 0)
 								{
@@ -1442,7 +1442,7 @@ namespace CalvoTia.HT
 										if(!SendHtmlText(html)) return 1;
 									}
 									html.GroupLevel--;
-									html.EleLevel[0]--;
+									html.EleLevel[HtmlEngine.ELE_A]--;
 									html.FieldId = (int)HtmlEngine.FieldEnums.HFLD_NONE;
 									html.FieldCode = "";
 								}
@@ -1604,7 +1604,7 @@ namespace CalvoTia.HT
 								form.name = HtmlEngine.TempString;
 							}
 
-							group[q].AuxFlags |= (int)HtmlEngine.HTS_HP.FIELD;
+							group[level].AuxFlags |= (int)HtmlEngine.HTS_HP.FIELD;
 						}
 						else
 						{
@@ -1725,7 +1725,7 @@ namespace CalvoTia.HT
 								b = ExtractHtmlAttrib(html.CtrlArgs, "CHECKED", out HtmlEngine.TempString);
 								if(b)
 								{
-									field.iData = (int)HtmlEngine.CHECKED;
+									field.iData = HtmlEngine.CHECKED;
 								}
 
 								b = ExtractHtmlAttrib(html.CtrlArgs, "ONCLICK", out HtmlEngine.TempString);
@@ -1748,7 +1748,7 @@ namespace CalvoTia.HT
 									b = SendHtmlText(html);
 									if(!b) return 1;
 								}
-								b = ImportHtmlData((int)HtmlEngine.ImportHtmlDataEnums.HTML_INPUT_CONTROLS, group[q], group[q], null);
+								b = ImportHtmlData((int)HtmlEngine.ImportHtmlDataEnums.HTML_INPUT_CONTROLS, group[level], group[level], null);
 								if (!b)
 								{
 									return 2;
@@ -1842,7 +1842,7 @@ namespace CalvoTia.HT
 								if(!b) return 1;
 								// The text area control is created at the closing tag, after its
 								// text has been collected and flushed.
-								b = ImportHtmlData((int)HtmlEngine.ImportHtmlDataEnums.HTML_INPUT_CONTROLS, group[q], group[q], null);
+								b = ImportHtmlData((int)HtmlEngine.ImportHtmlDataEnums.HTML_INPUT_CONTROLS, group[level], group[level], null);
 								if (!b)
 								{
 									return 2;
@@ -1939,7 +1939,7 @@ namespace CalvoTia.HT
 							{
 								b = SendHtmlText(html);
 								if (!b) return 1;
-								b = ImportHtmlData((int)HtmlEngine.ImportHtmlDataEnums.HTML_INPUT_CONTROLS, group[q], group[q], null);
+								b = ImportHtmlData((int)HtmlEngine.ImportHtmlDataEnums.HTML_INPUT_CONTROLS, group[level], group[level], null);
 								if (!b)
 								{
 									return 2;
@@ -1996,7 +1996,7 @@ namespace CalvoTia.HT
 					}
 					else if(OurCmp(html.CurWord,"img") && html.GroupBegin)
 					{
-						b = ImportHtmlData((int)HtmlEngine.ImportHtmlDataEnums.HTML_IMAGES, group[q], group[q], null);
+						b = ImportHtmlData((int)HtmlEngine.ImportHtmlDataEnums.HTML_IMAGES, group[level], group[level], null);
 						if (!b)
 						{
 							return 2;
@@ -2013,7 +2013,7 @@ namespace CalvoTia.HT
 							indentSet = false;
 							// A list opened inside another list gets no extra top margin. A zero
 							// margin-top turns the margin off as well.
-							nestedList = q > 0 && group[q].ListType > 0;
+							nestedList = level > 0 && group[level].ListType > 0;
 							addMargin = !nestedList;
 							if (ExtractHtmlAttrib(html.CtrlArgs, "style", out listStyle) &&
 							   ExtractSpanStyleAttrib(listStyle, "margin-top", out attrValue))
@@ -2025,7 +2025,7 @@ namespace CalvoTia.HT
 								}
 							}
 
-							group[q].ListMargin = addMargin;
+							group[level].ListMargin = addMargin;
 							if (!TerminatePrevLine(html, addMargin))
 							{
 								return 1;
@@ -2054,31 +2054,31 @@ namespace CalvoTia.HT
 
 							if (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_ORDERED)
 							{
-								SetFlagListType(ref group[q].AuxFlags, (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_ORDERED);
+								SetFlagListType(ref group[level].AuxFlags, (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_ORDERED);
 							}
 							else if (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_BULLET)
 							{
-								SetFlagListType(ref group[q].AuxFlags, (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_BULLET);
+								SetFlagListType(ref group[level].AuxFlags, (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_BULLET);
 							}
 							else if (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_MENU)
 							{
-								SetFlagListType(ref group[q].AuxFlags, (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_MENU);
+								SetFlagListType(ref group[level].AuxFlags, (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_MENU);
 							}
 							else if (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_DEFN)
 							{
-								SetFlagListType(ref group[q].AuxFlags, (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_DEFN);
+								SetFlagListType(ref group[level].AuxFlags, (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_DEFN);
 							}
 							else if (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_DIR)
 							{
-								SetFlagListType(ref group[q].AuxFlags, (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_DIR);
+								SetFlagListType(ref group[level].AuxFlags, (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_DIR);
 							}
 
 							if (ExtractHtmlAttrib(html.CtrlArgs, "style", out listStyle))
 							{
 								if (ExtractSpanStyleAttrib(listStyle, "text-indent", out HtmlEngine.TempString))
 								{
-									ExtractHtmlIndent(html, listStyle, out group[q].LeftIndent, 
-										out group[q].RightIndent, out group[q].FirstIndent, out HtmlEngine.SkipInt);
+									ExtractHtmlIndent(html, listStyle, out group[level].LeftIndent, 
+										out group[level].RightIndent, out group[level].FirstIndent, out HtmlEngine.SkipInt);
 									indentSet = true;
 								}
 
@@ -2086,19 +2086,19 @@ namespace CalvoTia.HT
 								{
 									if (OurCmp(HtmlEngine.TempString, "right"))
 									{
-										group[q].ParaFlags |= (int)TextControl.FJ.RIGHT;
+										group[level].ParaFlags |= (int)TextControl.FJ.RIGHT;
 									}
 									else if (OurCmp(HtmlEngine.TempString, "center"))
 									{
-										group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
+										group[level].ParaFlags |= (int)TextControl.FJ.CENTER;
 									}
 									else if (OurCmp(HtmlEngine.TempString, "justify"))
 									{
-										group[q].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
+										group[level].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 									}
 									else
 									{
-										group[q].ParaFlags |= (int)TextControl.FJ.LEFT;
+										group[level].ParaFlags |= (int)TextControl.FJ.LEFT;
 									}
 								}
 
@@ -2106,9 +2106,9 @@ namespace CalvoTia.HT
 								{
 									html.BltFontFace = HtmlEngine.TempString;
 								}
-								else if (True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.POINTSIZE))
+								else if (True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.POINTSIZE))
 								{
-									html.BltFontFace = group[q].FontFace;
+									html.BltFontFace = group[level].FontFace;
 								}
 
 								if (ExtractSpanStyleAttrib(listStyle, "font-size", out HtmlEngine.TempString))
@@ -2123,9 +2123,9 @@ namespace CalvoTia.HT
 										}
 									}
 								}
-								else if(True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.POINTSIZE))
+								else if(True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.POINTSIZE))
 								{
-									html.BltSize = group[q].PointSize;
+									html.BltSize = group[level].PointSize;
 								}
 
 
@@ -2155,34 +2155,34 @@ namespace CalvoTia.HT
 
 								if (ExtractSpanStyleAttrib(listStyle, "color", out HtmlEngine.TempString))
 								{
-									group[q].BulletColor = ExtractColor(HtmlEngine.TempString);
+									group[level].BulletColor = ExtractColor(HtmlEngine.TempString);
 								}
-								else if (True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.COLOR))
+								else if (True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.COLOR))
 								{
-									group[q].BulletColor = group[q].StyColor;
+									group[level].BulletColor = group[level].StyColor;
 								}
 
 							}
 
-							group[q].ListType = listType;
+							group[level].ListType = listType;
 							// The counter starts at 1. li adds one per item, so a value above 1
 							// means at least one item has been seen.
-							group[q].ListCounter = 1;
-							group[q].ListGroupIndex = html.GroupLevel;
+							group[level].ListCounter = 1;
+							group[level].ListGroupIndex = html.GroupLevel;
 							if (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_MENU)
 							{
-								group[q].font = (int)HtmlEngine.HFONT_MENU;
+								group[level].font = HtmlEngine.HFONT_MENU;
 							}
 							else if (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_DIR)
 							{
-								group[q].font = (int)HtmlEngine.HFONT_DIR;
+								group[level].font = HtmlEngine.HFONT_DIR;
 							}
 							else
 							{
-								group[q].font = (int)HtmlEngine.HTML_THE_FONTS.HFONT_NORMAL;
+								group[level].font = (int)HtmlEngine.HTML_THE_FONTS.HFONT_NORMAL;
 							}
 
-							group[q].ListNumType = (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_ORDERED) 
+							group[level].ListNumType = (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_ORDERED) 
 									? (int)HtmlEngine.CONV_TYPE.CONV_NUMBER
 									: 23;
 
@@ -2192,35 +2192,35 @@ namespace CalvoTia.HT
 								{
 									if (attrValue == "A")
 									{
-										group[q].ListNumType = (int)HtmlEngine.CONV_TYPE.CONV_UPPERCASE;
+										group[level].ListNumType = (int)HtmlEngine.CONV_TYPE.CONV_UPPERCASE;
 									}
 									else if (attrValue == "a")
 									{
-										group[q].ListNumType = (int)HtmlEngine.CONV_TYPE.CONV_LOWERCASE;
+										group[level].ListNumType = (int)HtmlEngine.CONV_TYPE.CONV_LOWERCASE;
 									}
 									else if (attrValue == "I")
 									{
-										group[q].ListNumType = (int)HtmlEngine.CONV_TYPE.CONV_UPPERROMAN;
+										group[level].ListNumType = (int)HtmlEngine.CONV_TYPE.CONV_UPPERROMAN;
 									}
 									else if (attrValue == "i")
 									{
-										group[q].ListNumType = (int)HtmlEngine.CONV_TYPE.CONV_LOWERROMAN;
+										group[level].ListNumType = (int)HtmlEngine.CONV_TYPE.CONV_LOWERROMAN;
 									}
 								}
 							}
 
-							group[q].ListStart = 1;
+							group[level].ListStart = 1;
 							if (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_ORDERED)
 							{
 								if (ExtractHtmlAttrib(html.CtrlArgs, "start", out attrValue))
 								{
-									group[q].ListStart = ToInt(attrValue);
+									group[level].ListStart = ToInt(attrValue);
 								}
 							}
 
-							group[q].ListLevel++;
+							group[level].ListLevel++;
 							// ListLevel counts nesting and is capped at 7.
-							if (group[q].ListLevel > 7) group[q].ListLevel = 7;
+							if (group[level].ListLevel > HtmlEngine.MAX_LIST_LEVELS) group[level].ListLevel = HtmlEngine.MAX_LIST_LEVELS;
 
 							if (listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_ORDERED ||
 							   listType == (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_BULLET)
@@ -2228,42 +2228,42 @@ namespace CalvoTia.HT
 								// Only a top-level ol or ul creates a new editor list. Nested
 								// lists reuse it, and the name is numbered from ListCount, for
 								// example "HTML-List1".
-								if (group[q].ListLevel == 1)
+								if (group[level].ListLevel == 1)
 								{
 									html.ListCount++;
 									GetNewListName(html.ListCount, out listName);
 									listName = "HTML-List" + html.ListCount.ToString();
-									group[q].ListId = TextEditor.TerEditList(true, 0, false, 
+									group[level].ListId = TextEditor.TerEditList(true, 0, false, 
 										listName, true, 0);
-									group[q].ListOrId = TextEditor.TerEditListOr(true, 0, false, 
-										group[q].ListId, false, 0);
+									group[level].ListOrId = TextEditor.TerEditListOr(true, 0, false, 
+										group[level].ListId, false, 0);
 								}
 							}
 
-							group[q].BltId = 0;
+							group[level].BltId = 0;
 							// Without a text-indent style, the indent grows by INDENTBASE per
 							// level on top of the indent the outer list started from, plus one
 							// more INDENTBASE for every kind except dl.
 							if (!indentSet)
 							{
-								group[q].FirstIndent = 0;
-								if(group[q].ListLevel == 1)
+								group[level].FirstIndent = 0;
+								if(group[level].ListLevel == 1)
 								{
-									group[q].InitIndent = group[q].LeftIndent;
+									group[level].InitIndent = group[level].LeftIndent;
 								}
-								group[q].LeftIndent = (int)(HtmlEngine.INDENTBASE * group[q].ListLevel + group[q].InitIndent);
+								group[level].LeftIndent = HtmlEngine.INDENTBASE * group[level].ListLevel + group[level].InitIndent;
 								if (listType != (int)HtmlEngine.HTML_LIST_TYPES.HTML_LIST_DEFN)
 								{
-									group[q].LeftIndent += (int)HtmlEngine.INDENTBASE;
+									group[level].LeftIndent += HtmlEngine.INDENTBASE;
 								}
 							}
-							group[q].ListIndent = group[q].LeftIndent;
-							SetFlagListLevel(ref group[q].AuxFlags, group[q].ListLevel);
+							group[level].ListIndent = group[level].LeftIndent;
+							SetFlagListLevel(ref group[level].AuxFlags, group[level].ListLevel);
 
 						}
 						else
 						{
-							listGroup = group[q].ListGroupIndex;
+							listGroup = group[level].ListGroupIndex;
 							// When no text was written since the last item, ParaEnded is cleared
 							// so the last item still gets its paragraph ended.
 							if(!group[listGroup].ListTextWritten)
@@ -2283,8 +2283,8 @@ namespace CalvoTia.HT
 
 					else if (OurCmp(html.CurWord, "li") && html.GroupBegin)
 					{
-						listGroup = group[q].ListGroupIndex;
-						listType = group[q].ListType;
+						listGroup = group[level].ListGroupIndex;
+						listType = group[level].ListType;
 						// The same applies to a new item after an empty previous item. The first
 						// item skips this.
 						if(!group[listGroup].ListTextWritten && group[listGroup].ListCounter > 1)
@@ -2292,17 +2292,17 @@ namespace CalvoTia.HT
 							html.ParaEnded = false;
 						}
 						if(!TerminatePrevLine(html, false)) return 1;
-						group[q].AuxFlags |= 8192;
-						group[q].BulletColor = TextControl.CLR_BLACK;
+						group[level].AuxFlags |= HtmlEngine.PARA_BEGIN_LI;
+						group[level].BulletColor = TextControl.CLR_BLACK;
 						// The bullet flag is both set and reset, which limits the bullet to the
 						// next paragraph. Its colour, size, style and face default to the item's
 						// text and are then overridden by the li style.
 						html.SetParaFlags |= (int)HtmlEngine.HTS_SET_PARA_FLAGS.BULLET;
 						html.ResetParaFlags |= (int)HtmlEngine.HTS_SET_PARA_FLAGS.BULLET;
-						html.BltColor = group[q].TextColor;
-						html.BltSize = SizeToPointSize(group[q].FontSize, group[q].PointSize, 0);
-						html.BltStyle = group[q].style;
-						html.BltFontFace = group[q].FontFace;
+						html.BltColor = group[level].TextColor;
+						html.BltSize = SizeToPointSize(group[level].FontSize, group[level].PointSize, 0);
+						html.BltStyle = group[level].style;
+						html.BltFontFace = group[level].FontFace;
 						leftIndent = 0;
 						extraIndent = 0;
 						rightIndent = 0;
@@ -2313,19 +2313,19 @@ namespace CalvoTia.HT
 							{
 								if (OurCmp(HtmlEngine.TempString, "right"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.RIGHT;
+									group[level].ParaFlags |= (int)TextControl.FJ.RIGHT;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "center"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.CENTER;
+									group[level].ParaFlags |= (int)TextControl.FJ.CENTER;
 								}
 								else if (OurCmp(HtmlEngine.TempString, "justify"))
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
+									group[level].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 								}
 								else
 								{
-									group[q].ParaFlags |= (int)TextControl.FJ.LEFT;
+									group[level].ParaFlags |= (int)TextControl.FJ.LEFT;
 								}
 							}
 
@@ -2333,9 +2333,9 @@ namespace CalvoTia.HT
 							{
 								html.BltFontFace = HtmlEngine.TempString;
 							}
-							else if (True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.POINTSIZE))
+							else if (True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.POINTSIZE))
 							{
-								html.BltFontFace = group[q].FontFace;
+								html.BltFontFace = group[level].FontFace;
 							}
 
 							if (ExtractSpanStyleAttrib(liStyle, "font-size", out HtmlEngine.TempString))
@@ -2350,9 +2350,9 @@ namespace CalvoTia.HT
 									}
 								}
 							}
-							else if(True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.POINTSIZE))
+							else if(True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.POINTSIZE))
 							{
-								html.BltSize = group[q].PointSize;
+								html.BltSize = group[level].PointSize;
 							}
 
 							if (ExtractSpanStyleAttrib(liStyle, "font-style", out HtmlEngine.TempString))
@@ -2381,11 +2381,11 @@ namespace CalvoTia.HT
 
 							if (ExtractSpanStyleAttrib(liStyle, "color", out HtmlEngine.TempString))
 							{
-								group[q].BulletColor = ExtractColor(HtmlEngine.TempString);
+								group[level].BulletColor = ExtractColor(HtmlEngine.TempString);
 							}
-							else if (True(group[q].StyPropUsed & (int)HtmlEngine.STYLE_PROP.COLOR))
+							else if (True(group[level].StyPropUsed & (int)HtmlEngine.STYLE_PROP.COLOR))
 							{
-								group[q].BulletColor = group[q].StyColor;
+								group[level].BulletColor = group[level].StyColor;
 							}
 						}
 
@@ -2394,7 +2394,7 @@ namespace CalvoTia.HT
 							// Every group from the list's own group to the current one gets the
 							// hanging indent, so nested inline groups line up. For example, with
 							// no li indents the first line sits 375 twips left of ListIndent.
-							for (i = listGroup; i <= q; i++)
+							for (i = listGroup; i <= level; i++)
 							{
 								group[i].FirstIndent = -375 - extraIndent;
 								if (leftIndent == 0 && extraIndent == 0 && rightIndent == 0)
@@ -2410,9 +2410,9 @@ namespace CalvoTia.HT
 								}
 
 								group[i].RightIndent = rightIndent;
-								group[i].AuxFlags = group[q].AuxFlags;
-								group[i].BulletColor = group[q].BulletColor;
-								group[i].ParaFlags = group[q].ParaFlags;
+								group[i].AuxFlags = group[level].AuxFlags;
+								group[i].BulletColor = group[level].BulletColor;
+								group[i].ParaFlags = group[level].ParaFlags;
 							}
 
 							group[listGroup].ListCounter++;
@@ -2430,20 +2430,20 @@ namespace CalvoTia.HT
 					}
 					else if (OurCmp(html.CurWord, "dt") && html.GroupBegin)
 					{
-						listGroup = group[q].ListGroupIndex;
-						listType = group[q].ListType;
+						listGroup = group[level].ListGroupIndex;
+						listType = group[level].ListType;
 						if(!TerminatePrevLine(html, false)) return 1;
 						// dt sets both 8192 and 16384 (24576) and makes the term bold with a
 						// 300-twip hanging indent. dd clears 16384, keeps 8192, and removes the
 						// bold and the indent.
-						group[q].AuxFlags |= 24576;
+						group[level].AuxFlags |= HtmlEngine.PARA_BEGIN_LI | HtmlEngine.PARA_DT;
 						if (listType > 0)
 						{
-							for (i = listGroup; i <= q; i++)
+							for (i = listGroup; i <= level; i++)
 							{
 								group[i].FirstIndent = -300;
 								group[i].style |= (int)TextControl.FS.BOLD;
-								group[i].AuxFlags = group[q].AuxFlags;
+								group[i].AuxFlags = group[level].AuxFlags;
 							}
 						}
 						group[listGroup].ListCounter++;
@@ -2455,18 +2455,18 @@ namespace CalvoTia.HT
 					}
 					else if (OurCmp(html.CurWord, "dd") && html.GroupBegin)
 					{
-						listGroup = group[q].ListGroupIndex;
-						listType = group[q].ListType;
+						listGroup = group[level].ListGroupIndex;
+						listType = group[level].ListType;
 						if(!TerminatePrevLine(html, false)) return 1;
-						group[q].AuxFlags = HtmlEngine.ResetUintFlag(ref group[q].AuxFlags, 16384);
-						group[q].AuxFlags |= 8192;
+						group[level].AuxFlags = HtmlEngine.ResetUintFlag(ref group[level].AuxFlags, HtmlEngine.PARA_DT);
+						group[level].AuxFlags |= HtmlEngine.PARA_BEGIN_LI;
 						if (listType > 0)
 						{
-							for (i = listGroup; i <= q; i++)
+							for (i = listGroup; i <= level; i++)
 							{
 								group[i].FirstIndent = 0;
 								group[i].style = HtmlEngine.ResetUintFlag(ref group[i].style, (uint)TextControl.FS.BOLD);
-								group[i].AuxFlags = group[q].AuxFlags;
+								group[i].AuxFlags = group[level].AuxFlags;
 							}
 						}
 						group[listGroup].ListCounter++;
@@ -2516,7 +2516,7 @@ namespace CalvoTia.HT
 					{
 						if(html.GroupBegin)
 						{
-							group[q].font = (int)HtmlEngine.HFONT_TT;
+							group[level].font = HtmlEngine.HFONT_TT;
 						}
 						else
 						{
@@ -2531,7 +2531,7 @@ namespace CalvoTia.HT
 					{
 						if(html.GroupBegin)
 						{
-							group[q].font = (int)HtmlEngine.HFONT_CODE;
+							group[level].font = HtmlEngine.HFONT_CODE;
 						}
 						else
 						{
@@ -2542,7 +2542,7 @@ namespace CalvoTia.HT
 					{
 						if(html.GroupBegin)
 						{
-							group[q].font = (int)HtmlEngine.HFONT_VAR;
+							group[level].font = HtmlEngine.HFONT_VAR;
 						}
 						else
 						{
@@ -2553,7 +2553,7 @@ namespace CalvoTia.HT
 					{
 						if(html.GroupBegin)
 						{
-							group[q].font = (int)HtmlEngine.HFONT_KBD;
+							group[level].font = HtmlEngine.HFONT_KBD;
 						}
 						else
 						{
@@ -2564,7 +2564,7 @@ namespace CalvoTia.HT
 					{
 						if (html.GroupBegin)
 						{
-							group[q].font = (int)HtmlEngine.HFONT_SAMP;
+							group[level].font = HtmlEngine.HFONT_SAMP;
 						}
 						else
 						{
@@ -2575,7 +2575,7 @@ namespace CalvoTia.HT
 					{
 						if(html.GroupBegin)
 						{
-							group[q].font = (int)HtmlEngine.HFONT_HV;
+							group[level].font = HtmlEngine.HFONT_HV;
 						}
 						else
 						{
@@ -2588,12 +2588,12 @@ namespace CalvoTia.HT
 						if(!b) return 1;
 						if(html.GroupBegin)
 						{
-							group[q].font = (int)HtmlEngine.HFONT_BLOCKQUOTE;
+							group[level].font = HtmlEngine.HFONT_BLOCKQUOTE;
 							// Each nested blockquote adds to the current left indent, so the
 							// indents add up.
-							group[q].LeftIndent += (int)(300 * HtmlEngine.INDENT_BLOCKQUOTE);
-							group[q].ParaFlags |= (int)(TextControl.FJ.IGNRHYPH);
-							SetFlagMisc(ref group[q].AuxFlags, (int)HtmlEngine.HTS_HP.BLOCKQUOTE);
+							group[level].LeftIndent += HtmlEngine.INDENTBASE * HtmlEngine.INDENT_BLOCKQUOTE;
+							group[level].ParaFlags |= (int)(TextControl.FJ.IGNRHYPH);
+							SetFlagMisc(ref group[level].AuxFlags, (int)HtmlEngine.HTS_HP.BLOCKQUOTE);
 						}
 						else
 						{
@@ -2607,8 +2607,8 @@ namespace CalvoTia.HT
 
 						if (html.GroupBegin)
 						{
-							group[q].font = (int)HtmlEngine.HFONT_ADDRESS;
-							SetFlagMisc(ref group[q].AuxFlags, (int)HtmlEngine.HTS_HP.ADDRESS);
+							group[level].font = HtmlEngine.HFONT_ADDRESS;
+							SetFlagMisc(ref group[level].AuxFlags, (int)HtmlEngine.HTS_HP.ADDRESS);
 						}
 						else
 						{
@@ -2694,7 +2694,7 @@ namespace CalvoTia.HT
 					// The buffer is flushed before it would grow past OUT_BUF_SIZE, or when the
 					// charset changes, so each sent run uses a single charset. Outside the body,
 					// text just keeps collecting.
-					if(html.OutBufLen + html.WordLen > (int)HtmlEngine.OUT_BUF_SIZE || charSetChanged)
+					if(html.OutBufLen + html.WordLen > HtmlEngine.OUT_BUF_SIZE || charSetChanged)
 					{
 						if(html.InBody)
 						{

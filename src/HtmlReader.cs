@@ -10,8 +10,8 @@ namespace CalvoTia.HT
 	{
 	   internal const int MaxArgStrings = 30;
 	   internal string AttrArgs="";
-	   internal string[] AttrString = new string[30];
-	   internal string[] AttrValue = new string[30];
+	   internal string[] AttrString = new string[MaxArgStrings];
+	   internal string[] AttrValue = new string[MaxArgStrings];
 	   internal char AttrAssignChar = ' ';
 	   internal char AttrDelim = ' ';
 	   internal int AttrCount = 0;
@@ -73,7 +73,7 @@ namespace CalvoTia.HT
 		   HtmlEngine.ResetUintFlag(ref e.LinkStyle,128); 
 		   e.LinkColor = TerFields.LinkColor;
 	     }
-	     rc = HtsRead(FromFile ? 0 : 1,InFile,data,null);
+	     rc = HtsRead(FromFile ? HTML_FILE : HTML_BUF,InFile,data,null);
 	     if (RtfFile)
 		TernClosing();
 	     else
@@ -121,7 +121,7 @@ namespace CalvoTia.HT
 		"HTML Format(*.HTM)|*.HTM|Rich Text Format(*.RTF)|*.RTF|")))
 		    return false;
 
-	    if (InFile.Length>256) return PrintError("File name too int!",6);
+	    if (InFile.Length>256) return PrintError("File name too int!",HERR_OPEN);
 
 	    // Goes through HtsNewFile so unsaved changes are offered for saving first.
 	    if(!HtsNewFile()) return false;
@@ -134,7 +134,7 @@ namespace CalvoTia.HT
 		if (rc) rc = e.HtsRtfToHtmlEx(InFile, 1);
 		return rc;
 	    }
-	    return HtsRead(0,InFile,"",null);
+	    return HtsRead(HTML_FILE,InFile,"",null);
 	}
 
 //*********************  Data Reading for Import HTML   ************************
@@ -146,14 +146,14 @@ namespace CalvoTia.HT
 	// form field. Any other code does nothing and returns true.
 	switch (action)
 	{
-	      case 1:
+	      case HTML_BEGIN:
 		html = CurGroup.html;
 		TextControl.StrTerField TerFields;
 		tern.GetTerFields(out TerFields);
 		// A window holding one line of length 1 is cleared, so imported text does not follow a
 		// leftover character.
 		if (TerFields.TotalLines == 1 && TerFields.LineLen == 1)
-		    tern.TerSetLine(0,"",(int[])null);
+		    tern.TerSetLine(0,"",null);
 		e.NewWinBkColor = e.TextDefBkColor;
 		e.BkColorSet=false;
 		e.TextColorSet=false;
@@ -162,7 +162,7 @@ namespace CalvoTia.HT
 		if (e==e.TopHtn) tern.Cursor=Cursors.WaitCursor;
 		break;
 
-	      case 2:
+	      case HTML_END:
 		html = CurGroup.html;
 		e.HtsSetTarget("");
 		if (html.TableFound)
@@ -201,13 +201,13 @@ namespace CalvoTia.HT
 		tern.TerSetFlags3(false,65536);
 		break;
 
-	      case 4:
+	      case HTML_TEXT:
 		return ImportHtmlTextLine(CurGroup,data);
 
-	      case 5:
+	      case HTML_PICT:
 		return ImportHtmlPict(CurGroup);
 
-	      case 6:
+	      case HTML_FIELD:
 		return ImportHtmlField(CurGroup,true,false);
 	} 
 	return true;
@@ -241,42 +241,42 @@ namespace CalvoTia.HT
 	  // 2 uses "o", deeper levels use Wingdings.
 	  if (group.ListId!=0 && group.BltId==0)
 	  {
-		string data2="",data3;
-		int par2=0,par3,par4,par5;
-		Color col1,col2;
+		string TypeFace="",BltText;
+		int BltFontId=0,style,PointSize,CharSet;
+		Color TextColor,TextBkColor;
 
-		par5=1;
-		tern.GetFontInfo(FontId,out data2,out par4,out par3);
-		tern.TerGetTextColor(FontId,out col1,out col2);
-		if (group.ListType==1)
+		CharSet=1;
+		tern.GetFontInfo(FontId,out TypeFace,out PointSize,out style);
+		tern.TerGetTextColor(FontId,out TextColor,out TextBkColor);
+		if (group.ListType==PARA_LIST_OL)
 		{
-		   data3="~"+group.ListLevel.ToString()+"~.";
+		   BltText="~"+group.ListLevel.ToString()+"~.";
 		}
 		else if (group.ListLevel==1)
 		{
-		  data3="\xF0B7";
-		  data2="Symbol";
+		  BltText="\xF0B7";
+		  TypeFace="Symbol";
 		}
 		else if (group.ListLevel==2)
 		{
-		  data3="o";
+		  BltText="o";
 		}
 		else
 		{
-		  data3="\xF0A7";
-		  data2="Wingdings";
+		  BltText="\xF0A7";
+		  TypeFace="Wingdings";
 		}
-		par2=tern.TerCreateFont3(-1,true,data2,par4,par3,col1,col2,0,0,0,0,0,par5);
+		BltFontId=tern.TerCreateFont3(-1,true,TypeFace,PointSize,style,TextColor,TextBkColor,0,0,0,0,0,CharSet);
 		tern.TerEditListLevel(true,group.ListId,group.ListLevel-1,
-		     group.ListStart,group.ListNumType,0,data3,par2,0);
+		     group.ListStart,group.ListNumType,0,BltText,BltFontId,0);
 		bltid=group.BltId=tern.TerCreateListBulletId2(group.ListOrId,group.ListLevel-1,-1);
 	  }
 	    // The bullet id is used only when AuxFlags bit 8192 is set. Otherwise the text gets no
 	    // bullet, even if one was just created above.
-	    bltid = True(group.AuxFlags & 8192) ? group.BltId : 0;
+	    bltid = True(group.AuxFlags & PARA_BEGIN_LI) ? group.BltId : 0;
 	  indent=group.LeftIndent;
 	  // Font 9 text inside a table loses 600 from its indent. The result is clamped at zero.
-	  if (group.font==9 && html.InTable) indent-=600;
+	  if (group.font==HFONT_BLOCKQUOTE && html.InTable) indent-=600;
 	  if (indent<0) indent=0;
 
 	  // When the previous break was removed, the text continues in that paragraph's format so no
@@ -300,7 +300,7 @@ namespace CalvoTia.HT
 		group.ParaAux1Id=0;
 		att = group.shading;
 		// Form shading is used only for editable documents when HtsFlags bit 32 is not set.
-		if (True(group.AuxFlags & 4096) && !RdOnly && !True(e.HtsFlags & 32))
+		if (True(group.AuxFlags & PARA_FORM) && !RdOnly && !True(e.HtsFlags & HFLAG_NO_FORM_SHADING))
 			att = FORM_SHADING;
 
 		paraid = tern.TerCreateParaIdEx(-1, true, indent, group.RightIndent,
@@ -333,8 +333,8 @@ namespace CalvoTia.HT
 		level = html.TableLevel;
 		// The table level is capped at 18. With flag 2 inside a table, the enclosing level is used
 		// instead. A level below 0 means no cell (CellId 0).
-		if (level >= 19) level=18;
-		if (True(html.flags & 2) && html.InTable)
+		if (level >= MAX_TABLE_LEVELS) level=MAX_TABLE_LEVELS-1;
+		if (True(html.flags & HFLAG_IN_CAPTION) && html.InTable)
 		  level--;
 		if (level>=0)
 		   CellId=html.table[level].CellId;
@@ -367,12 +367,12 @@ namespace CalvoTia.HT
 	    if (buffer[len-1]==BreakChar)
 	    {
 		buffer = buffer.Substring(0,len-1);
-		tern.TerSetLine(LastLine,buffer,(int[])null);
+		tern.TerSetLine(LastLine,buffer,null);
 		// The next text reuses the removed break's paragraph format (see ImportHtmlTextLine).
 		html.LastBreakDeleted = true;
 		html.LastPfmt = TerFlds.pfmt;
 	    }
-	    if (BreakChar==15) html.LineBreak=false;
+	    if (BreakChar==CH_BREAK) html.LineBreak=false;
 	    return true;
 	}
 
@@ -390,10 +390,10 @@ namespace CalvoTia.HT
 	    len = tern.TerGetLine(LastLine,out buffer,out HtmlEngine.SkipInts);
 	    if (len==0) return true;
 	    // A trailing line break (15) is replaced by a paragraph break (21).
-	    if (buffer[len-1]==15)
+	    if (buffer[len-1]==CH_BREAK)
 	    {
 		buffer = buffer.Substring(0,len-1) +'\u0015';
-		tern.TerSetLine(LastLine,buffer,(int[])null);
+		tern.TerSetLine(LastLine,buffer,null);
 	    }
 	    html.LineBreak=false;
 	    return true;
@@ -420,14 +420,14 @@ namespace CalvoTia.HT
 	    if (ExtractHtmlAttrib(html.CtrlArgs,"ALIGN",out data))
 	    {
 		// MIDDLE, BOTTOM and TOP set the vertical alignment. LEFT and RIGHT instead make the
-		// picture a floating frame (see line 443).
+		// picture a floating frame (see TerSetPictFrame below).
 		if (OurCmp(data,"MIDDLE")) align=1;
 		else if (OurCmp(data,"BOTTOM")) align=0;
 		else if (OurCmp(data,"TOP")) align=2;
 		else if (OurCmp(data,"LEFT")) alignVal=1;
 		else if (OurCmp(data,"RIGHT")) alignVal=2;
 	    }
-	    // A negative width means a percentage and is applied at line 442. A positive width is
+	    // A negative width means a percentage and is applied by TerSetPictPctWidth below. A positive width is
 	    // converted to screen units.
 	    if (ExtractHtmlAttrib(html.CtrlArgs,"WIDTH",out data))
 	    {
@@ -464,14 +464,14 @@ namespace CalvoTia.HT
 		    {
 		       // Stores the requested size under tag type 2 so HtsSetPicture can apply it again
 		       // when the picture is replaced.
-		       if ((tagid=SaveTag(2,pict,""))>=0)
+		       if ((tagid=SaveTag(TAG_PICT_SIZE,pict,""))>=0)
 		       { 
 			   e.TagTbl[tagid].int1=width;
 			   e.TagTbl[tagid].int2=height; 
 		       }
 		    }
 		    if (ExtractHtmlAttrib(html.CtrlArgs,"USEMAP",out data))
-		    	SaveTag(4,pict,data);
+		    	SaveTag(TAG_PICT_USEMAP,pict,data);
 
 		    pictFlag = 128;
 		    if (group.InLinkAnchor)
@@ -486,7 +486,7 @@ namespace CalvoTia.HT
 		    if (ismap) 
 			{ FieldVal=1; pictFlag |=16384; }
 		    if (html.CurField>=0 && 
-			8 == e.InField[html.CurField].type)
+			FTYPE_IMAGE == e.InField[html.CurField].type)
 			FieldVal= 2 + html.CurField;
 		    tern.TerSetPictInfo(pict,pictFlag,align,FieldVal);
 		    if (width>0 || height>0)
@@ -614,7 +614,7 @@ namespace CalvoTia.HT
 		return false;
 
 	   for (i=0;i<e.TotalTags;i++)
-		if (e.TagTbl[i].type == 2 && e.TagTbl[i].id == pict)
+		if (e.TagTbl[i].type == TAG_PICT_SIZE && e.TagTbl[i].id == pict)
 		    break;
 	   if (i < e.TotalTags)
 	   {
@@ -644,7 +644,7 @@ namespace CalvoTia.HT
 	    html = group.html;
 	    if (html.CurField<0) return true;
 	    FormField = e.InField[html.CurField];
-	    if (0==FormField.type)
+	    if (FTYPE_TEXT == FormField.type)
 	    {
 		TextBox ctl;
 
@@ -659,14 +659,14 @@ namespace CalvoTia.HT
 		    ctl.MaxLength =FormField.MaxLength;
 		InitControl(FormField);
 	    }
-	    else if (1==FormField.type)
+	    else if (FTYPE_RADIO == FormField.type)
 	    {
 	    RadioButton ctl;
 		// Radio buttons are matched by name, case-insensitively, within the current form. This
 		// loop skips the last field, which is the one being added. If the new button is checked,
 		// any earlier checked button in its group is unchecked.
 		for (i=0;i<e.TotalFields-1;i++)
-	    	     if (1==e.InField[i].type
+	    	     if (FTYPE_RADIO == e.InField[i].type
 			     && e.InField[i].FormId == html.CurForm 
 			     && OurCmp(e.InField[i].name,FormField.name)
 			     && True(FormField.iData)
@@ -691,7 +691,7 @@ namespace CalvoTia.HT
 		ctl.Click +=new System.EventHandler(RadioButtonClick);
 		ctl.CheckedChanged +=new System.EventHandler(RadioButtonCheckedChanged);
 	    }
-	    else if (5==FormField.type)
+	    else if (FTYPE_CHECKBOX == FormField.type)
 	    {
 		CheckBox ctl;
 
@@ -704,7 +704,7 @@ namespace CalvoTia.HT
 			return false;
 		InitControl(FormField);
 	    }
-	    else if (2==FormField.type || 3==FormField.type)
+	    else if (FTYPE_SUBMIT == FormField.type || FTYPE_RESET == FormField.type)
 	    {
 		int numch=4;
 		Button ctl;
@@ -716,9 +716,9 @@ namespace CalvoTia.HT
 		// 9.
 		if (True(FormField.pData))
 		    numch=FormField.pData.Length+3;
-		else if (2==FormField.type)
+		else if (FTYPE_SUBMIT == FormField.type)
 		    numch="Submit".Length+3;
-		else if (3==FormField.type)
+		else if (FTYPE_RESET == FormField.type)
 		    numch="Reset".Length+3;
 		ctl.Width = e.SysCharWidth*(numch);
 		ctl.Height = e.SysCharHeight*7/4;
@@ -728,7 +728,7 @@ namespace CalvoTia.HT
 
 		ctl.Click +=new System.EventHandler(ButtonClick);
 	    }
-	    else if (4==FormField.type)
+	    else if (FTYPE_TEXTAREA == FormField.type)
 	    {
 		TextBox ctl;
 
@@ -742,7 +742,7 @@ namespace CalvoTia.HT
 			return false;
 		InitControl(FormField);
 	    }
-	    else if (7==FormField.type)
+	    else if (FTYPE_PASSWORD == FormField.type)
 	    {
 		TextBox ctl;
 
@@ -758,12 +758,12 @@ namespace CalvoTia.HT
 		    ctl.MaxLength =FormField.MaxLength;
 		InitControl(FormField);
 	    }
-	    else if (8==FormField.type)
+	    else if (FTYPE_IMAGE == FormField.type)
 	    {
 		group.InLinkAnchor=true;
 		if (!ImportHtmlPict(group)) return false;
 	    }
-	    else if (9==FormField.type)
+	    else if (FTYPE_SELECT == FormField.type)
 		CtlId=CreateListBox(group);
 	    else
 		return true;
@@ -805,16 +805,16 @@ namespace CalvoTia.HT
 	  // Ignores controls that are not in the field table.
 	  if (i == e.TotalFields) return;;
 	  FormField = e.InField[i];
-	  if (3 == FormField.type)
+	  if (FTYPE_RESET == FormField.type)
 	  {
 	    // Reset restores every field of the same form to its initial value, except reset buttons.
 	    for (i=0;i<e.TotalFields;i++)
 		if (e.InField[i].FormId == FormField.FormId 
-		    && e.InField[i].type != 3)
+		    && e.InField[i].type != FTYPE_RESET)
 			InitControl(e.InField[i]);
 	    return;
 	  }
-	  if (2 == FormField.type)
+	  if (FTYPE_SUBMIT == FormField.type)
 	  {
  	     SendFormData(FormField.FormId);  	
 	  }
@@ -838,7 +838,7 @@ namespace CalvoTia.HT
 	     if (e.InField[i].ctl!=sender
 		  && e.InField[i].name==group
 		  && e.InField[i].FormId==form
-		  && 1==e.InField[i].type)
+		  && FTYPE_RADIO == e.InField[i].type)
 		  {
 			button =(RadioButton)e.InField[i].ctl;
 			button.Checked=false;
@@ -915,8 +915,8 @@ namespace CalvoTia.HT
 
 		internal bool InitControl(HtmlEngine.ClsField fld)
 		{
-		  if (0 == fld.type || 4 == fld.type
-			|| 7 == fld.type)
+		  if (FTYPE_TEXT == fld.type || FTYPE_TEXTAREA == fld.type
+			|| FTYPE_PASSWORD == fld.type)
 		  {
 		    TextBox text;
 		    string buf;
@@ -937,7 +937,7 @@ namespace CalvoTia.HT
 			else
 		          text.Text = "";
 		  }
-		  else if (1 == fld.type)
+		  else if (FTYPE_RADIO == fld.type)
 		  {
 		    RadioButton rb;
 
@@ -945,7 +945,7 @@ namespace CalvoTia.HT
 			rb.Text = fld.pData;
 			rb.Checked = True(fld.iData);
 		  }
-		  else if (5 == fld.type)
+		  else if (FTYPE_CHECKBOX == fld.type)
 		  {
 		    CheckBox check;
 
@@ -953,7 +953,7 @@ namespace CalvoTia.HT
 			check.Text = fld.pData;
 			check.Checked = True(fld.iData);
 		  }
-		  else if (2 == fld.type)
+		  else if (FTYPE_SUBMIT == fld.type)
 		  {
 		    Button button;
 
@@ -963,7 +963,7 @@ namespace CalvoTia.HT
 			else
 			    button.Text = "Submit";
 		  }
-		  else if (3 == fld.type)
+		  else if (FTYPE_RESET == fld.type)
 		  {
 		    Button button;
 
@@ -973,7 +973,7 @@ namespace CalvoTia.HT
 			else
 			    button.Text = "Reset";
 		  }
-		  else if (9 == fld.type)
+		  else if (FTYPE_SELECT == fld.type)
 		  {
 		  ComboBox Box;
 		  ListBox ListBox;
