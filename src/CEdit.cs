@@ -44,14 +44,14 @@ namespace CalvoTia.HT
 			int	BegLine, EndLine ;
 			
 			int FontHeight = 0 ;
-			int ConstLines ;
+			int CharCount ;
 			int ConstHeight ;
 			int CurSize ;					// default font size
 			string CurFontName ;
 			int		attrib, i ;
 			int		ParaAux ;
 			int		size ;
-			int		NumLines = 0 ;
+			int		LineLen = 0 ;
 			int		LastFont ;
 			string	lpchLine ;
 			int[]	ids ;
@@ -82,27 +82,27 @@ namespace CalvoTia.HT
 					break ;
 				
 				ConstHeight = 0 ;
-				ConstLines = 0 ;
+				CharCount = 0 ;
 				LastFont = -1 ;
 				ParaAux = 0 ;
 
 				for ( line = BegLine; line <= EndLine; line++ )
 				{
-					if ( (NumLines = tern.TerGetLine( line, out lpchLine, out ids )) == 0 )
+					if ( (LineLen = tern.TerGetLine( line, out lpchLine, out ids )) == 0 )
 						continue ;
 					
 					// A paragraph of one line whose first character is code 20, 22 or 12 is
 					// treated as a rule or page break, not as text.
-					if ( NumLines == 1 && BegLine == EndLine )
+					if ( LineLen == 1 && BegLine == EndLine )
 					{
-						if ( lpchLine[0] == 20 || lpchLine[0] == 22 || lpchLine[0] == 12 ) 	// If it's a line
+						if ( lpchLine[0] == 20 || lpchLine[0] == 22 || lpchLine[0] == CH_SECT ) 	// If it's a line
 						{
 							if ( LineIsBullet( line + 1 ) )
 								continue ;						// No line marker on bullets
 
 							// Replaces the first character with code 15 and keeps the rest of the
 							// string.
-							lpchLine = new string( (char)15, 1 ) + lpchLine.Substring(1) ;		// Make it invisible
+							lpchLine = new string( CH_BREAK, 1 ) + lpchLine.Substring(1) ;		// Make it invisible
 							tern.TerSetLine( line, lpchLine, ids ) ;
 							// Paragraph formatting is reset only when another line follows.
 							if ( line + 1 < tLines )
@@ -111,15 +111,15 @@ namespace CalvoTia.HT
 						}
 					}
 										
-					for ( i = 0 ;  i < NumLines ;  i++ )
+					for ( i = 0 ;  i < LineLen ;  i++ )
 					{
 						// These control characters carry no visible text, so they must not count
 						// toward the average font size.
-						if ( lpchLine[i] == 21 || lpchLine[i] == 15 || lpchLine[i] == 19	// opt hyphen or kashida
-									|| lpchLine[i] == 18 										// line marker
+						if ( lpchLine[i] == 21 || lpchLine[i] == CH_BREAK || lpchLine[i] == CH_ENDCELL	// para mark, line break or cell end
+									|| lpchLine[i] == CH_ENDROW 										// row end
 									|| lpchLine[i] == 20 || lpchLine[i] == 22 			// line
 									|| lpchLine[i] == 17 || lpchLine[i] == 16 			// start/end pair marker
-									|| lpchLine[i] == 12 )  							// page break
+									|| lpchLine[i] == CH_SECT )  							// page break
 							continue ;
 						
 						// Font info is looked up only when the font id changes. Runs of the same
@@ -136,13 +136,13 @@ namespace CalvoTia.HT
 								LastFont = ids[i] ;
 								FontHeight = size ;
 								ConstHeight += FontHeight ;
-								ConstLines++ ;
+								CharCount++ ;
 							}
 						}
 						else
 						{
 							ConstHeight += FontHeight ;
-							ConstLines++ ;
+							CharCount++ ;
 						}
 					}
 				}
@@ -150,10 +150,10 @@ namespace CalvoTia.HT
 				// The paragraph size is the average point size over its countable characters. For
 				// example, characters at 12, 12 and 18 points give 42 / 3 = 14. A paragraph with
 				// no countable characters keeps the document default size.
-				if ( ConstLines == 0 )
+				if ( CharCount == 0 )
 					size = CurSize ;
 				else
-					size = ConstHeight / ConstLines ;
+					size = ConstHeight / CharCount ;
 
 				// Adjust size
 				if ( size > CurSize && !True( flags & 1 ) )
@@ -189,7 +189,7 @@ namespace CalvoTia.HT
 				{
 					if ( True( ParaFlags & 8 ) && FirstIndent < 0 )
 					{
-						bool	dummy = true ;
+						bool	IsBullet = true ;
 						int		position = LeftIndent + FirstIndent ;
 						// The level comes from the bullet position in steps of 720 twips. For
 						// example, 1440 gives level 3. The result is clamped to 1..7.
@@ -198,16 +198,16 @@ namespace CalvoTia.HT
 							ListLevel = 1 ;
 						if ( ListLevel > 7 )
 							ListLevel = 7 ;
-						// dummy reports whether the paragraph has a bullet. A bullet maps to list
+						// IsBullet reports whether the paragraph has a bullet. A bullet maps to list
 						// type 2, and anything else maps to type 1.
-						tern.TerGetBulletInfo( 0, EndLine, out dummy, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt ) ;
-						SetFlagListType( ref ParaAux, dummy ? 2 : 1 ) ;
+						tern.TerGetBulletInfo( 0, EndLine, out IsBullet, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt ) ;
+						SetFlagListType( ref ParaAux, IsBullet ? PARA_LIST_UL : PARA_LIST_OL ) ;
 						SetFlagListLevel( ref ParaAux, ListLevel ) ;
 						ParaAux |= 0x2000 ;					// Ignore bullet, just put tabs
 					}
 					
-					if ( True( ParaFlags & 65776 ) && BegLine == EndLine && NumLines == 1 )
-						SetFlagMisc( ref ParaAux, 3 ) ;
+					if ( True( ParaFlags & 65776 ) && BegLine == EndLine && LineLen == 1 )
+						SetFlagMisc( ref ParaAux, PARA_HR ) ;
 				}
 
 				// Only paragraphs with no aux id yet are tagged, so existing HTML markings are
@@ -373,7 +373,7 @@ namespace CalvoTia.HT
 			int iListType = GetFlagListType( ParaAuxId ) ;
 			int iHeaderLevel = GetFlagHdr( ParaAuxId ) ;
 			int iMiscType = GetFlagMisc( ParaAuxId ) ;
-			if ( iListType != 0 || iMiscType == 4 || iMiscType == 2 )
+			if ( iListType != 0 || iMiscType == PARA_PRE || iMiscType == PARA_ADDRESS )
 				return true ;
 
 			// Apply only to pure text lines
@@ -400,8 +400,8 @@ namespace CalvoTia.HT
 			int		i ;
 			Color txCol, bkCol, DefTxCol, DefBkCol ;
 			int attrib ;
-			int 	PreListLineMarker = 0;
-			int NewListLineMarker = 0;
+			int 	PreParaStyle = 0;
+			int NewParaStyle = 0;
 			int PreHeader ;
 			int NewHeader ;
 			int PreType ;
@@ -413,8 +413,8 @@ namespace CalvoTia.HT
 			PreType = GetFlagListType( PreAuxId ) ;
 			// A definition list with bit 14 set is a definition term. Bit 2 of its style is
 			// treated as part of the paragraph style, so it can be removed or added like the rest.
-			if ( PreType == 5 && True( PreAuxId & (1<<14) ) )
-				PreListLineMarker |= 2;
+			if ( PreType == PARA_LIST_DL && True( PreAuxId & PARA_DT ) )
+				PreParaStyle |= 2;
 			OldSizeId = 0 ;
 			PreHeader = GetFlagHdr( PreAuxId ) ;
 			if ( PreHeader > 0 )
@@ -426,19 +426,19 @@ namespace CalvoTia.HT
 				PreMisc = GetFlagMisc( PreAuxId ) ;
 				// Misc types map to font table slots: 1 to 9, 2 to 8, and 4 to 12. Slot 0 is
 				// normal text.
-				if ( PreMisc == 1 )
-					OldSizeId = 9 ;
-				else if ( PreMisc == 2 )
-					OldSizeId = 8 ;
-				else if ( PreMisc == 4 )
-					OldSizeId = 12 ;
+				if ( PreMisc == PARA_BLOCKQUOTE )
+					OldSizeId = FONT_QUOTE ;
+				else if ( PreMisc == PARA_ADDRESS )
+					OldSizeId = FONT_ADDRESS ;
+				else if ( PreMisc == PARA_PRE )
+					OldSizeId = FONT_PRE ;
 			}
-			PreListLineMarker |= Owner.HtsFont[OldSizeId].style ;
+			PreParaStyle |= Owner.HtsFont[OldSizeId].style ;
 
 
 			NewType = GetFlagListType( NewAuxId ) ;
-			if ( NewType == 5 && True( NewAuxId & (1<<14) ) )
-				NewListLineMarker |= 2;
+			if ( NewType == PARA_LIST_DL && True( NewAuxId & PARA_DT ) )
+				NewParaStyle |= 2;
 			NewHeader = GetFlagHdr( NewAuxId ) ;
 			int NewSizeId = 0 ;
 			if ( NewHeader > 0 )
@@ -448,20 +448,20 @@ namespace CalvoTia.HT
 			else
 			{
 				NewMisc = GetFlagMisc( NewAuxId ) ;
-				if ( NewMisc == 1 )
-					NewSizeId = 9 ;
-				else if ( NewMisc == 2 )
-					NewSizeId = 8 ;
-				else if ( NewMisc == 4 )
-					NewSizeId = 12 ;
+				if ( NewMisc == PARA_BLOCKQUOTE )
+					NewSizeId = FONT_QUOTE ;
+				else if ( NewMisc == PARA_ADDRESS )
+					NewSizeId = FONT_ADDRESS ;
+				else if ( NewMisc == PARA_PRE )
+					NewSizeId = FONT_PRE ;
 				else if ( NewAuxId == 0 )
 					NewSizeId = 0 ;
 			}
 
 			// Slots 1 to 7 and 12 take their font size and name from the table. Other slots keep
 			// the character's own size and name.
-			bool isHeader = NewSizeId >= 1 && NewSizeId <= 7 || NewSizeId == 12 ;
-			NewListLineMarker |= Owner.HtsFont[NewSizeId].style ;
+			bool isHeader = NewSizeId >= 1 && NewSizeId <= 7 || NewSizeId == FONT_PRE ;
+			NewParaStyle |= Owner.HtsFont[NewSizeId].style ;
 
 			lin = tern.TerGetLine( line, out lpchLine, out ids ) ;
 
@@ -528,10 +528,10 @@ namespace CalvoTia.HT
 						j = FontClass - 40 ;
 
 					// Replace font attributes if range is in the normal range
-					int EmphasisStyle = PreListLineMarker | Owner.HtsFont[j].style ;
+					int EmphasisStyle = PreParaStyle | Owner.HtsFont[j].style ;
 					attrib = PictAttrib ;
 					HtmlEngine.ResetUintFlag( ref attrib, EmphasisStyle ) ;
-					attrib |= NewListLineMarker ;
+					attrib |= NewParaStyle ;
 					// For text that is not a header, the character's own size slot is kept, so the
 					// paragraph change does not resize it.
 					if ( !isHeader )
@@ -675,12 +675,12 @@ namespace CalvoTia.HT
 					SizeId = misc ;
 				else if ( (misc = GetFlagMisc( ParaAuxId )) > 0 )
 				{
-					if ( misc == 1 )
-						SizeId = 9 ;
-					else if ( misc == 2 )
-						SizeId = 8 ;
-					else if ( misc == 4 )
-						SizeId = 12 ;
+					if ( misc == PARA_BLOCKQUOTE )
+						SizeId = FONT_QUOTE ;
+					else if ( misc == PARA_ADDRESS )
+						SizeId = FONT_ADDRESS ;
+					else if ( misc == PARA_PRE )
+						SizeId = FONT_PRE ;
 				}
 
 				lin = tern.TerGetLine( line, out lpchLine, out ids ) ;
@@ -895,7 +895,7 @@ namespace CalvoTia.HT
 			int		HyperAttrib ;
 			int		attrib ;
 			int		name_id ;
-			int		size_id ;
+			int		CurFont ;
 
 			HtmlEngine.ClsField		field = null;
 			HtmlEngine.HtmlReader	html = null;
@@ -919,9 +919,9 @@ namespace CalvoTia.HT
 			
 			// The font id at the cursor column decides whether insertion is allowed. Attribute 64
 			// refuses it with a beep.
-			size_id = TerFields.font[TerFields.CurCol] ;				// Font Id
+			CurFont = TerFields.font[TerFields.CurCol] ;				// Font Id
 
-			tern.GetFontInfo( size_id, out HtmlEngine.SkipStr, out HtmlEngine.SkipInt, out attrib );
+			tern.GetFontInfo( CurFont, out HtmlEngine.SkipStr, out HtmlEngine.SkipInt, out attrib );
 			if ( True( attrib & 64 ) )
 			{
 				MessageBeep(0);
@@ -968,7 +968,7 @@ namespace CalvoTia.HT
 				{
 					if ( file == null )
 						continue ;
-					PrintError( "Invalid Picture File", 12 ) ;
+					PrintError( "Invalid Picture File", HERR_PICT ) ;
 					return 0;
 				}
 				break;
@@ -983,12 +983,9 @@ namespace CalvoTia.HT
 				HyperAttrib |= 16384 ;			
 			else if ( TerFields.CurCol > 0 )	// Check if previous character is hidden
 			{
-				int		prev;
 				int		PrevAttrib ;
 				
-				prev = TerFields.font[TerFields.CurCol - 1];	// Font Id
-
-				tern.GetFontInfo( prev, out HtmlEngine.SkipStr, out HtmlEngine.SkipInt, out PrevAttrib ) ;
+				tern.GetFontInfo( TerFields.font[TerFields.CurCol - 1], out HtmlEngine.SkipStr, out HtmlEngine.SkipInt, out PrevAttrib ) ;
 
 				if ( True( PrevAttrib & 64 ) )
 					HyperAttrib |= 16384 ;			
@@ -999,7 +996,7 @@ namespace CalvoTia.HT
 			{
 				if ( !PreInsertField( out html, out group, out field ) )
 					return 0 ;
-				field.type = 8;
+				field.type = FTYPE_IMAGE;
 			}
 	
 			// The name id marks the picture's role: 1 is an image map, and 2 plus n is input field
@@ -1049,8 +1046,7 @@ namespace CalvoTia.HT
 				FileName = BasePictFile ;
 				
 				int		i ;
-				int fnlen = FileName.Length;
-				for (i = fnlen - 1 ; i >= 0 ; i-- )
+				for (i = FileName.Length - 1 ; i >= 0 ; i-- )
 				{
 					// Hit the path separator
 					if ( FileName[i] == '\\' || FileName[i] == ':' || FileName[i] == '/' )
@@ -1067,7 +1063,7 @@ namespace CalvoTia.HT
 			// "C:\doc\page.htm" and count 3 give "C:\doc\page_3.PNG", or ".EMF" when bit 512 of
 			// HtsFlags is set.
 			FileName += Owner.PictCount.ToString();
-			if ( True( Owner.HtsFlags & 512 ) )
+			if ( True( Owner.HtsFlags & HFLAG_SAVE_PICT_AS_WMF ) )
 			{
 				FileName += ".EMF" ;
 				tern.TerSavePict( pict, FileName, ImageFormat.Emf ) ;
@@ -1117,7 +1113,7 @@ namespace CalvoTia.HT
 			SetFlagHdr( ref ParaAux, 0 ) ;
 			SetFlagListType( ref ParaAux, 0 ) ;
 			SetFlagListLevel( ref ParaAux, 0 ) ;
-			SetFlagMisc( ref ParaAux, 3 ) ;	// Line Marker
+			SetFlagMisc( ref ParaAux, PARA_HR ) ;	// Line Marker
 
 			PFlags = HtmlEngine.ResetUintFlag( ref PFlags, 16 ) ;
 			
@@ -1326,8 +1322,8 @@ namespace CalvoTia.HT
 			string	lpName = null ;
 			Color CurColor;
 			bool prompt_file = false ;
-			bool prompted = true ;
-			bool repeat = false ;
+			bool HasText = true ;
+			bool HasAttrib = false ;
 
 			// get state
 			if ( !tern.GetTerFields( out TerFields ) )
@@ -1394,18 +1390,18 @@ namespace CalvoTia.HT
 
 				// Non-empty link text is enough. A picture is loaded only when there is no text.
 				if ( lpText != null && lpText.Length > 0 )
-					prompted = true ;
+					HasText = true ;
 				else
-					prompted = false ;
+					HasText = false ;
 
-				if ( prompted )
+				if ( HasText )
 					break ;
 
 				if ( (img = InsertHtmlPict( lpPict, 0) ) == 0 ) 
 				{
 					if ( prompt_file )
 						continue;
-					PrintError( "Invalid Picture File", 12 ) ;
+					PrintError( "Invalid Picture File", HERR_PICT ) ;
 					return false ;
 				}
 
@@ -1420,14 +1416,14 @@ namespace CalvoTia.HT
 			string full_attrib = "" ;
 			if ( lpHref != null && lpHref.Length > 0 )
 			{
-				full_attrib += "href="; full_attrib += (char)34 ; full_attrib += lpHref ; full_attrib += (char)34 ;
-				repeat = true ;
+				full_attrib += "href="; full_attrib += QUOTE ; full_attrib += lpHref ; full_attrib += QUOTE ;
+				HasAttrib = true ;
 			}
 			if ( lpName != null && lpName.Length > 0 )
 			{
-				if ( repeat )
+				if ( HasAttrib )
 					full_attrib += (char)32;
-				full_attrib += "name="; full_attrib += (char)34 ; full_attrib += lpName ; full_attrib += (char)34 ;
+				full_attrib += "name="; full_attrib += QUOTE ; full_attrib += lpName ; full_attrib += QUOTE ;
 			}
 
 			if ( tern.TerInsertHyperlink( lpText, full_attrib, img, repaint ) < 0 )
@@ -1454,7 +1450,7 @@ namespace CalvoTia.HT
 			string	FullHref ;
 			string	FullName ;
 			string	FullTarget ;
-			bool		prompted = false ;
+			bool		result = false ;
 			bool		HasAttrib = false ;
 
 			// The method fails unless the cursor is on hypertext.
@@ -1498,10 +1494,10 @@ namespace CalvoTia.HT
 				else
 					HtsGetLinkDataEx( out Owner.DlgString3, out Owner.DlgString4, out Owner.DlgString5 ) ;
 
-				// Cancelling the dialog returns false, because prompted is still false at that
+				// Cancelling the dialog returns false, because result is still false at that
 				// point.
 				if ( !CallDialogBox( new htsdlg_link_data( Owner ) ) )
-					return prompted ;
+					return result ;
 	
 				FullHref = Owner.DlgString3;
 				FullName = Owner.DlgString4;
@@ -1521,7 +1517,7 @@ namespace CalvoTia.HT
 			// code string.
 			if ( CurMap > 0 )
 			{
-				prompted = tern.TerSetMapRectInfo( CurMap, -1, FullName, FullHref, FullTarget );
+				result = tern.TerSetMapRectInfo( CurMap, -1, FullName, FullHref, FullTarget );
 			}
 			else
 			{
@@ -1529,27 +1525,27 @@ namespace CalvoTia.HT
 				HtmlEngine.TempString = "" ;
 				if ( FullHref.Length > 0 )
 				{
-					HtmlEngine.TempString += "href="; HtmlEngine.TempString += (char)34; HtmlEngine.TempString += FullHref ; HtmlEngine.TempString += (char)34;
+					HtmlEngine.TempString += "href="; HtmlEngine.TempString += QUOTE; HtmlEngine.TempString += FullHref ; HtmlEngine.TempString += QUOTE;
 					HasAttrib = true ;
 				}
 				if ( FullName.Length > 0 )
 				{
 					if ( HasAttrib )
 						HtmlEngine.TempString += (char)32;
-					HtmlEngine.TempString += "name="; HtmlEngine.TempString += (char)34 ; HtmlEngine.TempString += FullName ; HtmlEngine.TempString += (char)34 ;
+					HtmlEngine.TempString += "name="; HtmlEngine.TempString += QUOTE ; HtmlEngine.TempString += FullName ; HtmlEngine.TempString += QUOTE ;
 					HasAttrib = true ;
 				}
 				if ( FullTarget.Length > 0 )
 				{
 					if ( HasAttrib )
 						HtmlEngine.TempString += (char)32;
-					HtmlEngine.TempString += "target=" ; HtmlEngine.TempString += (char)34 ; HtmlEngine.TempString += FullTarget ; HtmlEngine.TempString += (char)34 ;
+					HtmlEngine.TempString += "target=" ; HtmlEngine.TempString += QUOTE ; HtmlEngine.TempString += FullTarget ; HtmlEngine.TempString += QUOTE ;
 				}
 	
-				prompted = tern.TerUpdateHyperlinkCode( HtmlEngine.TempString );
+				result = tern.TerUpdateHyperlinkCode( HtmlEngine.TempString );
 			}
 
-			return prompted ;
+			return result ;
 		}
 
 		// Get the data associated with this hypertext.
@@ -1588,7 +1584,7 @@ namespace CalvoTia.HT
 				target = Owner.DefTarget ;
 
 			// Convert hex-encoded characters unless disabled
-			if ( False( Owner.HtsFlags & 4194304 ) )
+			if ( False( Owner.HtsFlags & HFLAG_NO_XLATE_LINK ) )
 			{
 				XlateHexChars( ref link.code ) ;
 				XlateHexChars( ref target) ;
@@ -1746,7 +1742,7 @@ namespace CalvoTia.HT
 					continue ;
 
 				// Skip line markers
-				if ( GetFlagMisc( ParaAuxId ) == 3 )
+				if ( GetFlagMisc( ParaAuxId ) == PARA_HR )
 					continue ;
 
 				SetFlagHdr( ref ParaAuxId, 0 ) ;
@@ -1809,7 +1805,7 @@ namespace CalvoTia.HT
 
 		public bool HtsSetMiscParaType( int type, bool repaint ) 
 		{
-			if ( type != 1 && type != 2 && type != 4 )
+			if ( type != PARA_BLOCKQUOTE && type != PARA_ADDRESS && type != PARA_PRE )
 				return false;
 
 			int line ;
@@ -1834,7 +1830,7 @@ namespace CalvoTia.HT
 				OldAuxId = ParaAuxId ;
 				// Line marker paragraphs (misc 3) are never re-typed. The same applies in the
 				// header and list commands.
-				if ( GetFlagMisc( ParaAuxId ) == 3 )
+				if ( GetFlagMisc( ParaAuxId ) == PARA_HR )
 					continue ;
 
 				SetFlagHdr( ref ParaAuxId, 0 ) ;
@@ -1843,7 +1839,7 @@ namespace CalvoTia.HT
 				ParaAuxId = HtmlEngine.ResetUintFlag( ref ParaAuxId, 24576 ) ;
 				SetFlagMisc( ref ParaAuxId, type ) ;
 				// Misc type 4 sets paragraph flag 16. Every other type clears it.
-				if ( type == 4 )
+				if ( type == PARA_PRE )
 					PFlags |= 16 ;
 				else
 					PFlags = HtmlEngine.ResetUintFlag( ref PFlags, 16 ) ;
@@ -1891,13 +1887,13 @@ namespace CalvoTia.HT
 			int		LeftIndent0 = 0 ;
 			bool	toggle = false ;
 
-			if ( ListType != 0 && ListType != 1 && ListType != 2 && ListType != 5 )
+			if ( ListType != 0 && ListType != PARA_LIST_OL && ListType != PARA_LIST_UL && ListType != PARA_LIST_DL )
 				return false;
 	
 			if ( ListLevel < 0 || ListLevel > 7 )
 				return false;
 
-			if ( DtDd != 1 && DtDd != 2 && DtDd != 0 )
+			if ( DtDd != TERM_DT && DtDd != TERM_DD && DtDd != 0 )
 				return false;
 			
 			// A call with list type 0 and level 0 toggles: each paragraph keeps its current type,
@@ -1923,7 +1919,7 @@ namespace CalvoTia.HT
 					continue ;
 	
 				// Skip line markers
-				if ( GetFlagMisc( ParaAux ) == 3 )
+				if ( GetFlagMisc( ParaAux ) == PARA_HR )
 					continue ;
 
 				SetFlagMisc( ref ParaAux, 0 ) ;
@@ -1932,11 +1928,11 @@ namespace CalvoTia.HT
 				// Find the current list type
 				CurType = 0 ;
 				BulletId = 0 ;
-				bool bDummy ;
-				if ( (BulletId = tern.TerGetBulletInfo2( 0, line, out bDummy, out HtmlEngine.SkipInt, out BulletLevel, out HtmlEngine.SkipInt, out ListOrId, out HtmlEngine.SkipInt ) ) != 0)
+				bool IsBullet ;
+				if ( (BulletId = tern.TerGetBulletInfo2( 0, line, out IsBullet, out HtmlEngine.SkipInt, out BulletLevel, out HtmlEngine.SkipInt, out ListOrId, out HtmlEngine.SkipInt ) ) != 0)
 				{
-					if ( bDummy )
-						CurType = 2 ;
+					if ( IsBullet )
+						CurType = PARA_LIST_UL ;
 					else if ( ListOrId > 0 )
 					{
 						int type ;
@@ -1946,10 +1942,10 @@ namespace CalvoTia.HT
 						tern.TerGetListInfo( ListId, out HtmlEngine.SkipStr, out ListLevelCount, out HtmlEngine.SkipInt ) ;
 						bool UseList = OrLevel <= BulletLevel ;
 						if ( tern.TerGetListLevelInfo( UseList, UseList ? ListId : ListOrId, BulletLevel, out HtmlEngine.SkipInt, out type, out HtmlEngine.SkipInt, out str1, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt ) )
-							CurType = type == 23 ? 2 : 1 ;
+							CurType = type == 23 ? PARA_LIST_UL : PARA_LIST_OL ;
 					}
 					else
-						CurType = 1 ;
+						CurType = PARA_LIST_OL ;
 				}
 
 				if ( CurType == 0 )
@@ -1959,7 +1955,7 @@ namespace CalvoTia.HT
 				// Paragraphs that are not in a list are skipped.
 				if ( ListType == 0 && OrLevel == 0 && ListLevelCount == 9 )
 				{
-					if ( CurType != 1 && CurType != 2 && CurType != 5 )
+					if ( CurType != PARA_LIST_OL && CurType != PARA_LIST_UL && CurType != PARA_LIST_DL )
 						continue ;
 					ListType = CurType ;
 				}
@@ -1973,7 +1969,7 @@ namespace CalvoTia.HT
 						// Bit 13 is set whenever the type changes. Definition lists (type 5) drop
 						// the bullet flag. Other lists get a -300 twip hanging indent.
 						ParaAux |= 8192 ;
-						if ( ListType == 5 )
+						if ( ListType == PARA_LIST_DL )
 						{
 							ParaFlags = HtmlEngine.ResetUintFlag( ref ParaFlags, 8 ) ;
 							BulletId = ListOrId = 0 ;
@@ -1982,7 +1978,7 @@ namespace CalvoTia.HT
 							FirstIndent = -300 ;
 					}
 
-					if ( ListType == 2 || ListType == 1 )
+					if ( ListType == PARA_LIST_UL || ListType == PARA_LIST_OL )
 					{
 						// All selected paragraphs join the list created for the first one, so the
 						// selection stays a single list.
@@ -2014,44 +2010,44 @@ namespace CalvoTia.HT
 					// Indents are 300 twips per level. Bulleted and numbered lists get one extra
 					// step for the marker. For example, level 2 gives 900 twips, or 600 in a
 					// definition list.
-					if ( ListType == 5 )
-						LeftIndent = 300 * LevelNo ;
+					if ( ListType == PARA_LIST_DL )
+						LeftIndent = INDENTBASE * LevelNo ;
 					else
-						LeftIndent = 300 * ( LevelNo + 1 ) ;
+						LeftIndent = INDENTBASE * ( LevelNo + 1 ) ;
 				}
 
 				if ( ListLevel > 0 )
 				{
 					SetFlagListLevel( ref ParaAux, ListLevel ) ;
-					if ( ListType == 5 )
-						LeftIndent = 300 * ListLevel ;
+					if ( ListType == PARA_LIST_DL )
+						LeftIndent = INDENTBASE * ListLevel ;
 					else
 					{
-						LeftIndent = 300 * ( ListLevel + 1 ) ;
+						LeftIndent = INDENTBASE * ( ListLevel + 1 ) ;
 
 						// Create the list level the first time it is used
 						if ( FirstListId == 0 )
 						{
-							string ListName = "" ;
-							int iBullet = 0 ;
+							string LevelText = "" ;
+							int NumType = 0 ;
 
-							if ( ListType == 2 )
+							if ( ListType == PARA_LIST_UL )
 							{
 								string bulletFont = "" ;
-								iBullet = 23 ;
+								NumType = 23 ;
 								if ( ListLevel == 1 )
 								{
 									bulletFont = "Symbol" ;
-									ListName = ((char)0xF0B7).ToString() ;
+									LevelText = ((char)0xF0B7).ToString() ;
 								}
 								else if ( ListLevel == 2 )
 								{
-									ListName = 'o'.ToString() ;
+									LevelText = 'o'.ToString() ;
 								}
 								else
 								{
 									bulletFont = "Wingdings" ;
-									ListName = ((char)0xF0A7).ToString() ;
+									LevelText = ((char)0xF0A7).ToString() ;
 								}
 
 								int FontId ;
@@ -2059,40 +2055,40 @@ namespace CalvoTia.HT
 									FontId = 0 ;
 								else
 									FontId = tern.TerCreateFont3( -1, true, bulletFont, Owner.HtsFont[0].PointSize, Owner.HtsFont[0].style, TextControl.CLR_BLACK, TextControl.CLR_WHITE, 0, 0, 0, 0, 0, 1 );
-								tern.TerEditListLevel( true, ListId, ListLevel - 1, 1, iBullet, 0, ListName, FontId, 0 );
+								tern.TerEditListLevel( true, ListId, ListLevel - 1, 1, NumType, 0, LevelText, FontId, 0 );
 							}
-							else if ( ListType == 1 )
+							else if ( ListType == PARA_LIST_OL )
 							{
 								if ( nbr == 1 )
-									iBullet = 3 ;									// 1,2,3...
+									NumType = 3 ;									// 1,2,3...
 								else if ( nbr == 2 )
-									iBullet = 4 ;									// I,II,III...
+									NumType = 4 ;									// I,II,III...
 								else
-									iBullet = 0 ;
+									NumType = 0 ;
 
 								// "~n~." is the numbering pattern for level n.
-								ListName = "~" + ListLevel.ToString() + "~.";
-								tern.TerEditListLevel( true, ListId, ListLevel - 1, 1, iBullet, 0, ListName, 0, 0 );
+								LevelText = "~" + ListLevel.ToString() + "~.";
+								tern.TerEditListLevel( true, ListId, ListLevel - 1, 1, NumType, 0, LevelText, 0, 0 );
 							}
 							else
 							{
-								tern.TerEditListLevel( true, ListId, ListLevel - 1, 1, iBullet, 0, ListName, 0, 0 );
+								tern.TerEditListLevel( true, ListId, ListLevel - 1, 1, NumType, 0, LevelText, 0, 0 );
 							}
 						}
 					}
 				}
 
 				// Definition term / description
-				if ( ListType == 5 && DtDd > 0 )
+				if ( ListType == PARA_LIST_DL && DtDd > 0 )
 				{
-					if ( DtDd == 1 )
+					if ( DtDd == TERM_DT )
 					{
-						ParaAux |= 16384 ;
+						ParaAux |= PARA_DT ;
 						FirstIndent = -300 ;
 					}
 					else
 					{
-						ParaAux = HtmlEngine.ResetUintFlag( ref ParaAux, 16384 ) ;
+						ParaAux = HtmlEngine.ResetUintFlag( ref ParaAux, PARA_DT ) ;
 						FirstIndent = 0 ;
 					}
 				}
@@ -2104,7 +2100,7 @@ namespace CalvoTia.HT
 						ListOrId = 0 ;
 						LevelNo = 1 ;
 					}
-					else if ( line > 0 && tern.TerGetBulletInfo2( 0, line - 1, out bDummy, out HtmlEngine.SkipInt, out BulletLevel, out HtmlEngine.SkipInt, out ListOrId, out HtmlEngine.SkipInt ) != 0 )
+					else if ( line > 0 && tern.TerGetBulletInfo2( 0, line - 1, out IsBullet, out HtmlEngine.SkipInt, out BulletLevel, out HtmlEngine.SkipInt, out ListOrId, out HtmlEngine.SkipInt ) != 0 )
 						ListLevel = BulletLevel + 1 ;
 				}
 
@@ -2175,7 +2171,7 @@ namespace CalvoTia.HT
 				if ( !tern.TerGetParaInfo( line, out LeftIndent, out RightIndent, out FirstIndent, out TabId, out BoxId, out ParaAuxId, out shading, out PFlags, out SpaceBefore, out SpaceAfter, out SpaceBetween, out ParaFlags ) )
 					return false ;
 
-				if ( GetFlagMisc( ParaAuxId ) == 3 )
+				if ( GetFlagMisc( ParaAuxId ) == PARA_HR )
 					continue ;
 
 				OldAuxId = ParaAuxId ;
@@ -2336,16 +2332,16 @@ namespace CalvoTia.HT
 
 				// Bit 12 of the aux id marks a form paragraph.
 				if ( IsForm )
-					ParaAux0 |= (1 << 12) ;
+					ParaAux0 |= PARA_FORM ;
 				else
-					ParaAux0 = HtmlEngine.ResetUintFlag( ref ParaAux0, 1 << 12 ) ;
+					ParaAux0 = HtmlEngine.ResetUintFlag( ref ParaAux0, PARA_FORM ) ;
 
 				// Form shading is changed only in edit mode on paragraphs that are not line
 				// markers. Bit 32 of HtsFlags turns the colour off.
-				if ( GetFlagMisc( ParaAux0 ) != 3 && !ReadOnly )
+				if ( GetFlagMisc( ParaAux0 ) != PARA_HR && !ReadOnly )
 				{
 					// Don't reflect form into the color if its turned off
-					if ( True( ParaAux0 & ( 1 << 12 ) ) && False( Owner.HtsFlags & 32 ) )
+					if ( True( ParaAux0 & PARA_FORM ) && False( Owner.HtsFlags & HFLAG_NO_FORM_SHADING ) )
 						shading = FORM_SHADING ;
 					else
 						shading = 0 ;
@@ -2413,7 +2409,7 @@ namespace CalvoTia.HT
 			if ( !PreInsertField( out html, out group, out fld ) )
 				return 0	;
 			
-			fld.type = 9;
+			fld.type = FTYPE_SELECT;
 			fld.name = name;
 			fld.multiple = MultSelect;
 			fld.size = NumLines;
@@ -2422,19 +2418,16 @@ namespace CalvoTia.HT
 
 			// The item array has one more slot than MaxItems, leaving room to shift items when one
 			// is inserted.
-			fld.pItem = new HtmlEngine.ClsSelectItem[51] ;
+			fld.pItem = new HtmlEngine.ClsSelectItem[MAX_LIST_ITEMS + 1] ;
 
-			for ( int i = 0 ; i < 50 ; i++ )
+			for ( int i = 0 ; i < MAX_LIST_ITEMS ; i++ )
 				fld.pItem[i] = new HtmlEngine.ClsSelectItem() ;
 
-			fld.MaxItems = 50 ;
+			fld.MaxItems = MAX_LIST_ITEMS ;
 
 			// Display 'selection'
 			
-			bool rc ;
-			rc = ImportHtmlField( group, false, repaint ) ;
-
-			if ( rc )
+			if ( ImportHtmlField( group, false, repaint ) )
 				return fld.CtlId ;
 			
 			return 0 ;
@@ -2481,7 +2474,7 @@ namespace CalvoTia.HT
 			}
 
 			// An image field is a picture from the file in value, inserted at the cursor
-			if ( type == 8 )
+			if ( type == FTYPE_IMAGE )
 			{
 				if ( HtsInsertPicture( value, 0, false, true, repaint ) == 0 )
 					return 0 ;
@@ -2503,10 +2496,7 @@ namespace CalvoTia.HT
 			
 			// Display field
 
-			bool rc ;
-			rc = ImportHtmlField( group, false, repaint ) ;
-
-			if ( rc )
+			if ( ImportHtmlField( group, false, repaint ) )
 				return fld.CtlId ;
 			
 			return 0 ;
@@ -2551,7 +2541,7 @@ namespace CalvoTia.HT
 			if ( NumCols < 1 ) 
 				return 0 ;
 			// Type 4 fields need at least two rows. Every field needs at least one column.
-			if ( type == 4 && NumRows < 2 )
+			if ( type == FTYPE_TEXTAREA && NumRows < 2 )
 				return 0 ;
 			
 			// Generate new field
@@ -2569,11 +2559,8 @@ namespace CalvoTia.HT
 			fld.MaxLength = MaxCols;
 
 			// Display 
-			bool rc;
-			rc = ImportHtmlField( group, false, repaint ) ;
-
 			// Return
-			if ( rc )
+			if ( ImportHtmlField( group, false, repaint ) )
 				return fld.CtlId ;
 			return 0 ;
 		}
@@ -2605,8 +2592,8 @@ namespace CalvoTia.HT
 			
 			html.CurForm = FormId ;
 
-			html.group = new HtmlEngine.ClsHtmlGroup[100] ;
-			for ( int i = 0 ; i < 100 ; i++ )
+			html.group = new HtmlEngine.ClsHtmlGroup[MAX_HTML_GROUPS] ;
+			for ( int i = 0 ; i < MAX_HTML_GROUPS ; i++ )
 				html.group[i] = new HtmlEngine.ClsHtmlGroup() ;
 			group = html.group[0];
 			group.html = html;
@@ -2639,7 +2626,7 @@ namespace CalvoTia.HT
 		public bool HtsSetFormId( int FormId ) 
 		{
 			if ( Owner.TotalForms == 0 )
-				return PrintError("Form Table Empty!", 13 ) ; 
+				return PrintError("Form Table Empty!", HERR_FORM ) ; 
 
 			TextControl.StrTerField	TerFields;			// cursor and window info
 
@@ -2655,14 +2642,14 @@ namespace CalvoTia.HT
 			
 			// The form id can be set only on a form paragraph that already holds a field. It is
 			// stored on that paragraph's first field.
-			if ( False( ParaAuxId & ( 1 << 12 ) ) )
+			if ( False( ParaAuxId & PARA_FORM ) )
 				return false ;
 			
 			// Find the first field of this form
 			int idx ;
 			idx = FindFirstFormField( TerFields.CurLine ) ;
 			if ( idx < 0 )
-				return PrintError( "Current Form Empty! The e.form must have atleast one field", 13 ) ;
+				return PrintError( "Current Form Empty! The e.form must have atleast one field", HERR_FORM ) ;
 
 			// Prompt for missing FormId 
 			if ( FormId < 0 )
@@ -2711,8 +2698,8 @@ namespace CalvoTia.HT
 				return -1;
 
 			// Method 1 is POST. Every other value is stored as 0, which is GET.
-			if ( method != 1 ) 
-				method = 0 ;
+			if ( method != METHOD_POST ) 
+				method = METHOD_GET ;
 			
 			if ( NewForm )
 			{
@@ -2769,7 +2756,7 @@ namespace CalvoTia.HT
 			// items.
 			if ( i == Owner.TotalFields )
 				return false;
-			if ( Owner.InField[i].type != 9 )
+			if ( Owner.InField[i].type != FTYPE_SELECT )
 				return false;
 			fld = Owner.InField[i];
 			
@@ -2816,7 +2803,7 @@ namespace CalvoTia.HT
 				fld.pItem = grown ;
 			}
 				
-			HtmlEngine.ClsSelectItem[] newitem = fld.pItem ;
+			HtmlEngine.ClsSelectItem[] pItem = fld.pItem ;
 			// Select fields of size 1 are drop-down combo boxes. Larger sizes are list boxes.
 			if ( fld.size == 1 )
 				cb = ( ComboBox )fld.ctl ;
@@ -2844,7 +2831,7 @@ namespace CalvoTia.HT
 				// Moves items up one slot from the end down to the insert position, so none is
 				// overwritten.
 				for ( i = newsize - 1; i >= new_pos; i-- )
-					newitem[i+1] = newitem[i];
+					pItem[i+1] = pItem[i];
 			}
 			else
 			{
@@ -2863,16 +2850,16 @@ namespace CalvoTia.HT
 			}
 
 			// Set element
-			newitem[new_pos] = new HtmlEngine.ClsSelectItem() ;
-			newitem[new_pos].selected = selected;
-			newitem[new_pos].pText = text;
+			pItem[new_pos] = new HtmlEngine.ClsSelectItem() ;
+			pItem[new_pos].selected = selected;
+			pItem[new_pos].pText = text;
 			if ( True( value ) )
-				newitem[new_pos].pValue = value;
+				pItem[new_pos].pValue = value;
 			
 			// update number of items
 			newsize++;
 			// iData goes back to being the index of the last item.
-			fld.iData=(int)(newsize-1);
+			fld.iData=newsize-1;
 			
 			tern.TerSetModify(true);
 
@@ -2905,7 +2892,7 @@ namespace CalvoTia.HT
 			}
 			if ( i == Owner.TotalFields )
 				return false;
-			if ( Owner.InField[i].type != 9 )
+			if ( Owner.InField[i].type != FTYPE_SELECT )
 				return false;
 			fld = Owner.InField[i];
 			int pos;
@@ -2950,10 +2937,9 @@ namespace CalvoTia.HT
 			else
 			{
 				// Remove all selections in reverse order
-				int j1 = lb.SelectedIndices.Count ;
 				// Removes selected items from the highest index down, so the indices still to
 				// remove keep pointing at the same items.
-				for ( j = j1-1 ; j >= 0 ; j-- )
+				for ( j = lb.SelectedIndices.Count-1 ; j >= 0 ; j-- )
 				{
 					// Remove display item..
 					pos = lb.SelectedIndices[j] ;
@@ -2967,7 +2953,7 @@ namespace CalvoTia.HT
 				}
 			}
 			
-			fld.iData=(int)(size-1);
+			fld.iData=size-1;
 			tern.TerSetModify(true);
 			
 			return true ;
@@ -2984,7 +2970,7 @@ namespace CalvoTia.HT
 				if ( Owner.TotalForms >= Owner.MaxForms )
 					ExpandForms() ;
 
-				Owner.form[0].method = 0 ;
+				Owner.form[0].method = METHOD_GET ;
 				Owner.form[0].action = "empty";
 				Owner.TotalForms++;
 			}
@@ -3008,10 +2994,10 @@ namespace CalvoTia.HT
 			if ( !tern.TerGetParaInfo( TerFields.CurLine, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out ParaAuxId, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt ) )
 				return false;
 			
-			if (  False( ParaAuxId & ( 1 << 12 ) ) )
+			if (  False( ParaAuxId & PARA_FORM ) )
 			{
 				if ( msg )
-					PrintError( "Must be positioned in a Form", 13 ) ;
+					PrintError( "Must be positioned in a Form", HERR_FORM ) ;
 				return false;
 			}
 			
@@ -3041,7 +3027,7 @@ namespace CalvoTia.HT
 			
 			action = Owner.form[FormNo].action;
 			
-			if ( Owner.form[FormNo].method == 0 )
+			if ( Owner.form[FormNo].method == METHOD_GET )
 				method = "GET";
 			else
 				method = "POST";
@@ -3097,50 +3083,50 @@ namespace CalvoTia.HT
 			TextBox  tb;
 			RadioButton rb;
 			CheckBox cb;
-			bool	MultSelect;
+			bool	IsDropDown;
 			int		i;
 			HtmlEngine.ClsSelectItem[] pItem;
 			ComboBox  selbox;
 			ListBox.SelectedIndexCollection multsel;
 
-			if ( fld.type == 0 || fld.type == 7 || fld.type == 4 )
+			if ( fld.type == FTYPE_TEXT || fld.type == FTYPE_PASSWORD || fld.type == FTYPE_TEXTAREA )
 			{
 				tb = ( TextBox )fld.ctl ;
 				TextData = tb.Text ;
 			}
-			else if ( fld.type == 1 )
+			else if ( fld.type == FTYPE_RADIO )
 			{
 				rb = ( RadioButton )fld.ctl ;
 				IntData = rb.Checked ? 1 : 0 ;
 				if ( fld.pData != null )
 					TextData = fld.pData;
 			}
-			else if ( fld.type == 5 )
+			else if ( fld.type == FTYPE_CHECKBOX )
 			{
 				cb = ( CheckBox  )fld.ctl;
 				IntData = cb.Checked ? 1 : 0;
 				if ( fld.pData != null )
 					TextData = fld.pData;
 			}
-			else if ( fld.type == 6 || fld.type == 2 )
+			else if ( fld.type == FTYPE_HIDDEN || fld.type == FTYPE_SUBMIT )
 			{
 				if ( fld.pData != null )
 					TextData = fld.pData;
 			}
-			else if ( fld.type == 8 )
+			else if ( fld.type == FTYPE_IMAGE )
 			{
 				// Input images report the click position as "x,y".
 				TextData = fld.x.ToString() + "," + fld.y.ToString() ;
 			}
-			else if ( fld.type == 9 )
+			else if ( fld.type == FTYPE_SELECT )
 			{
-				MultSelect = false;
+				IsDropDown = false;
 				pItem = fld.pItem ;
 				// Drop-down selects return one value. List boxes return all selected values joined
 				// by "|". Each value falls back to the item text when it has none.
 				if ( fld.size == 1 )
-					MultSelect = true;
-				if ( MultSelect )
+					IsDropDown = true;
+				if ( IsDropDown )
 				{
 					selbox = ( ComboBox )fld.ctl ;
 					i = selbox.SelectedIndex ;
