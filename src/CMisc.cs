@@ -288,8 +288,8 @@ namespace CalvoTia.HT
 				absolute_size = true;
 			}
 
-			if (size > 7)
-				size = 7;
+			if (size > MAX_FONT_SIZE)
+				size = MAX_FONT_SIZE;
 			if (size < 1)
 				size = 1;
 
@@ -337,7 +337,7 @@ namespace CalvoTia.HT
 		{
 			// An index outside the 20 font slots asks the user to pick a slot first. The picker
 			// returns -1 when cancelled.
-			if (font < 0 || font >= 20)
+			if (font < 0 || font >= FONT_TOTAL)
 			{
 				CallDialogBox(new htsdlg_select_font_ele(e));
 				font = e.DlgResult;
@@ -379,10 +379,10 @@ namespace CalvoTia.HT
 		{
 			Color FgColor, BkColor;
 			TextControl.StrTerField TerFields;
-			int TotalFonts, pict_type, next_font, size, point_size, font_id, field_id;
+			int TotalFonts, PictAttrib, FontClass, size, point_size, font_id, field_id;
 			string field_code;
 
-			if (font < 0 || font >= 20)
+			if (font < 0 || font >= FONT_TOTAL)
 				return false;
 
 			if (!tern.GetTerFields(out TerFields))
@@ -395,36 +395,35 @@ namespace CalvoTia.HT
 			int i;
 			for (i = 0; i < TotalFonts; ++i)
 			{
-				int look;
+				int NewStyle;
 				Color FontColor;
 
 				if (!tern.TerGetTextColor(i, out FgColor, out BkColor))
 					continue;
 
 				// Picture entries (bit 128) are skipped, as are fonts tagged for other slots.
-				if (!tern.TerGetPictInfo(i, out pict_type, out HtmlEngine.SkipRectangle, out HtmlEngine.SkipInt, out next_font))
+				if (!tern.TerGetPictInfo(i, out PictAttrib, out HtmlEngine.SkipRectangle, out HtmlEngine.SkipInt, out FontClass))
 					continue;
 
-				if (True(pict_type & 128))
+				if (True(PictAttrib & 128))
 					continue;
 
-				if (next_font != font)
+				if (FontClass != font)
 				{
-					if (next_font != (font + 20) && next_font != (font + 40))
+					if (FontClass != (font + 20) && FontClass != (font + 40))
 						continue;
 				}
 
 				// Link fonts (tag 20 to 39) keep their own style and colour, so link appearance
 				// set by HtsSetLinkInfo survives a change of the base font.
-				if (next_font >= 20 && next_font < 40)
+				if (FontClass >= 20 && FontClass < 40)
 				{
-					look = pict_type;
+					NewStyle = PictAttrib;
 					FontColor = FgColor;
 				}
 				else
 				{
-					int new_pict_type = (pict_type & KeyMask);
-					look = style | new_pict_type;
+					NewStyle = style | (PictAttrib & KeyMask);
 					FontColor = TextColor;
 				}
 
@@ -434,8 +433,8 @@ namespace CalvoTia.HT
 				// are saved first and put back afterwards.
 				tern.TerGetFontFieldCode(i, out field_code);				// save original font_code
 				field_id = tern.TerGetFontFieldId(i);
-				font_id = tern.TerCreateFont3(i, false, typeface, point_size, look, FontColor, TextBkColor,
-					0, next_font, 1, 0, 0, e.DocWinCharSet);
+				font_id = tern.TerCreateFont3(i, false, typeface, point_size, NewStyle, FontColor, TextBkColor,
+					0, FontClass, 1, 0, 0, e.DocWinCharSet);
 
 				if (field_id > 0)
 					tern.TerSetFontField(i, field_id, field_code);
@@ -462,7 +461,7 @@ namespace CalvoTia.HT
 			TextControl.StrTerField TerFields;
 			int TotalFonts, point_size, font_id, field_id;
 			string typeface;
-			int style_in, next_font, i;
+			int style_in, FontClass, i;
 			string field_code;
 
 			if (!tern.GetTerFields(out TerFields))
@@ -479,13 +478,13 @@ namespace CalvoTia.HT
 				if (!tern.TerGetTextColor(i, out FgClr, out BkClr))
 					continue;
 
-				if (!tern.TerGetPictInfo(i, out HtmlEngine.SkipInt, out HtmlEngine.SkipRectangle, out HtmlEngine.SkipInt, out next_font))
+				if (!tern.TerGetPictInfo(i, out HtmlEngine.SkipInt, out HtmlEngine.SkipRectangle, out HtmlEngine.SkipInt, out FontClass))
 					continue;
 
 				if (True(style_in & 128))
 					continue;
 
-				if (next_font < 20 || next_font >= 40)
+				if (FontClass < 20 || FontClass >= 40)
 					continue;
 
 				tern.TerGetFontFieldCode(i, out field_code);				// save original font_code
@@ -494,7 +493,7 @@ namespace CalvoTia.HT
 				// Every link-tagged font (tag 20 to 39) is recreated with the new style plus the
 				// link bit 16384 and the new colour. Its size, face and background are kept.
 				font_id = tern.TerCreateFont3(i, false, typeface, point_size,
-					style | 16384, TextColor, BkClr, 0, next_font, 1,
+					style | 16384, TextColor, BkClr, 0, FontClass, 1,
 					0, 0, e.DocWinCharSet);
 				if (field_id > 0)
 					tern.TerSetFontField(i, field_id, field_code);
@@ -533,13 +532,13 @@ namespace CalvoTia.HT
 			FontStyle fontStyle = 0;
 
 			// Style bits: 1 underline, 2 bold, 4 italic, 8 strikeout.
-			if (True(style & 2))
+			if (True(style & (int)TextControl.FS.BOLD))
 				fontStyle |= FontStyle.Bold;
-			if (True(style & 4))	
+			if (True(style & (int)TextControl.FS.ITALIC))	
 				fontStyle |= FontStyle.Italic;
-			if (True(style & 1))	
+			if (True(style & (int)TextControl.FS.UNDERLINE))	
 				fontStyle |= FontStyle.Underline;
-			if (True(style & 8))
+			if (True(style & (int)TextControl.FS.STRIKE))
 				fontStyle |= FontStyle.Strikeout;
 
 			using Font initial = new Font(typeface, PointSize, fontStyle);
@@ -556,13 +555,13 @@ namespace CalvoTia.HT
 			PointSize = (int) newfont.SizeInPoints;
 			style = 0;
 			if (newfont.Bold)
-				style |= 2;
+				style |= (int)TextControl.FS.BOLD;
 			if (newfont.Italic)
-				style |= 4;
+				style |= (int)TextControl.FS.ITALIC;
 			if (newfont.Underline)
-				style |= 1;
+				style |= (int)TextControl.FS.UNDERLINE;
 			if (newfont.Strikeout)
-				style |= 8;
+				style |= (int)TextControl.FS.STRIKE;
 
 			typeface  = newfont.Name;
 			color = dlg.Color;
@@ -636,7 +635,7 @@ namespace CalvoTia.HT
 		public bool HtsInternetGet(string url, string OutFile, bool GetFromCache)
 		{
 			// Internet access is refused while bit 16384 is set in HtsFlags.
-			if (True(e.HtsFlags & 16384))
+			if (True(e.HtsFlags & HFLAG_NO_INTERNET))
 				return false;
 			int i;
 			for (i = 0; i < HtmlEngine.TotalCache; ++i)
@@ -909,8 +908,7 @@ namespace CalvoTia.HT
 				{
 					// Characters other than hex digits add nothing, so "%zz" decodes to character
 					// 0 and "%4G" to 4 * 16 = 64.
-					int val = HexStrToDec(str.Substring(i+1, 2), 2);
-					buf[k] = (char) val;
+					buf[k] = (char) HexStrToDec(str.Substring(i+1, 2), 2);
 					i += 2;
 				}
 				else
@@ -998,8 +996,7 @@ namespace CalvoTia.HT
 		/// <returns>true if successful, false otherwise</returns> 
 		public bool	HtsGetTarget(out string target)
 		{
-			HtmlWindow ptr = GetTopWindowPointer();
-			target = ptr.TargetFrame;
+			target = GetTopWindowPointer().TargetFrame;
 			return true;
 		}
 
@@ -1032,8 +1029,7 @@ namespace CalvoTia.HT
 //-----------------------------------------------------------------
 		internal HtmlEngine.ClsFrame GetFramePtr(HtmlWindow htn)
 		{
-			HtmlWindow ptr = e.FrmParentHtn;
-			if (ptr == htn)
+			if (e.FrmParentHtn == htn)
 				return e.frame;
 
 			if (e.frame.TotalFrames == 0)
@@ -1111,8 +1107,7 @@ namespace CalvoTia.HT
 		/// <returns>true if successful, false otherwise</returns>
 		public bool HtsSetActiveWnd(HtmlWindow NewHtn)
 		{
-			HtmlWindow ptr = GetTopWindowPointer();
-			ptr.ActiveHtn = NewHtn;
+			GetTopWindowPointer().ActiveHtn = NewHtn;
 			return true;
 		}
 
@@ -1121,8 +1116,7 @@ namespace CalvoTia.HT
 		/// <returns>Pointer to one of this object instance's</returns>
 		public HtmlWindow HtsGetActiveWnd()
 		{
-			HtmlWindow ptr = GetTopWindowPointer();
-			return ptr.ActiveHtn;
+			return GetTopWindowPointer().ActiveHtn;
 		}
 
 		//-----------------------------------------------------------------
@@ -1280,7 +1274,7 @@ namespace CalvoTia.HT
 			// Paragraph flags pack four 3-bit fields: list level in bits 0-2, list type in 3-5,
 			// header in 6-8 and misc in 9-11.
 			int offset	 = 0;
-			int bit_count= 3;
+			int bit_count= PARA_BITS_LIST_LEVEL;
 			return GetParaFlag(flag, offset, bit_count);
 		}
 
@@ -1288,14 +1282,14 @@ namespace CalvoTia.HT
 		internal int GetFlagListType(int flag)
 		{
 			int offset	 = 3;
-			int bit_count= 3;
+			int bit_count= PARA_BITS_LIST_TYPE;
 			return GetParaFlag(flag, offset, bit_count);
 		}
 		//-----------------------------------------------------------------
 		internal int GetFlagHdr(int flag)
 		{
 			int offset	 = 6;
-			int bit_count= 3;
+			int bit_count= PARA_BITS_HDR;
 			return GetParaFlag(flag, offset, bit_count);
 		}
 
@@ -1303,7 +1297,7 @@ namespace CalvoTia.HT
 		internal int GetFlagMisc(int flag)
 		{
 			int offset	 = 9;
-			int bit_count= 3;
+			int bit_count= PARA_BITS_MISC;
 			return GetParaFlag(flag, offset, bit_count);
 		}
 
@@ -1311,7 +1305,7 @@ namespace CalvoTia.HT
 		internal bool SetFlagListLevel(ref int flag, int value)
 		{
 			int offset	 = 0;
-			int bit_count= 3;
+			int bit_count= PARA_BITS_LIST_LEVEL;
 			flag = SetParaFlag(flag, offset, bit_count, value);
 			return true;
 		}
@@ -1320,7 +1314,7 @@ namespace CalvoTia.HT
 		internal bool SetFlagListType(ref int flag, int value)
 		{
 			int offset	 = 3;
-			int bit_count= 3;
+			int bit_count= PARA_BITS_LIST_TYPE;
 			flag = SetParaFlag(flag, offset, bit_count, value);
 			return true;
 		}
@@ -1329,7 +1323,7 @@ namespace CalvoTia.HT
 		internal bool SetFlagHdr(ref int flag, int value)
 		{
 			int offset	 = 6;
-			int bit_count= 3;
+			int bit_count= PARA_BITS_HDR;
 			flag = SetParaFlag(flag, offset, bit_count, value);
 			return true;
 		}
@@ -1338,7 +1332,7 @@ namespace CalvoTia.HT
 		internal bool SetFlagMisc(ref int flag, int value)
 		{
 			int offset	 = 9;
-			int bit_count= 3;
+			int bit_count= PARA_BITS_MISC;
 			flag = SetParaFlag(flag, offset, bit_count, value);
 			return true;
 		}
@@ -1375,11 +1369,7 @@ namespace CalvoTia.HT
 
 			mask <<= BitOffset;
 
-			int ret;
-
-			ret = flag & mask;
-
-			return (ret >> BitOffset);
+			return (flag & mask) >> BitOffset;
 		}
 
 		//-----------------------------------------------------------------
@@ -1459,9 +1449,7 @@ namespace CalvoTia.HT
 				{
 					return false;
 				}
-				System.DateTime time = System.DateTime.Now;
-				string date = time.ToString();
-				file.Write(date);
+				file.Write(System.DateTime.Now.ToString());
 				file.Write(" --> ");
 				file.WriteLine(str);
 				file.Close();
@@ -1590,7 +1578,7 @@ namespace CalvoTia.HT
 			for (j = 0; j < e.TotalTags; ++j)
 			{
 				// User tags use type 5. A slot with type 0 is free and may be reused by SaveTag.
-				if (e.TagTbl[j].type == 5 && e.TagTbl[j].id == id)
+				if (e.TagTbl[j].type == TAG_USER && e.TagTbl[j].id == id)
 					break;
 			}
 			// An existing tag with the same id is cleared first, so passing a null or empty string
@@ -1600,7 +1588,7 @@ namespace CalvoTia.HT
 			if (False(str)||str.Length == 0)
 				return true;
 
-			if (SaveTag(5, id, str) < 0)
+			if (SaveTag(TAG_USER, id, str) < 0)
 				return false;
 			return true;
 		}
@@ -1611,7 +1599,7 @@ namespace CalvoTia.HT
 		/// <returns>true if successful, false otherwise</returns> 
 		public bool	HtsGetUserTag(int id, out string str)
 		{
-			int tag_num = HtsGetTagData(5, id, 0, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out str, out HtmlEngine.SkipStr);
+			int tag_num = HtsGetTagData(TAG_USER, id, 0, out HtmlEngine.SkipInt, out HtmlEngine.SkipInt, out str, out HtmlEngine.SkipStr);
 			return (tag_num >= 0);
 		}
 
@@ -1679,7 +1667,7 @@ namespace CalvoTia.HT
 					}
 					else
 					{
-						e.TagTbl = (HtmlEngine.ClsTag[]) ReAlloc(e.TagTbl, e.MaxTags + 50);
+						e.TagTbl = ReAlloc(e.TagTbl, e.MaxTags + 50);
 						e.MaxTags += 50;
 					}
 				}

@@ -1,4 +1,5 @@
 using System;
+using CalvoTia.TE;
 
 namespace CalvoTia.HT
     {
@@ -26,8 +27,8 @@ bool descendant = false;
 				EleName = EleName.Substring (0, EleName.Length - 1);
 			// The style table holds at most 100 entries. Any further selectors are dropped without
 			// error, and the method still reports success.
-			if (Owner.TotalStyles >= 100)
-				return true; // leave for now...
+			if (Owner.TotalStyles >= MAX_HTS_STYLES)
+				return true;
 			Owner.HtsStyle[Owner.TotalStyles] = pStyle;
 			Owner.HtsStyle[Owner.TotalStyles].element = EleName;
 
@@ -120,14 +121,14 @@ bool WasPercent = false;
 			start = 33;
 		HtmlEngine.TempString = HtmlEngine.TempString.Substring (0, start);
 		pStyle.TypeFace = HtmlEngine.TempString;
-		pStyle.PropUsed |= 128;
+		pStyle.PropUsed |= SPROP_TYPE_FACE;
 	}
 	if (ExtractSpanStyleAttrib (pProp, "font-style", out HtmlEngine.TempString))
 	{ // font style
 		if (OurCmp (HtmlEngine.TempString, "italic") || OurCmp (HtmlEngine.TempString, "oblique"))
 		{
-			pStyle.FontStyles |= 4;
-			pStyle.PropUsed |= 8;
+			pStyle.FontStyles |= (int)TextControl.FS.ITALIC;
+			pStyle.PropUsed |= SPROP_ITALIC;
 		}
 	}
 	if (ExtractSpanStyleAttrib(pProp, "font-weight", out HtmlEngine.TempString))
@@ -136,8 +137,8 @@ bool WasPercent = false;
 			OurCmp (HtmlEngine.TempString, "600") || OurCmp (HtmlEngine.TempString, "700") ||
 			OurCmp (HtmlEngine.TempString, "800"))
 		{
-			pStyle.FontStyles |= 2;
-			pStyle.PropUsed |= 32;
+			pStyle.FontStyles |= (int)TextControl.FS.BOLD;
+			pStyle.PropUsed |= SPROP_BOLD;
 		}
 	}
 	if (ExtractSpanStyleAttrib(pProp, "font-size", out HtmlEngine.TempString))
@@ -150,37 +151,37 @@ bool WasPercent = false;
 		if (OurCmp(HtmlEngine.TempString, "xx-small"))
 		{
 			pStyle.TwipsSize = (int) (size / Ratio / Ratio / Ratio);
-			pStyle.PropUsed |= 64;
+			pStyle.PropUsed |= SPROP_TWIPS_SIZE;
 		}
 		else if (OurCmp(HtmlEngine.TempString, "x-small"))
 		{
 			pStyle.TwipsSize = (int) (size / Ratio / Ratio);
-			pStyle.PropUsed |= 64;
+			pStyle.PropUsed |= SPROP_TWIPS_SIZE;
 		}
 		else if (OurCmp(HtmlEngine.TempString, "small"))
 		{
 			pStyle.TwipsSize = (int) (size / Ratio);
-			pStyle.PropUsed |= 64;
+			pStyle.PropUsed |= SPROP_TWIPS_SIZE;
 		}
 		else if (OurCmp(HtmlEngine.TempString, "medium"))
 		{
 			pStyle.TwipsSize = size;
-			pStyle.PropUsed |= 64;
+			pStyle.PropUsed |= SPROP_TWIPS_SIZE;
 		}
 		else if (OurCmp(HtmlEngine.TempString, "large"))
 		{
 			pStyle.TwipsSize = (int) (size * Ratio);
-			pStyle.PropUsed |= 64;
+			pStyle.PropUsed |= SPROP_TWIPS_SIZE;
 		}
 		else if (OurCmp(HtmlEngine.TempString, "x-large"))
 		{
 			pStyle.TwipsSize = (int) (size * Ratio * Ratio);
-			pStyle.PropUsed |= 64;
+			pStyle.PropUsed |= SPROP_TWIPS_SIZE;
 		}
 		else if (OurCmp(HtmlEngine.TempString, "xx-large"))
 		{
 			pStyle.TwipsSize = (int) (size * Ratio * Ratio * Ratio);
-			pStyle.PropUsed |= 64;
+			pStyle.PropUsed |= SPROP_TWIPS_SIZE;
 		}
 		else
 		{
@@ -190,14 +191,14 @@ bool WasPercent = false;
 				HtmlEngine.TempString = HtmlEngine.TempString.Substring(0, len - 2);
 				// Points become twips at 20 per point, so "12pt" gives 240.
 				pStyle.TwipsSize = ToInt (HtmlEngine.TempString) * 20;
-				pStyle.PropUsed |= 64;
+				pStyle.PropUsed |= SPROP_TWIPS_SIZE;
 			}
 			else if (len - 2 >= 0 && OurCmp (HtmlEngine.TempString.Substring (len - 2), "px"))
 			{
 				HtmlEngine.TempString = HtmlEngine.TempString.Substring(0, len - 2);
 				int pixels = ToInt (HtmlEngine.TempString);
 				pStyle.TwipsSize = ScrToTwipsY (pixels);
-				pStyle.PropUsed |= 64;
+				pStyle.PropUsed |= SPROP_TWIPS_SIZE;
 			}
 			else if (len - 1 >= 0 && OurCmp (HtmlEngine.TempString.Substring (len - 1), "%"))
 			{
@@ -205,7 +206,7 @@ bool WasPercent = false;
 				// A percentage is stored as a negative size ("120%" gives -120) so it can be told
 				// apart from an absolute twips value.
 				pStyle.TwipsSize = -ToInt (HtmlEngine.TempString);
-				pStyle.PropUsed |= 64;
+				pStyle.PropUsed |= SPROP_TWIPS_SIZE;
 			}
 		}
 	}
@@ -214,20 +215,20 @@ bool WasPercent = false;
 		if (OurCmp(HtmlEngine.TempString, "small-caps"))
 		{
 			pStyle.FontStyles |= 131072;
-			pStyle.PropUsed |= 16;
+			pStyle.PropUsed |= SPROP_SCAPS;
 		}
 	}
 	if (ExtractSpanStyleAttrib(pProp, "text-decoration", out HtmlEngine.TempString))
 	{ // font decorations
 		if (HtmlEngine.TempString.StartsWith ("underline"))
 		{
-			pStyle.FontStyles |= 1;
-			pStyle.PropUsed |= 1024;
+			pStyle.FontStyles |= (int)TextControl.FS.UNDERLINE;
+			pStyle.PropUsed |= SPROP_ULINE;
 		}
 		if (HtmlEngine.TempString.StartsWith ("line-through"))
 		{
-			pStyle.FontStyles |= 8;
-			pStyle.PropUsed |= 2048;
+			pStyle.FontStyles |= (int)TextControl.FS.STRIKE;
+			pStyle.PropUsed |= SPROP_STRIKE;
 		}
 	}
 	if (ExtractSpanStyleAttrib(pProp, "margin-left", out HtmlEngine.TempString))
@@ -242,7 +243,7 @@ bool WasPercent = false;
 			ind = ScrToTwipsX (ind);
 		}
 		pStyle.LeftIndent = ind;
-		pStyle.PropUsed |= 1;
+		pStyle.PropUsed |= SPROP_LEFT_INDENT;
 	}
 	if (ExtractSpanStyleAttrib(pProp, "margin-right", out HtmlEngine.TempString))
 	{ // right indent
@@ -253,7 +254,7 @@ bool WasPercent = false;
 			ind = ScrToTwipsX (ind);
 		}
 		pStyle.RightIndent = ind;
-		pStyle.PropUsed |= 2;
+		pStyle.PropUsed |= SPROP_RIGHT_INDENT;
 	}
 	if (ExtractSpanStyleAttrib(pProp, "margin-top", out HtmlEngine.TempString))
 	{ // para space before
@@ -264,7 +265,7 @@ bool WasPercent = false;
 			ind = ScrToTwipsX (ind);
 		}
 		pStyle.SpaceBefore = ind;
-		pStyle.PropUsed |= 1048576;
+		pStyle.PropUsed |= SPROP_SPACE_BEF;
 	}
 	if (ExtractSpanStyleAttrib(pProp, "margin-bottom", out HtmlEngine.TempString))
 	{ // para space after
@@ -275,52 +276,52 @@ bool WasPercent = false;
 			ind = ScrToTwipsX (ind);
 		}
 		pStyle.SpaceAfter = ind;
-		pStyle.PropUsed |= 2097152;
+		pStyle.PropUsed |= SPROP_SPACE_AFT;
 	}
 	if (ExtractSpanStyleAttrib(pProp, "color", out HtmlEngine.TempString))
 	{ // text color
 		pStyle.color = ExtractColor (HtmlEngine.TempString);
-		pStyle.PropUsed |= 256;
+		pStyle.PropUsed |= SPROP_COLOR;
 	}
 	if (ExtractSpanStyleAttrib(pProp, "background-color", out HtmlEngine.TempString))
 	{ // text bkgnd color
 		pStyle.BkColor = ExtractColor (HtmlEngine.TempString);
-		pStyle.PropUsed |= 512;
+		pStyle.PropUsed |= SPROP_BK_COLOR;
 	}
 	if (ExtractSpanStyleAttrib (pProp, "vertical-align", out HtmlEngine.TempString))
 	{ // text vertical align
 		// Clears the alignment first. For "super" and "sub" the value stays 0, and a font style
 		// bit is set instead.
-		pStyle.valign = 0;
+		pStyle.valign = VALIGN_NONE;
 		if (OurCmp (HtmlEngine.TempString, "baseline"))
 		{
-			pStyle.valign = 4;
-			pStyle.PropUsed |= 4096;
+			pStyle.valign = VALIGN_BASELINE;
+			pStyle.PropUsed |= SPROP_VALIGN;
 		}
 		else if (OurCmp (HtmlEngine.TempString, "top"))
 		{
-			pStyle.valign = 1;
-			pStyle.PropUsed |= 4096;
+			pStyle.valign = VALIGN_TOP;
+			pStyle.PropUsed |= SPROP_VALIGN;
 		}
 		else if (OurCmp (HtmlEngine.TempString, "bottom"))
 		{
-			pStyle.valign = 2;
-			pStyle.PropUsed |= 4096;
+			pStyle.valign = VALIGN_BOT;
+			pStyle.PropUsed |= SPROP_VALIGN;
 		}
 		else if (OurCmp (HtmlEngine.TempString, "middle"))
 		{
-			pStyle.valign = 3;
-			pStyle.PropUsed |= 4096;
+			pStyle.valign = VALIGN_MIDDLE;
+			pStyle.PropUsed |= SPROP_VALIGN;
 		}
 		else if (OurCmp (HtmlEngine.TempString, "super"))
 		{
-			pStyle.FontStyles |= 16;
-			pStyle.PropUsed |= 8192;
+			pStyle.FontStyles |= (int)TextControl.FS.SUPER;
+			pStyle.PropUsed |= SPROP_SUPSCR;
 		}
 		else if (OurCmp (HtmlEngine.TempString, "sub"))
 		{
-			pStyle.FontStyles |= 32;
-			pStyle.PropUsed |= 16384;
+			pStyle.FontStyles |= (int)TextControl.FS.SUB;
+			pStyle.PropUsed |= SPROP_SUBSCR;
 		}
 	}
 	if (ExtractSpanStyleAttrib (pProp, "text-transform", out HtmlEngine.TempString))
@@ -328,7 +329,7 @@ bool WasPercent = false;
 		if (OurCmp (HtmlEngine.TempString, "capitalize") || OurCmp (HtmlEngine.TempString, "uppercase"))
 		{
 			pStyle.FontStyles |= 65536;
-			pStyle.PropUsed |= 32768;
+			pStyle.PropUsed |= SPROP_CAPS;
 		}
 	}
 	if (ExtractSpanStyleAttrib (pProp, "text-align", out HtmlEngine.TempString))
@@ -336,14 +337,14 @@ bool WasPercent = false;
 		// Any value other than right, center or justify, including "left", sets the left-alignment
 		// flag.
 		if (OurCmp (HtmlEngine.TempString, "right"))
-			pStyle.ParaFlags |= 2;
+			pStyle.ParaFlags |= (int)TextControl.FJ.RIGHT;
 		else if (OurCmp (HtmlEngine.TempString, "center"))
-			pStyle.ParaFlags |= 1;
+			pStyle.ParaFlags |= (int)TextControl.FJ.CENTER;
 		else if (OurCmp (HtmlEngine.TempString, "justify"))
-			pStyle.ParaFlags |= 2048;
+			pStyle.ParaFlags |= (int)TextControl.FJ.JUSTIFY;
 		else
-			pStyle.ParaFlags |= 1024;
-		pStyle.PropUsed |= 65536;
+			pStyle.ParaFlags |= (int)TextControl.FJ.LEFT;
+		pStyle.PropUsed |= SPROP_TEXT_ALIGN;
 	}
 	if (ExtractSpanStyleAttrib(pProp, "text-indent", out HtmlEngine.TempString))
 	{ // first line indent
@@ -354,17 +355,17 @@ bool WasPercent = false;
 			indent = ScrToTwipsX (indent);
 		}
 		pStyle.InitIndent = indent;
-		pStyle.PropUsed |= 4;
+		pStyle.PropUsed |= SPROP_INIT_INDENT;
 	}
 	if (ExtractSpanStyleAttrib(pProp, "width", out HtmlEngine.TempString))
 	{
 		pStyle.width = SizeToTwips (HtmlEngine.TempString, true, true, ref HtmlEngine.SkipBool);
-		pStyle.PropUsed |= 131072;
+		pStyle.PropUsed |= SPROP_WIDTH;
 	}
 	if (ExtractSpanStyleAttrib(pProp, "height", out HtmlEngine.TempString))
 	{
 		pStyle.height = SizeToTwips (HtmlEngine.TempString, true, true, ref HtmlEngine.SkipBool);
-		pStyle.PropUsed |= 262144;
+		pStyle.PropUsed |= SPROP_HEIGHT;
 	}
 	if (ExtractSpanStyleAttrib(pProp, "border", out HtmlEngine.TempString))
 	{ // "4px inset #0000FF"
@@ -375,12 +376,12 @@ bool WasPercent = false;
 		if (sa.Length > 0)
 		{
 			pStyle.BorderWidth = SizeToTwips (sa[0], true, true, ref HtmlEngine.SkipBool);
-			pStyle.PropUsed |= 4194304;
+			pStyle.PropUsed |= SPROP_BORDER_WIDTH;
 		}
 		if (sa.Length > 1)
 		{
 			pStyle.BorderColor = ExtractColor (sa[1]);
-			pStyle.PropUsed |= 8388608;
+			pStyle.PropUsed |= SPROP_BORDER_COLOR;
 		}
 	}
 	return true;
@@ -467,7 +468,7 @@ bool InField = false;
 							// examined. Elsewhere it is treated as a tag only when it is followed
 							// by a letter, '/', '!' or '?'.
 							if (html.CurChar == '/' || html.CurChar == '!' ||
-								(True(html.flags & 12)) ||
+								(True(html.flags & (HFLAG_IN_SCRIPT | HFLAG_IN_STYLE))) ||
 								(html.CurChar >= 'a' && html.CurChar <= 'z') ||
 								(html.CurChar >= 'A' && html.CurChar <= 'Z') ||
 								html.CurChar == '?')
@@ -476,11 +477,11 @@ bool InField = false;
 								// Inside script or style, only a closing "/script" or "/style"
 								// (compared without case) ends the section. Other '<' characters
 								// stay part of the content.
-								if (True(html.flags & 12))
+								if (True(html.flags & (HFLAG_IN_SCRIPT | HFLAG_IN_STYLE)))
 								{ // check for command / control ends after eating quantity of tokens
 								string s2 = "";
 								string ls;
-									if (True(html.flags & 4))
+									if (True(html.flags & HFLAG_IN_SCRIPT))
 										ls = "/script";
 									else // 8
 										ls = "/style";
@@ -506,9 +507,9 @@ bool InField = false;
 
 								if (extract)
 								{ // embed OR in-style/script contol detected
-								bool T = ExtractHtmlControl (html, null);
-									if (!T || html.WordLen > 0)
-										return T;
+								bool ok = ExtractHtmlControl (html, null);
+									if (!ok || html.WordLen > 0)
+										return ok;
 									continue;
 								}
 							}
@@ -519,13 +520,13 @@ bool InField = false;
 						// A '<' in the middle of a word ends that word. The '<' is pushed back so
 						// it starts the next call.
 						PushHtmlChar (html);
-						if (True(html.flags & 12) && xbufx > 0)
+						if (True(html.flags & (HFLAG_IN_SCRIPT | HFLAG_IN_STYLE)) && xbufx > 0)
 							return true;	// because we want to begin processing at the current position
 						break;
 					}
 				}
 
-				if (!True(html.flags & 12))
+				if (!True(html.flags & (HFLAG_IN_SCRIPT | HFLAG_IN_STYLE)))
 				{ // if not processing a style or script section
 					if (c =='&')
 					{
@@ -552,14 +553,14 @@ bool InField = false;
 					}
 				}
 
-				if (True(html.flags & 4))
+				if (True(html.flags & HFLAG_IN_SCRIPT))
 				{ // we are processing a script section
 					html.CurWord += c;
 					xbufx ++;
 					if (c == '\n') // check for end of scanning, return so we can get next sentence
 						return true;
 				}
-				else if (True(html.flags & 8))
+				else if (True(html.flags & HFLAG_IN_STYLE))
 				{ // we are processing a style sheet (buffer up content as if it's another input stream)
 					html.CurWord += c;
 					xbufx ++;
@@ -585,7 +586,7 @@ bool InField = false;
 						if (html.CurForm >= 0 && html.CurField >= 0)
 						{
 						HtmlEngine.ClsField pf = Owner.InField[html.CurField];
-							if (pf.type == 4)
+							if (pf.type == FTYPE_TEXTAREA)
 								InField = true;
 						}
 						// In preformatted text, CR is dropped and each LF becomes an "ssprebr"
@@ -630,8 +631,7 @@ bool InField = false;
 				    // form field.
 				    if ((c <= 26))
 				    {
-						bool fn2 = !LBfnd || !InField;
-				        if (fn2)
+				        if (!LBfnd || !InField)
 				            c = ' ';
 				    }
 
@@ -654,11 +654,10 @@ bool InField = false;
 			InTag = false;
 
 		// Skips a lone space when the previous word already ended in a space, or when a paragraph
-		// or line has just ended with nothing pending. Owner flag 256 turns this suppression off.
+		// or line has just ended with nothing pending. Owner flag HFLAG_PRESERVE_SPACES turns this suppression off.
 		if (xbufx == 1 && xbuf[xbufx-1] == ' ' && !pgr[pos].InPreFormat)
 		{ // for block making better.
-		bool T = True (Owner.HtsFlags & 256);
-			if (!T)
+			if (!True (Owner.HtsFlags & HFLAG_PRESERVE_SPACES))
 			{
 				len = html.PrevWord.Length;
 				if (!InTag && len > 0)
@@ -687,20 +686,20 @@ bool InField = false;
 			}
 			if (len < xbufx)
 			{ // found "&spec;"
-			int src, spos, sidx;
+			int NameLen, spos, sidx;
 			char[] ars;
-				src = 0;
+				NameLen = 0;
 				spos = 0;
 				ars = new char[len + 1];
 				for (sidx=x+1; sidx < len; sidx++, spos++)
 				{ // form spec string
 					if (xbuf[sidx] != 21)
 					{
-						ars[src] = xbuf[sidx];
-						src ++;
+						ars[NameLen] = xbuf[sidx];
+						NameLen ++;
 					}
 				}
-				s = new string(ars, 0, src);
+				s = new string(ars, 0, NameLen);
 				if (OurCmp (s, "amp"))
 					ar[pos] = '&';
 				else if (OurCmp (s, "lt"))
@@ -727,14 +726,14 @@ bool InField = false;
 						if (html.CurForm >= 0 && html.CurField >= 0)
 						{
 						HtmlEngine.ClsField pf = Owner.InField[html.CurField];
-							if (pf.type == 4)
+							if (pf.type == FTYPE_TEXTAREA)
 								ChkSpec = true;
 						}
 						if (!ChkSpec)
-							wch = (char) ' ';
+							wch = ' ';
 					}
 					else if (wch < ' ')
-						wch = (char) ' ';
+						wch = ' ';
 					if (wch == 160)
 						ar[pos] = (char) 0x0E;
 					else
@@ -805,7 +804,6 @@ char[] abuf = new char[MaxCtlLen + 1];
 bool FullArg = false;
 bool IsCommentTag = false;
 bool InQuoteTag = false;
-bool CommcChk;
 char WrapChar = '"';
 
 	x = 0;
@@ -838,8 +836,7 @@ char WrapChar = '"';
 			{
 				// Once "<!--" has been seen, only "-->" ends the tag. A comment is returned as an
 				// empty, non-control word.
-				CommcChk = (prc=='-' && preprc=='-');
-				if (CommcChk)
+				if (prc=='-' && preprc=='-')
 				{
 					if (IsCommentTag)
 					{
@@ -951,8 +948,8 @@ char WrapChar = '"';
 			return false;
 	    // The group table holds 100 levels. Each new level starts as a copy of its parent's
 	    // settings.
-	    if (html.GroupLevel >= 100)
-			return PrintError ("Ran out of Group Table for HTML data (GetHtmlWord).", 1);
+	    if (html.GroupLevel >= MAX_HTML_GROUPS)
+			return PrintError ("Ran out of Group Table for HTML data (GetHtmlWord).", HERR_MEM);
 		html.GroupLevel ++;
 		if (html.GroupLevel > 0)
 			html.group[html.GroupLevel] = html.group[html.GroupLevel-1].Copy();
@@ -1028,7 +1025,7 @@ internal bool GetHtmlChar(HtmlEngine.HtmlReader html)
 internal bool PushHtmlChar (HtmlEngine.HtmlReader html)
 { // store the character for emptying later
 	if (html.StackLen >= html.stack.Length)
-		return PrintError("Out of HTML character stack.", 1);
+		return PrintError("Out of HTML character stack.", HERR_MEM);
 	html.stack[html.StackLen] = html.CurChar;
 	html.StackLen = html.StackLen + 1;
 	html.FilePos = html.FilePos - 1;
