@@ -8,7 +8,7 @@ using CalvoTia.HT;
 using CalvoTia.TE;
 using Xunit;
 
-// Character formatting, fonts, links, pictures and rules (issue 6), through HyperTextWindow over the
+// Character formatting, fonts, links, pictures and rules, through HyperTextWindow over the
 // stand-in editor, read back with the add-on's and the editor's own getters.
 public class CharTests
 {

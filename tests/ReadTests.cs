@@ -12,7 +12,7 @@ using CalvoTia.HT;
 using CalvoTia.TE;
 using Xunit;
 
-// Reading HTML into the editor (issue 3), through HyperTextWindow over the stand-in Tern.
+// Reading HTML into the editor, through HyperTextWindow over the stand-in Tern.
 public class ReadTests
 {
 	const string Page =

@@ -6,7 +6,7 @@ using CalvoTia.HT;
 using CalvoTia.TE;
 using Xunit;
 
-// Writing the document as HTML (issue 4), through HyperTextWindow over the stand-in Tern.
+// Writing the document as HTML, through HyperTextWindow over the stand-in Tern.
 public class WriteTests
 {
 	const string Page =
