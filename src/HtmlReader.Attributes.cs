@@ -194,7 +194,7 @@ internal int ExtractNextPair(string str, out string CurWord, out string value, c
 {
 int i = 0;
 int j, k, n;
-char Ch = '\"';
+char Ch = HtmlEngine.QUOTE;
 char Ch2 = '\'';
 char TerminateChar = '\0';
 bool bQuote = false;
@@ -289,10 +289,8 @@ int width = 0;
        }
      }
      if (i < n) {
-       string str;
-       str = BorderWidth.Substring(i);
        // Percentages are not handled for borders, so the percentage flag is thrown away.
-       width = SizeToTwips(str, true, false, ref HtmlEngine.SkipBool);
+       width = SizeToTwips(BorderWidth.Substring(i), true, false, ref HtmlEngine.SkipBool);
      }
   }
   return width;
@@ -314,7 +312,7 @@ bool IsPercentage = false;
  pLeftIndent = pRightIndent = pFirstIndent = pPaddingLeft = 0;
  // Clears the space-before and space-after used bits first. This stops values from an earlier
  // style on this group from being treated as set here.
- HtmlEngine.ResetUintFlag(ref html.group[html.GroupLevel].GrpStyPropUsed, 0x300000);
+ HtmlEngine.ResetUintFlag(ref html.group[html.GroupLevel].GrpStyPropUsed, HtmlEngine.SPROP_SPACE_BEF | HtmlEngine.SPROP_SPACE_AFT);
  if (ExtractSpanStyleAttrib(style, "margin-left", out HtmlEngine.TempString)) {
     val = SizeToTwips(HtmlEngine.TempString, true, true, ref IsPercentage);
     if (IsPercentage) {
@@ -341,7 +339,7 @@ bool IsPercentage = false;
     	val = ScrToTwipsX(val);
     }
     html.group[html.GroupLevel].SpaceBefore = val;
-	html.group[html.GroupLevel].GrpStyPropUsed |= 0x100000;
+	html.group[html.GroupLevel].GrpStyPropUsed |= HtmlEngine.SPROP_SPACE_BEF;
  }
 
  if (ExtractSpanStyleAttrib(style, "margin-bottom", out HtmlEngine.TempString)) {
@@ -351,7 +349,7 @@ bool IsPercentage = false;
     	val = ScrToTwipsX(val);
     }
     html.group[html.GroupLevel].SpaceAfter = val;
-	html.group[html.GroupLevel].GrpStyPropUsed |= 0x200000;
+	html.group[html.GroupLevel].GrpStyPropUsed |= HtmlEngine.SPROP_SPACE_AFT;
  }
 
  // The shorthand is handled after the single-side properties, so it overrides them. Only the
@@ -367,14 +365,14 @@ bool IsPercentage = false;
     		}
     		if (i == 0) {
    				html.group[html.GroupLevel].SpaceBefore = val;
-				html.group[html.GroupLevel].GrpStyPropUsed |= 0x100000;
+				html.group[html.GroupLevel].GrpStyPropUsed |= HtmlEngine.SPROP_SPACE_BEF;
 		    }
     		else if (i == 1) {
        			pRightIndent = val;
     		}
     		else if (i == 2) {
    				html.group[html.GroupLevel].SpaceAfter = val;
-				html.group[html.GroupLevel].GrpStyPropUsed |= 0x200000;
+				html.group[html.GroupLevel].GrpStyPropUsed |= HtmlEngine.SPROP_SPACE_AFT;
 		    }
     		else if (i == 3) {
        			pLeftIndent = val;
@@ -482,7 +480,7 @@ HtmlEngine.HtmlReader html = null;
 HtmlEngine.ClsHtmlGroup[] group = null;
 HtmlEngine.StrStackFont[] StackFont = null;
 CalvoTia.TE.TextControl.StrTerField TerField;
-bool ParseError = true;
+bool result = true;
 bool isHttp = false;
 bool aborted = false;
 int err;
@@ -506,7 +504,7 @@ int InLen = 0;
       }
    }    
 
-   if (input == 0) {
+   if (input == HtmlEngine.HTML_FILE) {
       InFile = pInFile;	
       InFile = InFile.Trim();
       if (InFile.Length == 0)
@@ -566,7 +564,7 @@ int InLen = 0;
    html.WinWidth = TerField.TerWinRect.Width;
    Owner.SaveHtml = new HtmlEngine.ClsSaveHtml();
 
-   if (input == 0) {
+   if (input == HtmlEngine.HTML_FILE) {
       html.hFile = hInputFile;
    }
    else {
@@ -576,8 +574,8 @@ int InLen = 0;
    }
 
    // Group nesting is limited to these 100 levels.
-   html.group = group = new HtmlEngine.ClsHtmlGroup[100];
-   for (int i=0; i < 100; i++)
+   html.group = group = new HtmlEngine.ClsHtmlGroup[HtmlEngine.MAX_HTML_GROUPS];
+   for (int i=0; i < HtmlEngine.MAX_HTML_GROUPS; i++)
       group[i] = new HtmlEngine.ClsHtmlGroup();
     
    group[0].html = html;
@@ -593,8 +591,8 @@ int InLen = 0;
    html.LastStackFont = -1;
 
    BuildWinObject();
-   if (ImportHtmlData(1, group[html.GroupLevel], group[html.GroupLevel], null)) {
-     ParseError = true;
+   if (ImportHtmlData(HtmlEngine.HTML_BEGIN, group[html.GroupLevel], group[html.GroupLevel], null)) {
+     result = true;
      do {
         if (html.IsControlWord) {
            lastword = html.CurWord;
@@ -696,7 +694,7 @@ int InLen = 0;
    SendHtmlText(html);
    while (html.InTable)
       TerminateTable(html);
-   ImportHtmlData(2, group[0], group[0], null);
+   ImportHtmlData(HtmlEngine.HTML_END, group[0], group[0], null);
    if (hInputFile != null)
      hInputFile.Close();
    if (isHttp) {
@@ -706,7 +704,7 @@ int InLen = 0;
    group = null;
    html = null;
 
-   return ParseError;
+   return result;
 }
 
 /// <summary>

@@ -25,14 +25,14 @@ namespace CalvoTia.HT {
             // FrameOverhead is zero on both branches, so the bordered flag never changes the
             // overhead here; the 4-unit border allowance is added later, in the fixed-size pass
             // only.
-            if (True(FrameSet.flags & 1))
+            if (True(FrameSet.flags & HtmlEngine.HFFLAG_BORDER))
                 FrameOverhead = 0;
 
             // do initial calculations
             for (i = 0; i < FrameSet.TotalFrames; i++) {
                 TempFrame = FrameSet.child[i];
                 // if frame is relative add to sizes
-                if (True(TempFrame.flags & 8)) {
+                if (True(TempFrame.flags & HtmlEngine.HFFLAG_REL)) {
                     // A relative frame with no weight, such as a bare "*", counts as weight 1, so
                     // TotalRelative is never zero while a relative frame exists and the division
                     // below is safe.
@@ -41,7 +41,7 @@ namespace CalvoTia.HT {
                     TotalRelative += TempFrame.size;
                 }
                 // if frame has size in %, add to total %
-                else if (True(TempFrame.flags & 16))
+                else if (True(TempFrame.flags & HtmlEngine.HFFLAG_PCT))
                     TotalPercent += TempFrame.size;
                 // otherwise it has a fixed width/height
                 else
@@ -58,7 +58,7 @@ namespace CalvoTia.HT {
                 for (i = 0; i < FrameSet.TotalFrames; i++) {
                     TempFrame = FrameSet.child[i];
                     // scale percentage frame sizes
-                    if (True(TempFrame.flags & 16))
+                    if (True(TempFrame.flags & HtmlEngine.HFFLAG_PCT))
                         TempFrame.size =
                             MulDiv(TempFrame.size, 100, TotalPercent);
                 }
@@ -66,7 +66,7 @@ namespace CalvoTia.HT {
 
             // Flag 2 marks a rows frameset, which splits height. Otherwise the frameset splits
             // width, and "TotalHeight" then holds the available width.
-            IsRows = True(FrameSet.flags & 2);
+            IsRows = True(FrameSet.flags & HtmlEngine.HFFLAG_ROW);
             if (IsRows)
                 TotalHeight = FrameSet.height;
             else
@@ -78,10 +78,10 @@ namespace CalvoTia.HT {
                 // Mask 24 combines the relative (8) and percent (16) flags, so this pass touches
                 // only fixed-size frames. They are placed first so that percentages and relative
                 // weights share what remains.
-                if (!True(TempFrame.flags & 24)) {
+                if (!True(TempFrame.flags & (HtmlEngine.HFFLAG_REL | HtmlEngine.HFFLAG_PCT))) {
                     RelativeHeight =
                         TempFrame.size + FrameOverhead;
-                    if (True(FrameSet.flags & 1))
+                    if (True(FrameSet.flags & HtmlEngine.HFFLAG_BORDER))
                         RelativeHeight += 4;
                     // A fixed frame larger than the remaining space is clamped to it, which keeps
                     // TotalHeight from going negative.
@@ -102,7 +102,7 @@ namespace CalvoTia.HT {
             // then percentage frames
             for (i = 0; i < FrameSet.TotalFrames; i++) {
                 TempFrame = FrameSet.child[i];
-                if (True(TempFrame.flags & 16)) {
+                if (True(TempFrame.flags & HtmlEngine.HFFLAG_PCT)) {
                     // Each frame is clamped to the remaining space, so frames later in the list
                     // can end up with zero size when earlier ones use everything.
                     RelativeHeight = MulDiv(AdjSize, TempFrame.size, 100);
@@ -124,7 +124,7 @@ namespace CalvoTia.HT {
                 AdjSize = (TotalHeight / TotalRelative);
                 for (i = 0; i < FrameSet.TotalFrames; i++) {
                     TempFrame = FrameSet.child[i];
-                    if (True(TempFrame.flags & 8)) {
+                    if (True(TempFrame.flags & HtmlEngine.HFFLAG_REL)) {
                         RelativeHeight =
                             AdjSize * TempFrame.size;
                         if (RelativeHeight > TotalHeight)
@@ -166,9 +166,9 @@ namespace CalvoTia.HT {
             StringBuilder ItemBuf = new StringBuilder(name);
 
             for (i = 0; i < ItemBuf.Length; i++) {
-                if (ItemBuf[i] == (char)' ')
+                if (ItemBuf[i] == ' ')
                     ItemBuf[i] = '_';
-                if (ItemBuf[i] == (char)'-')
+                if (ItemBuf[i] == '-')
                     ItemBuf[i] = '_';
             }
             name = ItemBuf.ToString();
@@ -185,7 +185,7 @@ namespace CalvoTia.HT {
             int FrameOverhead = 0;
             HtmlEngine.ClsFrame TempFrame;
 
-            if (True(FrameSet.flags & 1))
+            if (True(FrameSet.flags & HtmlEngine.HFFLAG_BORDER))
                 FrameOverhead = 0;
 
             for (i = 0; i < FrameSet.TotalFrames; i++)
@@ -217,20 +217,20 @@ namespace CalvoTia.HT {
             int i;
             int FrameOverhead = 0;
             string SourceFile;
-            TextControl.StrTerField CursorPos;
+            TextControl.StrTerField TerFields;
 
             // Nested framesets recurse. Owner.FrameNo is incremented for every child, including
             // nested framesets and frames with no source, so frame indices follow child order.
             if (FrameSet.TotalFrames == 0 || !FrameSet.IsFrameSet)
                 return true;
 
-            this.tern.GetTerFields(out CursorPos);
+            this.tern.GetTerFields(out TerFields);
             // When the host document already has more than one line, bit 8 of UsfList is set
             // before the frames are created.
-            if (CursorPos.TotalLines > 1)
-                Owner.UsfList |= 8;
+            if (TerFields.TotalLines > 1)
+                Owner.UsfList |= HtmlEngine.USF_FRAMESET_AND_TEXT;
 
-            if (True(FrameSet.flags & 1))
+            if (True(FrameSet.flags & HtmlEngine.HFFLAG_BORDER))
                 FrameOverhead = 0;
 
             // reset frame number when this is first frame
@@ -291,7 +291,7 @@ namespace CalvoTia.HT {
 
 
                         // only use scrollbar if scrolling not specified
-                        if (!True(TempFrame.flags & 64)
+                        if (!True(TempFrame.flags & HtmlEngine.HFFLAG_NOSCROLL)
                             && True(TempFrame.src)
                             && GetFileLength(SourceFile) > FORM_SHADING)
                             newForm.VertScrollBar = true;
@@ -302,7 +302,7 @@ namespace CalvoTia.HT {
                         // FrameNo is incremented at the end of the loop.
                         WinPath = Owner.WinPath + ".frames[" + Owner.FrameNo + "]";
                         ClsName = Owner.ClassSuffix + String.Format("{0,2}", Owner.FrameNo);
-                        HtmlWindow newClass = new HtmlWindow((Tern)newForm, WinPath,
+                        HtmlWindow newClass = new HtmlWindow(newForm, WinPath,
                             Owner.WinPath, ClsName, Owner.ScriptObject);
 
                         TempFrame.htn = newClass;
@@ -320,7 +320,7 @@ namespace CalvoTia.HT {
 
                         // When bit 64 is present, flag 128 is set on both the window wrapper and
                         // the editor form.
-                        if (True(TempFrame.flags & 64)) {
+                        if (True(TempFrame.flags & HtmlEngine.HFFLAG_NOSCROLL)) {
                             newClass.HtsSetFlags(true, 128);
                             newForm.TerSetFlags3(true, 128);
                         }
@@ -330,7 +330,7 @@ namespace CalvoTia.HT {
                         newForm.TerSetFlags(true, 512);
 
                         // read frame
-                        newClass.HtsRead(0, SourceFile, null, null);
+                        newClass.HtsRead(HtmlEngine.HTML_FILE, SourceFile, null, null);
 
                         newForm.TerSetFlags(false, 512);
                     }
@@ -689,7 +689,7 @@ namespace CalvoTia.HT {
             // A trailing line break is removed before the paragraph marker is sent, so that the
             // line does not end with both.
             if (html.LineBreak)
-                DelLastBreak(html, '\u000F');
+                DelLastBreak(html, HtmlEngine.CH_BREAK);
             return SendMarker(html, Owner.ParaChar, UseParaSpacing);
         }
         
@@ -778,7 +778,6 @@ namespace CalvoTia.HT {
             string IdStr = "";
             string ClassStr = "";
             string TempPtr;
-            HtmlEngine.ClsHtsStyle CurStyle;
             HtmlEngine.ClsHtmlGroup html_group = html.group[CurGroup];
             bool Found = false;
 
@@ -836,9 +835,8 @@ namespace CalvoTia.HT {
                 }
                 // we found element
                 if (Found) {
-                    CurStyle = Owner.HtsStyle[i];
                     html_group.StyId = i;
-                    ApplyStyle(html, html_group, CurStyle);
+                    ApplyStyle(html, html_group, Owner.HtsStyle[i]);
                     return true;
                 }
                 i++;
@@ -852,72 +850,72 @@ namespace CalvoTia.HT {
         internal bool ApplyStyle(HtmlEngine.HtmlReader html, HtmlEngine.ClsHtmlGroup pGroup, HtmlEngine.ClsHtsStyle pStyle)
         {
             pGroup.StyPropUsed |= pStyle.PropUsed;
-            if (True(pStyle.PropUsed & 256))
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_COLOR))
                 pGroup.StyColor = pStyle.color;
-            if (True(pStyle.PropUsed & 512))
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_BK_COLOR))
                 pGroup.StyBkColor = pStyle.BkColor;
-            if (True(pStyle.PropUsed & 1))
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_LEFT_INDENT))
                 pGroup.LeftIndent = pStyle.LeftIndent;
-            if (True(pStyle.PropUsed & 2))
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_RIGHT_INDENT))
                 pGroup.RightIndent = pStyle.RightIndent;
-            if (True(pStyle.PropUsed & 4))
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_INIT_INDENT))
                 pGroup.FirstIndent = pStyle.FirstIndent;
-            if (True(pStyle.PropUsed & 1048576))
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_SPACE_BEF))
                 pGroup.SpaceBefore = pStyle.SpaceBefore;
-            if (True(pStyle.PropUsed & 2097152))
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_SPACE_AFT))
                 pGroup.SpaceAfter = pStyle.SpaceAfter;
-            if (True(pStyle.PropUsed & 65536)) {
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_TEXT_ALIGN)) {
                 // Only the alignment bits 3075 are replaced; any other paragraph flags on the
                 // group stay.
-                HtmlEngine.ResetUintFlag(ref pGroup.ParaFlags, 3075);
-                pGroup.ParaFlags |= pStyle.ParaFlags & 3075;
+                HtmlEngine.ResetUintFlag(ref pGroup.ParaFlags, (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
+                pGroup.ParaFlags |= pStyle.ParaFlags & (int)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT);
             }
             // A negative TwipsSize means no size; otherwise twips become points, for example 240
             // twips gives 12 points.
-            if (True(pStyle.PropUsed & 64)
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_TWIPS_SIZE)
                 && pStyle.TwipsSize >= 0)
                 pGroup.PointSize = pStyle.TwipsSize / 20;
-            if (True(pStyle.PropUsed & 128)
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_TYPE_FACE)
                 && pStyle.TypeFace != null
                 && pStyle.TypeFace.Length > 0)
                 pGroup.FontFace = pStyle.TypeFace;
             // Each font attribute is set or cleared only when its PropUsed bit is present, so
             // attributes the style leaves out are inherited unchanged.
-            if (True(pStyle.PropUsed & 8)) {
-                if (True(pStyle.FontStyles & 4))
-                    pGroup.style |= 4;
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_ITALIC)) {
+                if (True(pStyle.FontStyles & (int)TextControl.FS.ITALIC))
+                    pGroup.style |= (int)TextControl.FS.ITALIC;
                 else
-                    HtmlEngine.ResetUintFlag(ref pGroup.style, 4);
+                    HtmlEngine.ResetUintFlag(ref pGroup.style, (int)TextControl.FS.ITALIC);
             }
-            if (True(pStyle.PropUsed & 16)) {
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_SCAPS)) {
                 if (True(pStyle.FontStyles & 131072))
                     pGroup.style |= 131072;
                 else
                     HtmlEngine.ResetUintFlag(ref pGroup.style, 131072);
             }
-            if (True(pStyle.PropUsed & 32)) {
-                if (True(pStyle.FontStyles & 2))
-                    pGroup.style |= 2;
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_BOLD)) {
+                if (True(pStyle.FontStyles & (int)TextControl.FS.BOLD))
+                    pGroup.style |= (int)TextControl.FS.BOLD;
                 else
-                    HtmlEngine.ResetUintFlag(ref pGroup.style, 2);
+                    HtmlEngine.ResetUintFlag(ref pGroup.style, (int)TextControl.FS.BOLD);
             }
-            if (True(pStyle.PropUsed & 1024)) {
-                if (True(pStyle.FontStyles & 1))
-                    pGroup.style |= 1;
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_ULINE)) {
+                if (True(pStyle.FontStyles & (int)TextControl.FS.UNDERLINE))
+                    pGroup.style |= (int)TextControl.FS.UNDERLINE;
                 else
-                    HtmlEngine.ResetUintFlag(ref pGroup.style, 1);
+                    HtmlEngine.ResetUintFlag(ref pGroup.style, (int)TextControl.FS.UNDERLINE);
             }
-            if (True(pStyle.PropUsed & 2048)) {
-                if (True(pStyle.FontStyles & 8))
-                    pGroup.style |= 8;
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_STRIKE)) {
+                if (True(pStyle.FontStyles & (int)TextControl.FS.STRIKE))
+                    pGroup.style |= (int)TextControl.FS.STRIKE;
                 else
-                    HtmlEngine.ResetUintFlag(ref pGroup.style, 8);
+                    HtmlEngine.ResetUintFlag(ref pGroup.style, (int)TextControl.FS.STRIKE);
             }
-            if (True(pStyle.PropUsed & 256))
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_COLOR))
                 pGroup.TextColor = pStyle.color;
-            if (True(pStyle.PropUsed & 512))
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_BK_COLOR))
                 pGroup.TextBkColor = pStyle.BkColor;
-            if (True(pStyle.PropUsed & 131072))
+            if (True(pStyle.PropUsed & HtmlEngine.SPROP_WIDTH))
                 pGroup.width = pStyle.width;
             return true;
         }

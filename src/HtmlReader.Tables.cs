@@ -26,7 +26,7 @@ namespace CalvoTia.HT
                 {
                     pGroup.TextColor = ExtractColor(HtmlEngine.TempString);
                 }
-                else if (True(pGroup.StyPropUsed & 256))
+                else if (True(pGroup.StyPropUsed & HtmlEngine.SPROP_COLOR))
                 {
                     pGroup.TextColor = pGroup.StyColor;
                 }
@@ -41,7 +41,7 @@ namespace CalvoTia.HT
                 {
                     pGroup.TextBkColor = ExtractColor(HtmlEngine.TempString);
                 }
-                else if (True(pGroup.StyPropUsed & 512))
+                else if (True(pGroup.StyPropUsed & HtmlEngine.SPROP_BK_COLOR))
                 {
                     pGroup.TextBkColor = pGroup.StyBkColor;
                 }
@@ -90,12 +90,12 @@ namespace CalvoTia.HT
                     {
                         // Style bits used here: 1 underline, 2 bold, 4 italic, 8 strike-through,
                         // 16 superscript, 32 subscript; bits are only added, never cleared.
-                        pGroup.style |= 1;
+                        pGroup.style |= (int)TextControl.FS.UNDERLINE;
                     }
                         
                     if (HtmlEngine.TempString.IndexOf("line-through") >= 0)
                     {
-                        pGroup.style |= 8;
+                        pGroup.style |= (int)TextControl.FS.STRIKE;
                     }
                 }
 
@@ -103,7 +103,7 @@ namespace CalvoTia.HT
                 {
                     if (HtmlEngine.TempString.IndexOf("bold") >= 0)
                     {
-                        pGroup.style |= 2;
+                        pGroup.style |= (int)TextControl.FS.BOLD;
                     }
                 }
 
@@ -111,7 +111,7 @@ namespace CalvoTia.HT
                 {
                     if (HtmlEngine.TempString.IndexOf("italic") >= 0)
                     {
-                        pGroup.style |= 4;
+                        pGroup.style |= (int)TextControl.FS.ITALIC;
                     }
                 }
 
@@ -119,11 +119,11 @@ namespace CalvoTia.HT
                 {
                     if (HtmlEngine.TempString.IndexOf("super") >= 0)
                     {
-                        pGroup.style |= 16;
+                        pGroup.style |= (int)TextControl.FS.SUPER;
                     }
                     else if (HtmlEngine.TempString.IndexOf("sub")>= 0)
                     {
-                        pGroup.style |= 32;
+                        pGroup.style |= (int)TextControl.FS.SUB;
                     }
                 }
             } /* pStyle */
@@ -158,7 +158,7 @@ namespace CalvoTia.HT
             {
                 var oldmax = HostDocument.MaxFields;
                 HostDocument.MaxFields += 50;
-                HostDocument.InField = (HtmlEngine.ClsField[]) ReAlloc(HostDocument.InField, HostDocument.MaxFields + 1);
+                HostDocument.InField = ReAlloc(HostDocument.InField, HostDocument.MaxFields + 1);
                 // Only slots from the old maximum upward are filled, so fields that already exist
                 // keep their data; slot oldmax is the old spare slot and is re-created here.
                 for (i = oldmax; i < HostDocument.MaxFields + 1; i++)
@@ -195,7 +195,7 @@ namespace CalvoTia.HT
             {
                 int oldmax = HostDocument.MaxForms;
                 HostDocument.MaxForms += 50;
-                HostDocument.form = (HtmlEngine.ClsForm[]) ReAlloc(HostDocument.form, HostDocument.MaxForms + 1);
+                HostDocument.form = ReAlloc(HostDocument.form, HostDocument.MaxForms + 1);
                 // Existing forms below oldmax are kept; the old spare slot and all new slots get
                 // fresh objects.
                 for (i = oldmax; i < HostDocument.MaxForms + 1; i++)
@@ -306,7 +306,7 @@ namespace CalvoTia.HT
         //*************************************************************
         internal bool TerminateTable(HtmlEngine.HtmlReader html)
         {
-            if (html.TableLevel < 19)
+            if (html.TableLevel < (int)(TextControl.BS_CONST.BT_TABLES))
             {
                 HtmlEngine.ClsCaption pNxt;
                 HtmlEngine.ClsCaption pCap;
@@ -337,7 +337,7 @@ namespace CalvoTia.HT
                             DelLastBreak(html, HostDocument.ParaChar);
                         }
 
-                        if (!SendMarker(html, '\u0013', true))
+                        if (!SendMarker(html, HtmlEngine.CH_ENDCELL, true))
                         {
                             return false;
                         }
@@ -349,7 +349,7 @@ namespace CalvoTia.HT
                         }
                     }
                     /* close Table */
-                    if (!SendMarker(html, '\u0012', true))
+                    if (!SendMarker(html, HtmlEngine.CH_ENDROW, true))
                     {
                         return false;
                     }
@@ -361,10 +361,10 @@ namespace CalvoTia.HT
                 StyId = pTbl.StyId;
                 // Bit 4194304 means the table style gives a border width; bit 8388608 means it
                 // also gives a color, and without it the border is black.
-                if (StyId >= 0 && True(HostDocument.HtsStyle[StyId].PropUsed & 4194304))
+                if (StyId >= 0 && True(HostDocument.HtsStyle[StyId].PropUsed & HtmlEngine.SPROP_BORDER_WIDTH))
                 {
                     int Wd = HostDocument.HtsStyle[StyId].BorderWidth;
-                    Color Cr = True(HostDocument.HtsStyle[StyId].PropUsed & 8388608)
+                    Color Cr = True(HostDocument.HtsStyle[StyId].PropUsed & HtmlEngine.SPROP_BORDER_COLOR)
                                    ? HostDocument.HtsStyle[StyId].BorderColor
                                    : TextControl.CLR_BLACK;
 
@@ -440,7 +440,7 @@ namespace CalvoTia.HT
                     DelLastBreak(html, HostDocument.ParaChar);
                 }
 
-                if (!SendMarker(html, '\u0013', true))
+                if (!SendMarker(html, HtmlEngine.CH_ENDCELL, true))
                 {
                     return false;
                 }
@@ -488,7 +488,7 @@ namespace CalvoTia.HT
                     DelLastBreak(html, HostDocument.ParaChar);
                 }
 
-                if (!SendMarker(html, '\u0013', true))
+                if (!SendMarker(html, HtmlEngine.CH_ENDCELL, true))
                 {
                     return false;
                 }
@@ -604,7 +604,7 @@ namespace CalvoTia.HT
             {
                 pTable.CellBackColor = ExtractColor(HtmlEngine.TempString);
             }
-            else if (True(mdGroup[level].StyPropUsed & 512))
+            else if (True(mdGroup[level].StyPropUsed & HtmlEngine.SPROP_BK_COLOR))
             {
                 pTable.CellBackColor = mdGroup[level].StyBkColor;
             }
@@ -618,34 +618,34 @@ namespace CalvoTia.HT
             pTable.CellAlign = pTable.DefCellAlign; /* mimic Netscape default */
             if (ExtractHtmlAttrib(html.CtrlArgs, "align", out HtmlEngine.TempString))
             {
-                HtmlEngine.ResetUintFlag(ref pTable.CellAlign, 3075);
+                HtmlEngine.ResetUintFlag(ref pTable.CellAlign, (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
                 if (OurCmp(HtmlEngine.TempString, "center")) /* cell chars align */
                 {
-                    pTable.CellAlign |= 1;
+                    pTable.CellAlign |= (int)TextControl.FJ.CENTER;
                 }
                 if (OurCmp(HtmlEngine.TempString, "middle"))
                 {
-                    pTable.CellAlign |= 1;
+                    pTable.CellAlign |= (int)TextControl.FJ.CENTER;
                 }
                 if (OurCmp(HtmlEngine.TempString, "right"))
                 {
-                    pTable.CellAlign |= 2;
+                    pTable.CellAlign |= (int)TextControl.FJ.RIGHT;
                 }
                 if (OurCmp(HtmlEngine.TempString, "justify"))
                 {
-                    pTable.CellAlign |= 2048;
+                    pTable.CellAlign |= (int)TextControl.FJ.JUSTIFY;
                 }
                 if (OurCmp(HtmlEngine.TempString, "left"))
                 {
-                    pTable.CellAlign |= 1024;
+                    pTable.CellAlign |= (int)TextControl.FJ.LEFT;
                 }
             }
-            else if (True(mdGroup[level].StyPropUsed & 65536))
+            else if (True(mdGroup[level].StyPropUsed & HtmlEngine.SPROP_TEXT_ALIGN))
             {
-                HtmlEngine.ResetUintFlag(ref pTable.CellAlign, 3075);
+                HtmlEngine.ResetUintFlag(ref pTable.CellAlign, (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
                 // The style-sheet alignment replaces the whole CellAlign value, not only the
                 // masked bits.
-                pTable.CellAlign = mdGroup[level].ParaFlags & 3075;
+                pTable.CellAlign = mdGroup[level].ParaFlags & (int)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT);
             }
 
             /* Net Scape default */
@@ -761,26 +761,26 @@ namespace CalvoTia.HT
 
                 if (ExtractSpanStyleAttrib(StyleAttr, "text-align", out HtmlEngine.TempString))
                 {
-                    HtmlEngine.ResetUintFlag(ref pTable.CellAlign, 3075);
+                    HtmlEngine.ResetUintFlag(ref pTable.CellAlign, (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
                     if (OurCmp(HtmlEngine.TempString, "center"))
                     {
-                        pTable.CellAlign |= 1;
+                        pTable.CellAlign |= (int)TextControl.FJ.CENTER;
                     }
                     else if (OurCmp(HtmlEngine.TempString, "middle"))
                     {
-                        pTable.CellAlign |= 1;
+                        pTable.CellAlign |= (int)TextControl.FJ.CENTER;
                     }
                     else if (OurCmp(HtmlEngine.TempString, "right"))
                     {
-                        pTable.CellAlign |= 2;
+                        pTable.CellAlign |= (int)TextControl.FJ.RIGHT;
                     }
                     else if (OurCmp(HtmlEngine.TempString, "justify"))
                     {
-                        pTable.CellAlign |= 2048;
+                        pTable.CellAlign |= (int)TextControl.FJ.JUSTIFY;
                     }
                     else if (OurCmp(HtmlEngine.TempString, "left"))
                     {
-                        pTable.CellAlign |= 1024;
+                        pTable.CellAlign |= (int)TextControl.FJ.LEFT;
                     }
                 }
             }
@@ -794,7 +794,7 @@ namespace CalvoTia.HT
 
             if (ExtractHtmlAttrib(html.CtrlArgs, "qfn", out HtmlEngine.TempString)) /* look for cell qfn */
             {
-                SaveTag(1, pTable.CellId, HtmlEngine.TempString);  /* mode 2 is used by caption & table */
+                SaveTag(HtmlEngine.TAG_CELL_QFN, pTable.CellId, HtmlEngine.TempString);  /* mode 2 is used by caption & table */
             }
 
             // CurCol moves past all spanned columns; TotalCols records the widest row, which
@@ -808,48 +808,48 @@ namespace CalvoTia.HT
             level = html.GroupLevel;
             // The paragraph alignment of the group is rebuilt from the cell; a <th> with no
             // alignment is centered, and every <th> is made bold while <td> clears bold.
-            mdGroup[level].ParaFlags = HtmlEngine.ResetUintFlag(ref mdGroup[level].ParaFlags, 3075);
+            mdGroup[level].ParaFlags = HtmlEngine.ResetUintFlag(ref mdGroup[level].ParaFlags, (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
             if (True(pTable.CellAlign))
             {
                 mdGroup[level].ParaFlags |= pTable.CellAlign; /* contents align over-rides */
             }
             else if (OurCmp(html.CurWord, "th")) /* default center */
             {
-                mdGroup[level].ParaFlags |= 1;
+                mdGroup[level].ParaFlags |= (int)TextControl.FJ.CENTER;
             }
 
             if (OurCmp(html.CurWord, "th")) /* if header, make bold */
             {
-                mdGroup[level].style = mdGroup[level].style | 2;
+                mdGroup[level].style = mdGroup[level].style | (int)TextControl.FS.BOLD;
             }
             else
             {
-                mdGroup[level].style = HtmlEngine.ResetUintFlag(ref mdGroup[level].style, 2);
+                mdGroup[level].style = HtmlEngine.ResetUintFlag(ref mdGroup[level].style, (int)TextControl.FS.BOLD);
             }
 
             /* Check for new align flags */
             if (ExtractHtmlAttrib(html.CtrlArgs, "ALIGN", out HtmlEngine.TempString))
             {
-                mdGroup[level].ParaFlags = HtmlEngine.ResetUintFlag(ref mdGroup[level].ParaFlags, 3075);
+                mdGroup[level].ParaFlags = HtmlEngine.ResetUintFlag(ref mdGroup[level].ParaFlags, (uint)(TextControl.FJ.RIGHT | TextControl.FJ.CENTER | TextControl.FJ.JUSTIFY | TextControl.FJ.LEFT));
                 if (OurCmp(HtmlEngine.TempString, "center")) /* cell chars align */
                 {
-                    mdGroup[level].ParaFlags |= 1;
+                    mdGroup[level].ParaFlags |= (int)TextControl.FJ.CENTER;
                 }
                 if (OurCmp(HtmlEngine.TempString, "middle"))
                 {
-                    mdGroup[level].ParaFlags |= 1;
+                    mdGroup[level].ParaFlags |= (int)TextControl.FJ.CENTER;
                 }
                 if (OurCmp(HtmlEngine.TempString, "right"))
                 {
-                    mdGroup[level].ParaFlags |= 2;
+                    mdGroup[level].ParaFlags |= (int)TextControl.FJ.RIGHT;
                 }
                 if (OurCmp(HtmlEngine.TempString, "justify"))
                 {
-                    mdGroup[level].ParaFlags |= 2048;
+                    mdGroup[level].ParaFlags |= (int)TextControl.FJ.JUSTIFY;
                 }
                 if (OurCmp(HtmlEngine.TempString, "left"))
                 {
-                    mdGroup[level].ParaFlags |= 1024;
+                    mdGroup[level].ParaFlags |= (int)TextControl.FJ.LEFT;
                 }
             }
 
@@ -892,9 +892,9 @@ namespace CalvoTia.HT
 
             // List type 2 gets a hanging indent of -300 twips and a left indent 300 larger; type 5
             // gets the extra indent only for non-<dt> items.
-            if (ListType == 2)
+            if (ListType == HtmlEngine.ISTYPE)
             {
-                mdGroup[i].FirstIndent = -300;
+                mdGroup[i].FirstIndent = -HtmlEngine.INDENTBASE;
             }
             else
             {
@@ -913,14 +913,14 @@ namespace CalvoTia.HT
                 mdGroup[i].LeftIndent = mdGroup[i].InitIndent;
             }
 
-            if (ListType == 2 || (ListType == 5 && !IsDt))
+            if (ListType == HtmlEngine.ISTYPE || (ListType == HtmlEngine.ISPARENT && !IsDt))
             {
-                mdGroup[i].LeftIndent += 300;
+                mdGroup[i].LeftIndent += HtmlEngine.INDENTBASE;
             }
 
             SetFlagListType(ref mdGroup[i].AuxFlags, ListType);
             SetFlagListLevel(ref mdGroup[i].AuxFlags, 1);
-            mdGroup[i].AuxFlags |= 8192;
+            mdGroup[i].AuxFlags |= HtmlEngine.PARA_BEGIN_LI;
             mdGroup[i].InOpenList = true;
 
             return true;
@@ -990,7 +990,7 @@ namespace CalvoTia.HT
             var HtmlCellAlign = pTable.TableAlign;
             if (HtmlCellAlign == 0)
             {
-                HtmlCellAlign = True(html.SetParaFlags & 1) ? 1 : 0;
+                HtmlCellAlign = True(html.SetParaFlags & (int)TextControl.FJ.CENTER) ? 1 : 0;
             }
 
             pTable.CellId = TextEditor.TerCreateCellId(pTable.NewRow,          /* must be true for 1st cell only */
@@ -1088,7 +1088,7 @@ namespace CalvoTia.HT
             ListType = GetFlagListType(pGroupg.AuxFlags);
             // On the second item of a top-level bullet or number list with ListMargin set, the
             // space before is the base font size times 20 (twips).
-            if ((ListType == 2 || ListType == 1) && pGroupg.ListLevel == 1)
+            if ((ListType == HtmlEngine.PARA_LIST_UL || ListType == HtmlEngine.PARA_LIST_OL) && pGroupg.ListLevel == 1)
             {
                 Lvl = pGroupg.ListGroupIndex; /* index for group level of List Start */
                 if (html.group[Lvl].ListCounter == 2 && pGroupg.ListMargin)
@@ -1103,7 +1103,7 @@ namespace CalvoTia.HT
 
                 // Misc values 2 and 4 skip paragraph spacing; a preceding line break removes the
                 // spacing, and headers get half a step more before and half a step less after.
-                if (Misc != 4 && Misc != 2) /* insert column marker (ignore para spacing) */
+                if (Misc != HtmlEngine.PARA_PRE && Misc != HtmlEngine.PARA_ADDRESS) /* insert column marker (ignore para spacing) */
                 {
                     if (html.LineBreak)
                     {
@@ -1125,11 +1125,11 @@ namespace CalvoTia.HT
 
 
             /* check for para style sheet spacing */
-            if (True(pGroupg.StyPropUsed & 1048576) || True(pGroupg.GrpStyPropUsed & 1048576))
+            if (True(pGroupg.StyPropUsed & HtmlEngine.SPROP_SPACE_BEF) || True(pGroupg.GrpStyPropUsed & HtmlEngine.SPROP_SPACE_BEF))
             {
                 pGroupg.SpaceBefore = SpBfr;
             }
-            if (True(pGroupg.StyPropUsed & 2097152) || True(pGroupg.GrpStyPropUsed & 2097152))
+            if (True(pGroupg.StyPropUsed & HtmlEngine.SPROP_SPACE_AFT) || True(pGroupg.GrpStyPropUsed & HtmlEngine.SPROP_SPACE_AFT))
             {
                 pGroupg.SpaceAfter = SpAfr;
             }
@@ -1137,14 +1137,14 @@ namespace CalvoTia.HT
             // DivEnding applies to one marker only.
             html.DivEnding = false;
 
-            if (MarkerChar == '\u0013')
+            if (MarkerChar == HtmlEngine.CH_ENDCELL)
             {
                 GetTablePtr(html).InCell = false;
             }
 
             // For list types the bullet color, size, style and face are used just for the marker
             // and put back afterwards.
-            if (ListType == 2 || ListType == 1)
+            if (ListType == HtmlEngine.PARA_LIST_UL || ListType == HtmlEngine.PARA_LIST_OL)
             {
                 TextCol = pGroupg.TextColor;
                 TextSize = pGroupg.PointSize;
@@ -1166,7 +1166,7 @@ namespace CalvoTia.HT
 
             RetVal = SendHtmlText(html); /* to current text field */
 
-            if (ListType == 2 || ListType == 1)
+            if (ListType == HtmlEngine.PARA_LIST_UL || ListType == HtmlEngine.PARA_LIST_OL)
             {
                 pGroupg.TextColor = TextCol;
                 pGroupg.PointSize = TextSize;
@@ -1217,7 +1217,7 @@ namespace CalvoTia.HT
 
             // Text inside a table with no open cell makes the cell itself first, unless flag 2 is
             // set.
-            if (html.InTable && !True(html.flags & 2) && GetTablePtr(html).CellId == 0 && !SetCellId(html))  /* <td> bypassed (<th>)*/
+            if (html.InTable && !True(html.flags & (int)HtmlEngine.HTS_IN_MODE.CAPTION) && GetTablePtr(html).CellId == 0 && !SetCellId(html))  /* <td> bypassed (<th>)*/
             {
                 return false;
             }
@@ -1226,11 +1226,11 @@ namespace CalvoTia.HT
             {
                 pField = HostDocument.InField[html.CurField];
 
-                if (pField.type == 4)
+                if (pField.type == HtmlEngine.FTYPE_TEXTAREA)
                 {
                     IsTextArea = true;
                 }
-                else if (pField.type == 9 && pField.iData >= 0)  /* ignore when <option> tag */
+                else if (pField.type == HtmlEngine.FTYPE_SELECT && pField.iData >= 0)  /* ignore when <option> tag */
                 {
                     IsSelect = true;
                 }
@@ -1263,8 +1263,7 @@ namespace CalvoTia.HT
                 }
                 else if (IsSelect) /* TerAppend it as qm_Item, vertical spacing would be extra */
                 {
-                    var pItem = pField.pItem[pField.iData];
-                    pItem.pText += html.OutBuf;
+                    pField.pItem[pField.iData].pText += html.OutBuf;
                     html.ParaEnded = false;
                 }
                 else
@@ -1274,7 +1273,7 @@ namespace CalvoTia.HT
                     // uses it as the cell alignment.
                     if (html.InTable)
                     {
-                        ITmp = HtmlEngine.ResetUintFlag(ref ITmp, 1);
+                        ITmp = HtmlEngine.ResetUintFlag(ref ITmp, (int)TextControl.FJ.CENTER);
                     }
 
                     if (True(html.SetParaFlags))
@@ -1282,7 +1281,7 @@ namespace CalvoTia.HT
                         mdGroup[level].ParaFlags |= ITmp;
                     }
 
-                    RetVal = ImportHtmlData(4,
+                    RetVal = ImportHtmlData(HtmlEngine.HTML_TEXT,
                                             mdGroup[level],
                                             mdGroup[level],
                                             html.OutBuf);
@@ -1297,7 +1296,7 @@ namespace CalvoTia.HT
 
                     // A paragraph, cell or row marker ends the paragraph unless style bit 64 is
                     // set; character 0x1C leaves ParaEnded unchanged and 0x0F marks a line break.
-                    if ((LastCh == HostDocument.ParaChar || LastCh == '\u0013' || LastCh == '\u0012') && !True(mdGroup[level].style & 64))
+                    if ((LastCh == HostDocument.ParaChar || LastCh == HtmlEngine.CH_ENDCELL || LastCh == HtmlEngine.CH_ENDROW) && !True(mdGroup[level].style & 64))
                     {
                         html.ParaEnded = true;
                     }
@@ -1306,7 +1305,7 @@ namespace CalvoTia.HT
                         html.ParaEnded = false;
                     }
 
-                    if (LastCh == '\u000f')
+                    if (LastCh == HtmlEngine.CH_BREAK)
                     {
                         html.LineBreak = true;
                     }
@@ -1343,8 +1342,7 @@ namespace CalvoTia.HT
 
             if (html.ParaEnded && mdGroup[level].ListCounter > 0)
             {
-                int ListIndex = mdGroup[level].ListGroupIndex;
-                for (int i = ListIndex; i <= level; i++)
+                for (int i = mdGroup[level].ListGroupIndex; i <= level; i++)
                 {
                     mdGroup[i].FirstIndent = 0;
                 }
@@ -1416,7 +1414,7 @@ namespace CalvoTia.HT
                     }
                     else
                     {
-                        pFrameNew.child = (HtmlEngine.ClsFrame[]) ReAlloc(pFrameNew.child, pFrameNew.TotalFrames + 1);
+                        pFrameNew.child = ReAlloc(pFrameNew.child, pFrameNew.TotalFrames + 1);
                     }
                     pFrameTmp = pFrameNew.child[pFrameNew.TotalFrames] = new HtmlEngine.ClsFrame().init();
                     pFrameNew.TotalFrames++;
@@ -1438,7 +1436,7 @@ namespace CalvoTia.HT
             {
                 // A second top-level frame set is not built once the root already has children;
                 // only a flag in UsfList records that it was met.
-                HostDocument.UsfList |= 4;
+                HostDocument.UsfList |= HtmlEngine.USF_MULTIPLE_FRAMESETS;
                 return true;
             }
 
@@ -1475,12 +1473,12 @@ namespace CalvoTia.HT
             if (nRows > nCols)
             {
                 ptr = Attrib;
-                pFrame.flags |= 2;
+                pFrame.flags |= HtmlEngine.HFFLAG_ROW;
             }
             else
             {
                 ptr = Dim;
-                pFrame.flags |= 4;
+                pFrame.flags |= HtmlEngine.HFFLAG_COL;
             }
 
             Attrib = "";
@@ -1502,7 +1500,7 @@ namespace CalvoTia.HT
                     }
                     else
                     {
-                        pFrame.child = (HtmlEngine.ClsFrame[]) ReAlloc(pFrame.child, pFrame.MaxFrames);
+                        pFrame.child = ReAlloc(pFrame.child, pFrame.MaxFrames);
                     }
                     pFrameTmp = pFrame.child[pFrame.MaxFrames - 1] = new HtmlEngine.ClsFrame().init();
                     pFrameTmp.parent = pFrame;
@@ -1518,12 +1516,12 @@ namespace CalvoTia.HT
                     // bare "*" gives size 0.
                     if (len > 0 && Attrib[len - 1] == '%')
                     {
-                        pFrameTmp.flags |= 16;
+                        pFrameTmp.flags |= HtmlEngine.HFFLAG_PCT;
                         Attrib = Attrib.Substring(0, len - 1);
                     }
                     else if (len > 0 && Attrib[len - 1] == '*')
                     {
-                        pFrameTmp.flags |= 8;
+                        pFrameTmp.flags |= HtmlEngine.HFFLAG_REL;
                         Attrib = Attrib.Substring(0, len - 1);
                     }
 
@@ -1538,21 +1536,21 @@ namespace CalvoTia.HT
 
             // Flag 1 is set here and then cleared below when frameborder or border is "no" or "0";
             // frameborder takes precedence, so border is read only when frameborder is absent.
-            pFrame.flags |= 1;    /* mark for resizing at GraphicLayout stage */
+            pFrame.flags |= HtmlEngine.HFFLAG_BORDER;    /* mark for resizing at GraphicLayout stage */
 
             /* Border settings */
             if (ExtractHtmlAttrib(html.CtrlArgs, "frameborder", out Attrib))
             {
                 if (OurCmp(Attrib, "no") || OurCmp(Attrib, "0"))
                 {
-                    HtmlEngine.ResetUintFlag(ref pFrame.flags, 1);
+                    HtmlEngine.ResetUintFlag(ref pFrame.flags, HtmlEngine.HFFLAG_BORDER);
                 }
             }
             else if (ExtractHtmlAttrib(html.CtrlArgs, "border", out Attrib))
             {
                 if (OurCmp(Attrib, "no") || OurCmp(Attrib, "0"))
                 {
-                    HtmlEngine.ResetUintFlag(ref pFrame.flags, 1);
+                    HtmlEngine.ResetUintFlag(ref pFrame.flags, HtmlEngine.HFFLAG_BORDER);
                 }
             }
 
@@ -1588,7 +1586,7 @@ namespace CalvoTia.HT
                 }
                 else
                 {
-                    pParent.child = (HtmlEngine.ClsFrame[]) ReAlloc(pParent.child, pParent.TotalFrames + 1);
+                    pParent.child = ReAlloc(pParent.child, pParent.TotalFrames + 1);
                 }
             }
             // The slot is read before the count is bumped; when the array has just grown, that
@@ -1628,14 +1626,14 @@ namespace CalvoTia.HT
 
             if (ExtractHtmlAttrib(html.CtrlArgs, "noresize", out Attrib))
             {
-                pFrame.flags |= 32;
+                pFrame.flags |= HtmlEngine.HFFLAG_NORESIZE;
             }
 
             if (ExtractHtmlAttrib(html.CtrlArgs, "scrolling", out Attrib))
             {
                 if (OurCmp(Attrib, "no") || OurCmp(Attrib, "0"))
                 {
-                    pFrame.flags |= 64;
+                    pFrame.flags |= HtmlEngine.HFFLAG_NOSCROLL;
                 }
             }
 
