@@ -898,7 +898,7 @@ namespace CalvoTia.HT
 			int		CurFont ;
 
 			HtmlEngine.ClsField		field = null;
-			HtmlEngine.HtmlReader	html = null;
+			HtmlEngine.ClsHtmlIn	html = null;
 			HtmlEngine.ClsHtmlGroup	group = null;
 			
 			// Bail if inserting a field and we're not a valid position to put one
@@ -2370,7 +2370,7 @@ namespace CalvoTia.HT
 		{
 			HtmlEngine.ClsField		fld; 
 			HtmlEngine.ClsHtmlGroup	group = null;
-			HtmlEngine.HtmlReader		html = null;
+			HtmlEngine.ClsHtmlIn		html = null;
 
 			// Bail if inserting a field and we're not a valid position to put one
 			if ( !CanInsertField( true ) ) 
@@ -2441,7 +2441,7 @@ namespace CalvoTia.HT
 		{
 			HtmlEngine.ClsField		fld ;
 			HtmlEngine.ClsHtmlGroup	group = null;
-			HtmlEngine.HtmlReader		html = null;
+			HtmlEngine.ClsHtmlIn		html = null;
 			
 			// Bail if inserting a field and we're not a valid position to put one
 			if ( !CanInsertField( true ) ) 
@@ -2509,7 +2509,7 @@ namespace CalvoTia.HT
 		{
 			HtmlEngine.ClsField		fld; 
 			HtmlEngine.ClsHtmlGroup	group = null;
-			HtmlEngine.HtmlReader		html = null;
+			HtmlEngine.ClsHtmlIn		html = null;
 			
 			if ( !CanInsertField( true ) ) 
 				return 0 ;
@@ -2566,7 +2566,7 @@ namespace CalvoTia.HT
 		}
 
 		// Create html and group structures in preparation to inserting a form field
-		private bool PreInsertField( out HtmlEngine.HtmlReader html, out HtmlEngine.ClsHtmlGroup group, out HtmlEngine.ClsField fld ) 
+		private bool PreInsertField( out HtmlEngine.ClsHtmlIn html, out HtmlEngine.ClsHtmlGroup group, out HtmlEngine.ClsField fld ) 
 		{
 			TextControl.StrTerField	TerFields;			// cursor and window info
 			int		idx;
@@ -2588,7 +2588,7 @@ namespace CalvoTia.HT
 			else
 				FormId = Owner.InField[idx].FormId ;
 
-			html = new HtmlEngine.HtmlReader() ;
+			html = new HtmlEngine.ClsHtmlIn() ;
 			
 			html.CurForm = FormId ;
 

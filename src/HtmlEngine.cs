@@ -17,7 +17,7 @@ namespace CalvoTia.HT
       internal CInit init = null;
       internal CMisc misc = null;
       internal CScr Scripting = null;
-      internal global::CalvoTia.HT.HtmlReader Input = null;
+      internal HtmlReader Input = null;
       internal COut outp = null;
       internal CMnu Menus = null;
       internal CImg img = null;
@@ -669,7 +669,7 @@ namespace CalvoTia.HT
          internal int ParaId;
          internal ClsCaption pNext;
       }
-      internal class HtmlReader
+      internal class ClsHtmlIn
       {
          internal FileStream hFile;
          internal char[] buf;
@@ -736,7 +736,7 @@ namespace CalvoTia.HT
          internal string FieldCode;
          internal bool AnchorTextFound;
          internal bool InParaGroup;
-         public HtmlReader()
+         public ClsHtmlIn()
          {
             stack = new char[300];
             text = new char[300];
@@ -806,7 +806,7 @@ namespace CalvoTia.HT
       }
       internal class ClsHtmlGroup
       {
-         internal HtmlReader html;
+         internal ClsHtmlIn html;
          internal string ControlWord;
          internal bool IgnoreText;
          internal int ControlCount;

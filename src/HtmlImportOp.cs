@@ -153,7 +153,7 @@ namespace CalvoTia.HT
 		/// Pads the row with empty cells where cells of the rows above still span down, each as
 		/// wide as the spanning cell.
 		/// </summary>
-		internal bool CreateColSpanCells(HtmlReader html)
+		internal bool CreateColSpanCells(ClsHtmlIn html)
 		{
 			ClsHtmlTable pTable = Input.GetTablePtr(html);
 			int SaveWidth = pTable.CellWidth, SaveRowSpan = pTable.RowSpan, SaveColSpan = pTable.ColSpan;

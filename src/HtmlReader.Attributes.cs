@@ -269,7 +269,7 @@ else if (i < j && delim != '\0' && str[i] == delim)
 return  i;
 }
 
-internal int ExtractBorderWidth(HtmlEngine.HtmlReader html, string BorderWidth)
+internal int ExtractBorderWidth(HtmlEngine.ClsHtmlIn html, string BorderWidth)
 {
 int i, n;
 int width = 0;
@@ -301,7 +301,7 @@ int width = 0;
 /// Applies CSS margins, text-indent, padding-left and borders to the indents and to the current
 /// group. Indents not present in the style stay 0.
 /// </summary>
-internal bool ExtractHtmlIndent(HtmlEngine.HtmlReader html, string style, out int pLeftIndent, out int pRightIndent, out int pFirstIndent, out int pPaddingLeft)
+internal bool ExtractHtmlIndent(HtmlEngine.ClsHtmlIn html, string style, out int pLeftIndent, out int pRightIndent, out int pFirstIndent, out int pPaddingLeft)
 {
 string border;
 string[] margins;
@@ -438,7 +438,7 @@ bool IsPercentage = false;
 /// Tells whether the current word starts visible content. For td and th this is true only on the
 /// closing tag.
 /// </summary>
-internal bool HtmlIsTextWord(HtmlEngine.HtmlReader html)
+internal bool HtmlIsTextWord(HtmlEngine.ClsHtmlIn html)
 {
     if (!html.IsControlWord) {
 		return html.CurWord.Length > 0;
@@ -476,7 +476,7 @@ internal bool HtmlIsTextWord(HtmlEngine.HtmlReader html)
 public bool HtsRead(int input, string pInFile, string HtmlData, string dest)
 {
 System.IO.FileStream hInputFile = null;
-HtmlEngine.HtmlReader html = null;
+HtmlEngine.ClsHtmlIn html = null;
 HtmlEngine.ClsHtmlGroup[] group = null;
 HtmlEngine.StrStackFont[] StackFont = null;
 CalvoTia.TE.TextControl.StrTerField TerField;
@@ -547,7 +547,7 @@ int InLen = 0;
 
    TextEditor.TerGetReadOnly();
 
-   html = new HtmlEngine.HtmlReader();
+   html = new HtmlEngine.ClsHtmlIn();
    html.InBody = true;
    html.ParaEnded = true;
    html.dest = dest;
@@ -711,7 +711,7 @@ int InLen = 0;
 /// Saves the real current word into a single slot and replaces it with a synthetic tag. Each call
 /// must be undone by ResetFakeTag before the next one, because the slot does not nest.
 /// </summary>
-internal bool SetFakeTag(HtmlEngine.HtmlReader html, string FakeTag, bool FakeTagBegin)
+internal bool SetFakeTag(HtmlEngine.ClsHtmlIn html, string FakeTag, bool FakeTagBegin)
 {
  	Owner.SaveHtml.CurWord = html.CurWord;
    	Owner.SaveHtml.CtrlArgs = html.CtrlArgs;
@@ -725,7 +725,7 @@ internal bool SetFakeTag(HtmlEngine.HtmlReader html, string FakeTag, bool FakeTa
     html.GroupEnd = !FakeTagBegin;
 	return true;
 }
-internal bool ResetFakeTag(HtmlEngine.HtmlReader html)
+internal bool ResetFakeTag(HtmlEngine.ClsHtmlIn html)
 {
    	html.CurWord = Owner.SaveHtml.CurWord;
    	html.CtrlArgs = Owner.SaveHtml.CtrlArgs;

@@ -680,7 +680,7 @@ namespace CalvoTia.HT {
         /// <summary>
         ///  Terminate the previous line (inserting marker if needed)
         /// </summary>		
-        internal bool TerminatePrevLine(HtmlEngine.HtmlReader html, bool UseParaSpacing)
+        internal bool TerminatePrevLine(HtmlEngine.ClsHtmlIn html, bool UseParaSpacing)
         {
             // Nothing is sent if the paragraph has already ended, so calling this repeatedly adds
             // only one marker.
@@ -696,7 +696,7 @@ namespace CalvoTia.HT {
         /// <summary>
         /// Skip this html group --- until after matching Group End.
         /// </summary>
-        internal int SkipHtmlGroup(HtmlEngine.HtmlReader html)
+        internal int SkipHtmlGroup(HtmlEngine.ClsHtmlIn html)
         {
             int SkipGroupLevel;
 
@@ -762,7 +762,7 @@ namespace CalvoTia.HT {
         ///  Given a html group, see if there is a style entry that matches
         /// it.  If there is, copy relevant contents.
         /// </summary>
-        internal bool SetStyleInfo(HtmlEngine.HtmlReader html, int CurGroup)
+        internal bool SetStyleInfo(HtmlEngine.ClsHtmlIn html, int CurGroup)
         {
             // Type 2 is passed on, although SetStyleInfoType does not use its type argument in the
             // matching shown.
@@ -772,7 +772,7 @@ namespace CalvoTia.HT {
         /// <summary>
         /// SetStyleInfoType:
         /// </summary>
-        internal bool SetStyleInfoType(HtmlEngine.HtmlReader html, int CurGroup, int type)
+        internal bool SetStyleInfoType(HtmlEngine.ClsHtmlIn html, int CurGroup, int type)
         {
             int i, j;
             string IdStr = "";
@@ -847,7 +847,7 @@ namespace CalvoTia.HT {
         /// <summary>
         /// ApplyStyle:
         /// </summary>	
-        internal bool ApplyStyle(HtmlEngine.HtmlReader html, HtmlEngine.ClsHtmlGroup pGroup, HtmlEngine.ClsHtsStyle pStyle)
+        internal bool ApplyStyle(HtmlEngine.ClsHtmlIn html, HtmlEngine.ClsHtmlGroup pGroup, HtmlEngine.ClsHtsStyle pStyle)
         {
             pGroup.StyPropUsed |= pStyle.PropUsed;
             if (True(pStyle.PropUsed & HtmlEngine.SPROP_COLOR))
@@ -925,7 +925,7 @@ namespace CalvoTia.HT {
         ///  Load the TeMpStyLe buffer and convert it to HtsStyle format in
         /// the HtsStyle.
         /// </summary>
-        internal bool LoadStyle(HtmlEngine.HtmlReader html)
+        internal bool LoadStyle(HtmlEngine.ClsHtmlIn html)
         {
             int i, nLen;
             char ch;

@@ -12,7 +12,7 @@ namespace CalvoTia.HT
         // description:
         // Apply the font settings of a style attribute to the current group
         //*************************************************************
-        internal bool ReadFontStyles(HtmlEngine.HtmlReader html)
+        internal bool ReadFontStyles(HtmlEngine.ClsHtmlIn html)
         {
             string pAttrList;
             
@@ -213,7 +213,7 @@ namespace CalvoTia.HT
         // description:
         // Push Style Chars onto Font Stack
         //*************************************************************
-        internal bool PushFontStack(HtmlEngine.HtmlReader html)
+        internal bool PushFontStack(HtmlEngine.ClsHtmlIn html)
         {
             int oldLvl;
             var mdStackFont = html.StackFont;  // shortcut
@@ -246,7 +246,7 @@ namespace CalvoTia.HT
         // description:
         // Pop Style Chars onto Font Stack
         //*************************************************************
-        internal bool PopFontStack(HtmlEngine.HtmlReader html)
+        internal bool PopFontStack(HtmlEngine.ClsHtmlIn html)
         {
             HtmlEngine.ClsHtmlGroup pGroupg;
             int oldLvl, nstLvl, nstrtLvl;
@@ -304,7 +304,7 @@ namespace CalvoTia.HT
         // description:
         // Check for and Reset HTML Info at End of a table
         //*************************************************************
-        internal bool TerminateTable(HtmlEngine.HtmlReader html)
+        internal bool TerminateTable(HtmlEngine.ClsHtmlIn html)
         {
             if (html.TableLevel < (int)(TextControl.BS_CONST.BT_TABLES))
             {
@@ -416,7 +416,7 @@ namespace CalvoTia.HT
         // It should however be called whenever we see the end of the
         // Table (</table>).
         //*************************************************************
-        internal bool CloseTableRow(HtmlEngine.HtmlReader html)
+        internal bool CloseTableRow(HtmlEngine.ClsHtmlIn html)
         {
             int level = html.GroupLevel;
             var mdGroup = html.group;   // shortcut
@@ -472,7 +472,7 @@ namespace CalvoTia.HT
         // the cell. It saves these values and then recalls them as
         // text is discovered.
         //*************************************************************
-        internal bool CreateCell(HtmlEngine.HtmlReader html)
+        internal bool CreateCell(HtmlEngine.ClsHtmlIn html)
         {
             int level = html.GroupLevel;
             int i;
@@ -883,7 +883,7 @@ namespace CalvoTia.HT
         // description:
         // Update Paragraph Flags to Indicate Open List is Being Created
         //*************************************************************
-        internal bool SetOpenList(HtmlEngine.HtmlReader html, int ListType, bool IsDt)
+        internal bool SetOpenList(HtmlEngine.ClsHtmlIn html, int ListType, bool IsDt)
         {
             int i;
             var mdGroup = html.group;   // shortcut
@@ -933,7 +933,7 @@ namespace CalvoTia.HT
         // Return Pointer to Table Level
         // Used to extract rest of table dimensions at declaration
         //*************************************************************
-        internal HtmlEngine.ClsHtmlTable GetTablePtr(HtmlEngine.HtmlReader html)
+        internal HtmlEngine.ClsHtmlTable GetTablePtr(HtmlEngine.ClsHtmlIn html)
         {
             int tableLvl = 0;
 
@@ -959,7 +959,7 @@ namespace CalvoTia.HT
         // Nothing is Emitted Into the Text until HCSendMarker
         // is Called
         //*************************************************************
-        internal bool SetCellId(HtmlEngine.HtmlReader html)
+        internal bool SetCellId(HtmlEngine.ClsHtmlIn html)
         {
             int CellParaFlags, ParentCellId;
 
@@ -1064,7 +1064,7 @@ namespace CalvoTia.HT
         // Send data to TextBuf. First check whether the Mode is
         // any of the Special Modes, like Header, Title, Caption.
         //*************************************************************
-        internal bool SendMarker(HtmlEngine.HtmlReader html, char MarkerChar, bool UseParaSpacing)
+        internal bool SendMarker(HtmlEngine.ClsHtmlIn html, char MarkerChar, bool UseParaSpacing)
         {
             HtmlEngine.ClsHtmlGroup pGroupg;
             Color TextCol = TextControl.CLR_BLACK;
@@ -1191,7 +1191,7 @@ namespace CalvoTia.HT
         // description:
         //
         //*************************************************************
-        internal bool SendHtmlText(HtmlEngine.HtmlReader html)
+        internal bool SendHtmlText(HtmlEngine.ClsHtmlIn html)
         {
             bool RetVal = true;
             int level;
@@ -1356,7 +1356,7 @@ namespace CalvoTia.HT
         // description:
         //
         //*************************************************************
-        internal bool SetCharStyle(HtmlEngine.HtmlReader html, int style)
+        internal bool SetCharStyle(HtmlEngine.ClsHtmlIn html, int style)
         {
             int level = html.GroupLevel;
             var mdGroup = html.group;  // shortcut
@@ -1390,7 +1390,7 @@ namespace CalvoTia.HT
         // size of each frame is unknown at this point.  In the graphic
         // layout stage all the frames are positioned.
         //*************************************************************
-        internal bool BuildFrameSet(HtmlEngine.HtmlReader html, HtmlEngine.ClsHtmlGroup pGroup)
+        internal bool BuildFrameSet(HtmlEngine.ClsHtmlIn html, HtmlEngine.ClsHtmlGroup pGroup)
         {
             string Attrib = "";
             string Dim = "";
@@ -1564,7 +1564,7 @@ namespace CalvoTia.HT
         // description:
         // Add Frame Child Entry.
         //*************************************************************
-        internal bool AddFrame(HtmlEngine.HtmlReader html, HtmlEngine.ClsHtmlGroup pGroup)
+        internal bool AddFrame(HtmlEngine.ClsHtmlIn html, HtmlEngine.ClsHtmlGroup pGroup)
         {
             HtmlEngine.ClsFrame pParent, pFrame;
             string Attrib = "";

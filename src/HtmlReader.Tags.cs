@@ -7,7 +7,7 @@ namespace CalvoTia.HT
 	internal partial class HtmlReader : HtmlImportOp
 	{
 		//================================================================================
-		internal int ProcessHtmlControl(HtmlEngine.HtmlReader html, HtmlEngine.ClsHtmlGroup[] group, HtmlEngine.StrStackFont[] StackFont)
+		internal int ProcessHtmlControl(HtmlEngine.ClsHtmlIn html, HtmlEngine.ClsHtmlGroup[] group, HtmlEngine.StrStackFont[] StackFont)
 		{
 			// Handles one token from the HTML reader: a tag (control word), script or style text,
 			// or a run of body text. Returns 0 to continue, 1 when sending buffered text or a

@@ -11,7 +11,7 @@ namespace CalvoTia.HT
 /// p.note, h1", the record for the first selector gets element "p", class "note" and parent "div",
 /// and the record for the second gets element "h1".
 /// </summary>
-internal bool ExtractStyles(HtmlEngine.HtmlReader html, string pSel, int SelLen, HtmlEngine.ClsHtsStyle pStyle)
+internal bool ExtractStyles(HtmlEngine.ClsHtmlIn html, string pSel, int SelLen, HtmlEngine.ClsHtsStyle pStyle)
 { // extract all styles listed for the selector in the shorthand string
 string EleName, EleParent;
 int x, s;
@@ -102,7 +102,7 @@ bool descendant = false;
 /// Parses a declaration string into a new style record. Each recognised property sets its value and
 /// a PropUsed bit, so later code can tell which fields were really given.
 /// </summary>
-internal bool GetStyleProps (HtmlEngine.HtmlReader html, string pProp, int PropLen, out HtmlEngine.ClsHtsStyle pStyle)
+internal bool GetStyleProps (HtmlEngine.ClsHtmlIn html, string pProp, int PropLen, out HtmlEngine.ClsHtsStyle pStyle)
 {
 bool WasPercent = false;
 	pStyle = new HtmlEngine.ClsHtsStyle();
@@ -390,7 +390,7 @@ bool WasPercent = false;
 /// Appends style sheet text to the owner's buffer, creating the buffer on first use. Null or empty
 /// text leaves the buffer unchanged.
 /// </summary>
-internal bool BuildStyleBuf(HtmlEngine.HtmlReader html, string pStyText)
+internal bool BuildStyleBuf(HtmlEngine.ClsHtmlIn html, string pStyText)
 {
 	if (pStyText == null || pStyText.Length == 0)
 		return true;
@@ -405,7 +405,7 @@ internal bool BuildStyleBuf(HtmlEngine.HtmlReader html, string pStyText)
 /// is kept. Tags are handed to ExtractHtmlControl. Entities are decoded at the end. The method
 /// returns false only at end of input with nothing gathered.
 /// </summary>
-internal bool GetHtmlWord(HtmlEngine.HtmlReader html)
+internal bool GetHtmlWord(HtmlEngine.ClsHtmlIn html)
 {	
 char c = '\0', prevc = '\0';
 int MaxWordLen = 300;
@@ -777,7 +777,7 @@ bool InField = false;
 	return true;
 }
 
-internal bool SpecWordToAnsi (HtmlEngine.HtmlReader html, string SpecWord, int idx, ref char[] CurWord)
+internal bool SpecWordToAnsi (HtmlEngine.ClsHtmlIn html, string SpecWord, int idx, ref char[] CurWord)
 {
 	for (int i = 0; i < HtmlEngine.TotalSpcWords; i++)
 	{
@@ -793,7 +793,7 @@ internal bool SpecWordToAnsi (HtmlEngine.HtmlReader html, string SpecWord, int i
 /// Reads a tag up to '&gt;'. The tag name goes to CurWord and everything after the first space goes
 /// to CtrlArgs. When CtrlWord is given, it is used as the tag name and no input is read.
 /// </summary>
-internal bool ExtractHtmlControl(HtmlEngine.HtmlReader html, string CtrlWord)
+internal bool ExtractHtmlControl(HtmlEngine.ClsHtmlIn html, string CtrlWord)
 {
 int x;
 char c = '\0', prc = (char) 0, preprc = (char) 0;
@@ -964,7 +964,7 @@ char WrapChar = '"';
 /// Characters pushed back are returned first. After that, input comes from the file, or else from
 /// the memory buffer. FilePos rises by one for each character returned.
 /// </summary>
-internal bool GetHtmlChar(HtmlEngine.HtmlReader html)
+internal bool GetHtmlChar(HtmlEngine.ClsHtmlIn html)
 {
 	if(html.StackLen > 0)
 	{ // get pushed back character & return
@@ -1022,7 +1022,7 @@ internal bool GetHtmlChar(HtmlEngine.HtmlReader html)
 /// Pushes CurChar back onto the stack, last-in first-out, and moves FilePos back so it stays in
 /// step with GetHtmlChar.
 /// </summary>
-internal bool PushHtmlChar (HtmlEngine.HtmlReader html)
+internal bool PushHtmlChar (HtmlEngine.ClsHtmlIn html)
 { // store the character for emptying later
 	if (html.StackLen >= html.stack.Length)
 		return PrintError("Out of HTML character stack.", HERR_MEM);

@@ -140,7 +140,7 @@ namespace CalvoTia.HT
 //*********************  Data Reading for Import HTML   ************************
    internal bool ImportHtmlData(int action,HtmlEngine.ClsHtmlGroup CurGroup,HtmlEngine.ClsHtmlGroup NextGroup,string data)
    {
-      HtmlEngine.HtmlReader html;
+      HtmlEngine.ClsHtmlIn html;
 
 	// Action codes: 1 starts an import, 2 finishes it, 4 adds text, 5 adds a picture and 6 adds a
 	// form field. Any other code does nothing and returns true.
@@ -218,7 +218,7 @@ namespace CalvoTia.HT
 	HtmlEngine.ClsHtmlTable  table;
 	int font,paraid=0,FontId;
 	int indent,att=0,bltid=0;
-	HtmlEngine.HtmlReader html;
+	HtmlEngine.ClsHtmlIn html;
 	bool RdOnly;
 
 	  html= group.html;
@@ -343,7 +343,7 @@ namespace CalvoTia.HT
 	   return true;
       }
 
-	internal bool DelLastBreak(HtmlEngine.HtmlReader html,char BreakChar)
+	internal bool DelLastBreak(HtmlEngine.ClsHtmlIn html,char BreakChar)
 	{
 	  TextControl.StrTerField TerFlds;
 	  int LastLine;
@@ -376,7 +376,7 @@ namespace CalvoTia.HT
 	    return true;
 	}
 
-	internal bool LineBreakToPara(HtmlEngine.HtmlReader html)
+	internal bool LineBreakToPara(HtmlEngine.ClsHtmlIn html)
 	{
 	  TextControl.StrTerField TerFlds;
 	  int LastLine;
@@ -401,7 +401,7 @@ namespace CalvoTia.HT
 
         internal bool ImportHtmlPict(HtmlEngine.ClsHtmlGroup group)
 	{
-	  HtmlEngine.HtmlReader html;
+	  HtmlEngine.ClsHtmlIn html;
 	  string data;
 	  int alignVal=0;
 	  int pict;
@@ -637,7 +637,7 @@ namespace CalvoTia.HT
 
 	internal bool ImportHtmlField(HtmlEngine.ClsHtmlGroup group,bool InHtmlRead,bool repaint)
 	{
-	  HtmlEngine.HtmlReader html;
+	  HtmlEngine.ClsHtmlIn html;
 	  HtmlEngine.ClsField FormField;
 	  int CtlId=0,i;
 	  
@@ -847,7 +847,7 @@ namespace CalvoTia.HT
 
 	internal int CreateListBox(HtmlEngine.ClsHtmlGroup group)
 	{
-	  HtmlEngine.HtmlReader html;
+	  HtmlEngine.ClsHtmlIn html;
 	  HtmlEngine.ClsField FormField;
 	  HtmlEngine.ClsSelectItem[] pItem;
 	  int i,NumItems,CtlId=0;
