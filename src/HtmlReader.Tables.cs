@@ -146,7 +146,7 @@ namespace CalvoTia.HT
             // indexing up to MaxFields never finds null.
             if (HostDocument.MaxFields == 0)
             {
-                HostDocument.MaxFields = 200;
+                HostDocument.MaxFields = HtmlEngine.MAX_FIELDS;
                 HostDocument.InField = new HtmlEngine.ClsField[HostDocument.MaxFields + 1];
                 for (i = 0; i < HostDocument.MaxFields + 1; i++)
                 {
@@ -184,7 +184,7 @@ namespace CalvoTia.HT
             // one spare slot.
             if (HostDocument.MaxForms == 0)
             {
-                HostDocument.MaxForms = 100;
+                HostDocument.MaxForms = HtmlEngine.MAX_FORMS;
                 HostDocument.form = new HtmlEngine.ClsForm[HostDocument.MaxForms + 1];
                 for (i = 0; i < HostDocument.MaxForms + 1; i++)
                 {
