@@ -859,7 +859,7 @@ namespace CalvoTia.HT {
             if (True(pStyle.PropUsed & HtmlEngine.SPROP_RIGHT_INDENT))
                 pGroup.RightIndent = pStyle.RightIndent;
             if (True(pStyle.PropUsed & HtmlEngine.SPROP_INIT_INDENT))
-                pGroup.FirstIndent = pStyle.FirstIndent;
+                pGroup.FirstIndent = pStyle.InitIndent;
             if (True(pStyle.PropUsed & HtmlEngine.SPROP_SPACE_BEF))
                 pGroup.SpaceBefore = pStyle.SpaceBefore;
             if (True(pStyle.PropUsed & HtmlEngine.SPROP_SPACE_AFT))

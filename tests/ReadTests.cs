@@ -18,7 +18,7 @@ public class ReadTests
 	const string Page =
 		"<html><head><title>Test Page</title><base href=\"http://example.com/docs/\">" +
 		"<meta http-equiv=\"Content-Type\" content=\"text/html; charset=windows-1251\">" +
-		"<style>\n@import url(none.css);\n.red { color: #ff0000 }\n.mid { text-align: center }\n</style></head>" +
+		"<style>\n@import url(none.css);\n.red { color: #ff0000 }\n.mid { text-align: center; text-indent: 18pt }\n</style></head>" +
 		"<body bgcolor=\"#ffffcc\">" +
 		"<h1>Header One</h1><h2>Two</h2><h3>Three</h3>" +
 		"<p>Plain <b>bold</b> <i>it</i> <u>un</u> x<sup>2</sup> H<sub>2</sub>O <strike>st</strike></p>" +
@@ -178,10 +178,11 @@ public class ReadTests
 		Assert.Equal(h.HtsFont[0].PointSize, size);
 		Assert.Equal(Color.Red.ToArgb(), fg.ToArgb());
 
-		// a class centres a paragraph and keeps its border; a point is 20 twips
-		int li, paraFlags;
-		t.TerGetParaInfo(LineOf(h, "boxed"), out li, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out paraFlags);
+		// a class centres and indents a paragraph and keeps its border; a point is 20 twips
+		int li, fi, paraFlags;
+		t.TerGetParaInfo(LineOf(h, "boxed"), out li, out skip, out fi, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out skip, out paraFlags);
 		Assert.Equal(720, li);
+		Assert.Equal(360, fi);
 		Assert.Equal(0x100F0 | (int)TextControl.FJ.CENTER, paraFlags);
 
 		// nested lists: bullets at levels 0 and 1 of one list, a numbered list apart
